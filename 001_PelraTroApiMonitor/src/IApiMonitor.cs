@@ -1,0 +1,7 @@
+namespace PelraTro.ApiMonitor
+{
+    public interface IApiMonitor
+    {
+        void UpdateApiQueryContext(ApiMonitorContext context);
+    }
+}

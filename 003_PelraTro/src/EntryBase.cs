@@ -1,0 +1,7 @@
+using Google.Protobuf.WellKnownTypes;
+
+public class EntryBase
+{
+    public Timestamp UpdatedAt;
+    public Timestamp CreatedAt;
+}

@@ -1,0 +1,6 @@
+namespace FileExtension.SelteVelCore.ApiNew
+{
+  public class NoParams
+  {
+  }
+}

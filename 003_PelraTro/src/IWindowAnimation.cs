@@ -1,0 +1,12 @@
+using System.Collections;
+
+public interface IWindowAnimation
+{
+    void SwitchVisibility();
+    void SetVisibility(bool state);
+    bool GetPanelVisibility();
+}
+public interface IWindowRescaleScroll
+{
+    IEnumerator UpdatePanelSizes();
+}

@@ -1,0 +1,8 @@
+namespace PelraTro.SelteVelCore.Data.Product.Legacy.Converter
+{
+    public class ProductFile
+    {
+        public string name;
+        public string url;
+    }
+}

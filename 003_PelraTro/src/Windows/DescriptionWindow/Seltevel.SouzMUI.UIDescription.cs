@@ -1,0 +1,8 @@
+namespace Windows.DescriptionWindow
+{
+    public enum ExportDataFrom
+    {
+        SofaAttribute,
+        FromConfigurator,
+    }
+}

@@ -1,0 +1,53 @@
+using System.Linq;
+using System.Text;
+using System.Collections.Generic;
+
+public class CSVParserTools
+{
+    public string[] ParsingCsvFileLines(string content)
+    {
+        var lastLine = content.Substring(0, content.IndexOf("\n"));
+        int countAllDelimiters = CountChars(lastLine, ';');
+
+        var allLines = content.Split('\n');
+        var newLines = new List<string>();
+        StringBuilder last = null;
+        
+        foreach (var line in allLines)
+        {
+            var countChars = CountChars(line, ';');
+            if (countChars < countAllDelimiters && last != null)
+            {
+                last.Append(line);
+            }
+            else
+            {
+                if (last != null)
+                {
+                    newLines.Add(last.ToString());
+                }
+                last = new StringBuilder(line);
+            }
+        }
+        if (last != null)
+        {
+            newLines.Add(last.ToString());
+        }
+
+        return newLines.ToArray();
+    }
+    
+    public int CountChars(string lint, char ch)
+    {
+        int cnt = 0;
+        foreach (var ch1 in lint)
+        {
+            if (ch1 == ch)
+            {
+                cnt++;
+            }
+        }
+
+        return cnt;
+    }
+}

@@ -1,0 +1,6 @@
+namespace PelraTro.UiWindows.AuthorizationWindow
+{
+	public class LoginSceneLoader : SceneLoader<LoginWindow>
+	{
+	}
+}

@@ -1,0 +1,5 @@
+using PelraTro.UiWindows.AuthorizationWindow;
+
+public class WindowAddLocalFabricSceneLoader : SceneLoader<WindowAddLocalFabric>
+{
+}

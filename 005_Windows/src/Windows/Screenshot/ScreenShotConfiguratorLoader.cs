@@ -1,0 +1,8 @@
+using PelraTro.UiWindows.AuthorizationWindow;
+
+namespace Windows.Screenshot
+{
+    public class ScreenShotConfiguratorLoader : SceneLoader<ScreenShotConfigurator>
+    {
+    }
+}

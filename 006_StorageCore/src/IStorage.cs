@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace Storage.Core
+{
+    public interface IStorage
+    {
+        Task<IStorageItem> GetItem(string path);
+    }
+}
