@@ -11,7 +11,7 @@ namespace Storage.Core.YaDisk
 {
     public class YaDiskStorage : IStorage
     {
-        private const string BASE_ADDRESS = "https://cloud-api.yandex.net:443/v1/disk/public/resources";
+        public static string BASE_ADDRESS = "https://cloud-api.yandex.net:443/v1/disk/public/resources";
 
         private const string Q_PUBLIC_KEY = "public_key";
         private const string Q_PATH = "path";

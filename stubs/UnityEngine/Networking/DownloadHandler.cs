@@ -1,0 +1,12 @@
+// Stand-in for UnityEngine.Networking.DownloadHandler: keeps the downloaded body.
+using System.Text;
+
+namespace UnityEngine.Networking
+{
+    public class DownloadHandler
+    {
+        public byte[] data { get; internal set; }
+
+        public string text => data == null ? null : Encoding.UTF8.GetString(data);
+    }
+}
