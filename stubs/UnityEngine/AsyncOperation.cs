@@ -11,6 +11,8 @@ namespace UnityEngine
 
         public float progress { get; protected set; }
 
+        public bool allowSceneActivation { get; set; } = true;
+
         public event Action<AsyncOperation> completed
         {
             add

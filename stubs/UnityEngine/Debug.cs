@@ -9,5 +9,25 @@ namespace UnityEngine
         {
             Console.WriteLine(message);
         }
+
+        public static void LogWarning(object message)
+        {
+            Console.WriteLine("Warning: " + message);
+        }
+
+        public static void LogWarningFormat(string format, params object[] args)
+        {
+            LogWarning(string.Format(format, args));
+        }
+
+        public static void LogError(object message)
+        {
+            Console.Error.WriteLine("Error: " + message);
+        }
+
+        public static void LogException(Exception exception)
+        {
+            Console.Error.WriteLine("Exception: " + exception);
+        }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Networking.DownloadHandler: keeps the downloaded body.
+// Stand-in for Unity's download handlers: they keep the downloaded body.
 using System.Text;
 
 namespace UnityEngine.Networking
@@ -8,5 +8,9 @@ namespace UnityEngine.Networking
         public byte[] data { get; internal set; }
 
         public string text => data == null ? null : Encoding.UTF8.GetString(data);
+    }
+
+    public sealed class DownloadHandlerBuffer : DownloadHandler
+    {
     }
 }

@@ -1,0 +1,63 @@
+// Stand-in for UnityEngine.Component and Behaviour.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class Component : Object
+    {
+        public GameObject gameObject { get; internal set; }
+
+        public Transform transform => gameObject.transform;
+
+        public string tag
+        {
+            get => gameObject.tag;
+            set => gameObject.tag = value;
+        }
+
+        public T GetComponent<T>()
+        {
+            return gameObject.GetComponent<T>();
+        }
+
+        public T[] GetComponentsInChildren<T>(bool includeInactive = false)
+        {
+            return gameObject.GetComponentsInChildren<T>(includeInactive);
+        }
+
+        public T GetComponentInChildren<T>(bool includeInactive = false)
+        {
+            return gameObject.GetComponentInChildren<T>(includeInactive);
+        }
+
+        internal virtual Component CloneFor(GameObject owner)
+        {
+            var copy = (Component)MemberwiseClone();
+            copy.gameObject = owner;
+            copy.destroyed = false;
+            return copy;
+        }
+    }
+
+    public class Behaviour : Component
+    {
+        private bool _enabled = true;
+
+        public bool enabled
+        {
+            get => _enabled;
+            set
+            {
+                if (_enabled == value)
+                {
+                    return;
+                }
+
+                _enabled = value;
+                FrameLoop.EnabledChanged(this);
+            }
+        }
+
+        public bool isActiveAndEnabled => _enabled && gameObject.activeInHierarchy;
+    }
+}

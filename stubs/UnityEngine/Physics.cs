@@ -1,0 +1,29 @@
+// Stand-in for Unity's physics types: colliders exist, nothing collides.
+namespace UnityEngine
+{
+    public class Collider : Component
+    {
+        public bool enabled { get; set; } = true;
+
+        public bool isTrigger { get; set; }
+    }
+
+    public class Collider2D : Behaviour
+    {
+        public bool isTrigger { get; set; }
+    }
+
+    public class Collision
+    {
+        public Collider collider { get; internal set; }
+
+        public GameObject gameObject => collider?.gameObject;
+    }
+
+    public class Collision2D
+    {
+        public Collider2D collider { get; internal set; }
+
+        public GameObject gameObject => collider?.gameObject;
+    }
+}
