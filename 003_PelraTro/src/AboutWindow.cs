@@ -1,5 +1,5 @@
 using PelraTro.UiWindows.MessageWindow;
-using PelraTro.UiWindows.MessageWindow.MessageWindowScene;
+using static PelraTro.UiWindows.MessageWindow.MessageWindowScene;
 using UnityEngine;
 
 public class AboutWindow : MonoBehaviour

@@ -3,15 +3,14 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Assets.Scripts.Net.Entries;
 using Assets.Scripts.Utility;
 using PelraTro.SelteVelCore.Data.Entry;
 using FileExtension;
 using FileExtension.sdk;
 using FileExtension.sdk.Tools;
 using Google.Protobuf.WellKnownTypes;
+using PelraTro.SelteVelCore;
 using Newtonsoft.Json;
-using SPPServerAPI;
 using UniRx.Async;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -129,7 +128,7 @@ public class CollectionEntry : EntryBase
             {
                 FabricEntry fabric = i < Fabrics.Count ? Fabrics[i] : Fabrics.Last();
                 bool wasLoaded = fabric.IsLoaded;
-                yield return fabric.Load(delegate { }, ImageQuality.HQ);
+                yield return fabric.Load(() => { }, ImageQuality.HQ);
                 yield return fabric.LoadTextures(delegate
                 {
                     TextureScale.Bilinear(fabric.texturesStorage[ImageQuality.HQ].Texture, partImageWight,

@@ -211,13 +211,13 @@ public static class CSVParserNew
     {
         var tags = new List<FabricTag>();
         if (fabricStrings.LineGet(IndexCSVCollection.Hit).Equals("1"))
-            tags.Add(FabricTag.hit);
+            tags.Add(FabricTag.Hit);
         if (fabricStrings.LineGet(IndexCSVCollection.Sale).Equals("1"))
-            tags.Add(FabricTag.sale);
+            tags.Add(FabricTag.Sale);
         if (fabricStrings.LineGet(IndexCSVCollection.New).Equals("1"))
             tags.Add(FabricTag.New);
         if (fabricStrings.LineGet(IndexCSVCollection.Easyclean).Equals("1"))
-            tags.Add(FabricTag.easyClean);
+            tags.Add(FabricTag.EasyClean);
 
         return tags.ToArray();
     }

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using PelraTro.SelteVelCore;
 using PelraTro.SelteVelCore.Data.Entry;
 using UnityEngine;
 

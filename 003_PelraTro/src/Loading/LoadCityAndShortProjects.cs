@@ -1,18 +1,16 @@
 using System;
-using System.Drawing.Printing;
 using System.Runtime.CompilerServices;
 using PelraTro.SelteVelCore.API.Data;
 using PelraTro.SelteVelCore.Api2;
+using PelraTro.SelteVelCore;
 using PelraTro.SelteVelCore.Data.Entry;
 using PelraTro.UiWindows.AuthorizationWindow;
 using FileExtension.SelteVelCore.ApiNew.Api_v2;
 using FileExtension.sdk.Tools;
-using MathLib;
 using Ru.Seltevel.Data.V2;
 using Session;
 using UnityEngine;
 using CityDto = Ru.Seltevel.Data.V2.CityDto;
-using Data = PelraTro.SelteVelCore.API.Data.Data;
 using UniRx;
 using UniRx.Async;
 

@@ -2,13 +2,13 @@ using System.Collections.Generic;
 using System.Linq;
 using PelraTro.SelteVelCore.Common.Lib.Extensions;
 using PelraTro.SelteVelCore.Api2;
+using PelraTro.SelteVelCore;
 using PelraTro.SelteVelCore.Data.Entry;
 using FileExtension.sdk.Tools;
 using FileExtension.SelteVelCore.ApiNew.Api_v2;
 using Ru.Seltevel.Data.V2;
 using Session;
 using UnityEngine;
-using Security = Session.Security;
 using PelraTro.SelteVelCore.API;
 using PelraTro.SelteVelCore.API.Data;
 using Google.Protobuf.WellKnownTypes;
@@ -100,7 +100,7 @@ namespace Loading
 
             await DataContainerMobile.ReadAllDataFromDisk();
 
-            var savedLastUpdate = DataContainerMobile.LastUpdateProjects.GetValueOrDefault(projectId);
+            var savedLastUpdate = DictExtensions.GetValueOrDefault(DataContainerMobile.LastUpdateProjects, projectId);
             ResourceChangesDto resourceChangesDto = null;
 
 

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using FileExtension.sdk.Tools;
+using PelraTro.SelteVelCore;
 
 namespace Session
 {
@@ -67,7 +68,7 @@ namespace Session
                     var collection = DataContainer.Collections.GetValueOrDefault(fabricEntry.collectionIdProduct.ToString());
                     if (collection != null)
                     {
-                        var itemCount = suppportNotPotree.GetValueOrDefault(collection.id);
+                        var itemCount = DictExtensions.GetValueOrDefault(suppportNotPotree, collection.id);
                         itemCount++;
                         suppportNotPotree[collection.id] = itemCount;
                     }

@@ -13,7 +13,7 @@ namespace Session
 
         public HashSet<string> GetProductsByProject(int projectId)
         {
-            var result = _projectToFabricsIds.GetValueOrDefault(projectId);
+            var result = DictExtensions.GetValueOrDefault(_projectToFabricsIds, projectId);
             if (result == null)
             {
                 result = new HashSet<string>();

@@ -5,7 +5,6 @@ using System.Linq;
 using PelraTro.SelteVelCore.API;
 using PelraTro.SelteVelCore.Data;
 using PelraTro.SelteVelCore.Data.Entry;
-using PelraTro.SelteVelCore.Time;
 using PelraTro.UiCartListWindow.CartListWindow;
 using FileExtension.sdk.Tools;
 using UnityEngine;
@@ -31,7 +30,7 @@ namespace Session
 
         public static HashSet<int> GetAdditionCollectionViewBySofaId(int productId)
         {
-            var dict = AdditionCollectionView.GetValueOrDefault(productId);
+            var dict = DictExtensions.GetValueOrDefault(AdditionCollectionView, productId);
             return dict ?? new HashSet<int>();
         }
 

@@ -1,6 +1,3 @@
-using Assets.Scripts.Lib;
-using Assets.Scripts.SelteVelCore.Api2;
-using Assets.SelteVelCore.Enums;
 using PelraTro.SelteVelCore.Common;
 using PelraTro.SelteVelCore.Data;
 using PelraTro.SelteVelCore.Data.Entry;
@@ -107,7 +104,7 @@ namespace PelraTro.SelteVelCore
                         if (fabricEntry.id == fabricId && !hashKeyFabricId.Contains(fabricId))
                         {
                             hashKeyFabricId.Add(fabricId);
-                            var list = dictByName.GetValueOrDefault(collectionEntry.name);
+                            var list = DictExtensions.GetValueOrDefault(dictByName, collectionEntry.name);
                             if (list == null)
                             {
                                 list = new List<CollectionEntry>();

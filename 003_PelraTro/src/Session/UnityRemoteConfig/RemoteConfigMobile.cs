@@ -1,11 +1,7 @@
 using Settings;
 using UnityEngine;
 using UnityEngine.Networking;
-using C = FileExtension.sdk.Communicate.Communicate;
-using Screen = UnityEngine.Device.Screen;
-using Debug = Settings.Debug;
 using Session.UnityRemoteConfig;
-using Unity.RemoteConfig;
 
 namespace Session.UnityRemoteConfig
 {

@@ -1,21 +1,15 @@
 using PelraTro.SelteVelCore.Api2;
 using PelraTro.UiCartListWindow.CartListWindow;
 using PelraTro.SelteVelCore.UI;
-using PelraTro.MultipleGallery;
-using Gallery;
 using Session;
 using UnityEngine;
 using Common;
 using PelraTro.SelteVelCore.API;
 using PelraTro.SelteVelCore.API.Data;
 using PelraTro.SelteVelCore.Common.Lib.Extensions;
-using PelraTro.SelteVelCore.Common.UI;
 using PelraTro.SelteVelCore.Data;
 using PelraTro.SelteVelCore.Data.Entry;
 using FileExtension.sdk.Tools;
-using Security = Session.Security;
-using PelraTro.Interface;
-using PelraTro.SelteVelCore.Analytics;
 using UniRx.Async;
 
 namespace Windows.DescriptionWindow

@@ -2,9 +2,7 @@ using PelraTro.SelteVelCore.Data.Entry;
 using System.Collections.Generic;
 using FileExtension.SelteVelCore.ApiNew;
 using System.Threading.Tasks;
-using Galnodex.SelteVelCore.Models.Entry;
 using PelraTro.SelteVelCore.Data;
-using SelteVelCore.Parse.Constants;
 using FileExtension.SelteVelCore.ApiNew.Api_v2;
 using ClientApi = FileExtension.SelteVelCore.ApiNew.ClientApi;
 

@@ -39,8 +39,8 @@ namespace FileExtension.SelteVelCore.ApiNew
 		public ApiGetMethod<NoParams, global::CollectionEntry[]> collections = new ApiGetMethod<NoParams, global::CollectionEntry[]>("collections");
 		public ApiGetMethod<NoParams, global::FabricEntry, UrlParam> fabric = new ApiGetMethod<NoParams, global::FabricEntry, UrlParam>("fabrics/");
 		public ApiGetMethod<NoParams, global::FabricEntry[]> fabrics = new ApiGetMethod<NoParams, global::FabricEntry[]>("fabrics");
-		public ApiGetMethod<NoParams, global::HistoryChange> history_last = new ApiGetMethod<NoParams, global::HistoryChange>("history/last");
-		public ApiGetMethod<NoParams, global::HistoryChange[]> history_updates = new ApiGetMethod<NoParams, global::HistoryChange[]>("history/updates");
+		public ApiGetMethod<NoParams, Wow.Common.Data.HistoryChange> history_last = new ApiGetMethod<NoParams, Wow.Common.Data.HistoryChange>("history/last");
+		public ApiGetMethod<NoParams, Wow.Common.Data.HistoryChange[]> history_updates = new ApiGetMethod<NoParams, Wow.Common.Data.HistoryChange[]>("history/updates");
 		public ApiGetMethod<NoParams, global::ManufacturerEntry> manufacturere = new ApiGetMethod<NoParams, global::ManufacturerEntry>("manufacturers");
 		public ApiGetMethod<NoParams, global::ManufacturerEntry[]> manufacturers = new ApiGetMethod<NoParams, global::ManufacturerEntry[]>("manufacturers");
 		public ApiGetMethod<NoParams, PelraTro.SelteVelCore.Data.Entry.SofaEntry, IdUrlParamV1> sofa = new ApiGetMethod<NoParams, PelraTro.SelteVelCore.Data.Entry.SofaEntry, IdUrlParamV1>("sofas/");

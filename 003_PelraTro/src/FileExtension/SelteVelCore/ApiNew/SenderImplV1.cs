@@ -7,6 +7,7 @@ using UnityEngine.Networking;
 using System.Collections.Generic;
 using System;
 using UniRx.Async;
+using Wow.Common.WebRequests;
 
 namespace FileExtension.SelteVelCore.ApiNew
 {
@@ -59,7 +60,7 @@ namespace FileExtension.SelteVelCore.ApiNew
                 url = unityWebRequest.url,
             };
 
-            if (response.status != WebResponseStatus.ok)
+            if (response.status != WebResponseStatus.success)
             {
                 apiMonitorContext.SetErrorMessage(unityWebRequest.downloadHandler.text);
                 Debug.LogError("Error " +

@@ -60,7 +60,7 @@ namespace FileExtension.SelteVelCore.ApiNew
       Dictionary<Type, UrlFieldAddAttributeData> dictAttributes) where TAttribute : Attribute
     {
       var theType = GetType();
-      var fieldsData = dictAttributes.GetValueOrDefault(theType);
+      var fieldsData = DictExtensions.GetValueOrDefault(dictAttributes, theType);
       if (fieldsData == null)
       {
         var allProeprty = theType.GetProperties();

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using System.Threading.Tasks;
-using PelraTro.SelteVelCore.Sdk.ConfigurationSave;
+using static PelraTro.SelteVelCore.Sdk.ConfigurationSave;
 using UniRx.Async;
 using FileExtension.SelteVelCore.ApiNew;
 using Google.Protobuf;

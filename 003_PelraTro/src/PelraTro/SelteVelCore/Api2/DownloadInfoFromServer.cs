@@ -1,26 +1,16 @@
 using System;
 using System.Collections.Generic;
-using System.Drawing.Printing;
 using System.Linq;
 using PelraTro.SelteVelCore.API;
-using PelraTro.SelteVelCore.API.Converter;
+using static PelraTro.SelteVelCore.API.Converter;
 using PelraTro.SelteVelCore.API.Data;
-using PelraTro.SelteVelCore.API.IO;
-using PelraTro.SelteVelCore.ApiMonitor;
 using PelraTro.SelteVelCore.Common.Lib.Extensions;
-using PelraTro.SelteVelCore.Common.Local;
-using PelraTro.SelteVelCore.Currencies;
 using PelraTro.SelteVelCore.Data.Entry;
-using PelraTro.SelteVelCore.Data.Entry.Legacy;
-using PelraTro.SelteVelCore.Dto.SeltevelSpec;
-using PelraTro.SelteVelCore.GifAnimations;
-using PelraTro.SelteVelCore.ProductFilters;
-using PelraTro.SelteVelCore.Rates;
-using PelraTro.SelteVelCore.RemoteConfigs;
-using PelraTro.SelteVelCore.Session;
+using Session;
 using UniRx.Async;
 using FileExtension.SelteVelCore.ApiNew;
 using FileExtension.SelteVelCore.ApiNew.Api_v2;
+using Api_v2 = FileExtension.SelteVelCore.ApiNew.Api_v2;
 using Google.Protobuf;
 using Google.Protobuf.Collections;
 using JetBrains.Annotations;
@@ -29,15 +19,11 @@ using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Serialization;
 using Ru.Seltevel.Data.V2;
 using Settings;
-using SelteVel.CalculateTotalProduct;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.Events;
 using UnityEngine.Networking;
 using ProductDto = Ru.Seltevel.Data.V2.ProductDto;
 using SofaEntry = PelraTro.SelteVelCore.Data.Entry.SofaEntry;
-using SelteVel.UiNewProduct.Components;
-using SelteVel.UiNewProduct.Utils;
 
 namespace PelraTro.SelteVelCore.Api2
 {

@@ -25,7 +25,7 @@ namespace PelraTro.SelteVelCore.Api2
 
         public UniTask<TextureStorage> GetTaskLoadTexture(string imageUrl)
         {
-            ImagesProjectTask imagesProjectTask = _taskLoading.GetValueOrDefault(imageUrl);
+            ImagesProjectTask imagesProjectTask = DictExtensions.GetValueOrDefault(_taskLoading, imageUrl);
             if (imagesProjectTask == null)
             {
                 TextureStorage storage = LoadImageUtil.CreateTextureStorageFromUrl(imageUrl, "projects");

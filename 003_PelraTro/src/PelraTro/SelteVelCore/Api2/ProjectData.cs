@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using PelraTro.SelteVelCore.Api;
 using PelraTro.SelteVelCore.Common;
 using PelraTro.SelteVelCore.Data.Entry;
 using Newtonsoft.Json;

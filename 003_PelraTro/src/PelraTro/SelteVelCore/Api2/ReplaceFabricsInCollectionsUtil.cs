@@ -62,7 +62,7 @@ namespace PelraTro.SelteVelCore.Api2
                     var targetIds = new List<string>();
                     foreach (var fabricId in collectionEntry.fabricIds)
                     {
-                        var entries = fabricEntriesPrc.GetValueOrDefault(fabricId);
+                        var entries = DictExtensions.GetValueOrDefault(fabricEntriesPrc, fabricId);
                         bool isFind = false;
                         bool finded = false;
                         if (pp != null && entries != null)

@@ -1,5 +1,4 @@
 #nullable enable
-using PelraTro.SelteVelCore.Common.Procedures;
 
 namespace PelraTro.SelteVelCore.Api2
 {

@@ -1,4 +1,3 @@
-using PelraTro.SelteVelCore.Session;
 using FileExtension.SelteVelCore.ApiNew;
 using Google.Protobuf.WellKnownTypes;
 using Ru.Seltevel.Data.V2;

@@ -55,7 +55,7 @@ namespace PelraTro.SelteVelCore.Data
             {
                 DictCityById[cityDto.Id] = cityDto;
 
-                var hashSetCity = DictCityByName.GetValueOrDefault(cityDto.Name);
+                var hashSetCity = DictExtensions.GetValueOrDefault(DictCityByName, cityDto.Name);
                 if (hashSetCity == null) {
                     hashSetCity = new HashSet<CityDto>();
                     DictCityByName[cityDto.Name] = hashSetCity;

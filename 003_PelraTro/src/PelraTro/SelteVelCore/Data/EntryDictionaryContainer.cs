@@ -6,7 +6,7 @@ using UniRx.Async;
 using Assets.Scripts.Utility;
 using PelraTro.SelteVelCore.Common;
 using PelraTro.SelteVelCore.Common.Lib;
-using PelraTro.SelteVelCore.Sdk.ConfigurationSave;
+using static PelraTro.SelteVelCore.Sdk.ConfigurationSave;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using UnityEngine;

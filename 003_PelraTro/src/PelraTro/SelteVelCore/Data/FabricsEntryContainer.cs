@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using PelraTro.SelteVelCore.Common.Lib.Extensions;
 using PelraTro.SelteVelCore.Data.Entry;
-using PelraTro.SelteVelCore.Sdk.ConfigurationSave;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using UnityEngine;

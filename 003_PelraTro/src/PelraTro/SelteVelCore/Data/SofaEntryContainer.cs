@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using PelraTro.SelteVelCore.Common.Lib.Extensions;
 using PelraTro.SelteVelCore.Data.Entry;
-using PelraTro.SelteVelCore.Sdk.ConfigurationSave;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using UniRx.Async;

@@ -1,10 +1,8 @@
 using System;
-using PelraTro.SelteVelCore.Analytics.Firebase;
 using PelraTro.SelteVelCore.Common.Lib.Extensions;
 using PelraTro.SelteVelCore.UI.DescriptionWindow;
 using UnityEngine;
 using UnityEngine.UI;
-using PelraTro.SelteVelCore.Common.SelteVelToast;
 using PelraTro.SelteVelCore.Data.Entry;
 using PelraTro.UiCartListWindow.CartListWindow;
 using PelraTro.SelteVelCore.UI;

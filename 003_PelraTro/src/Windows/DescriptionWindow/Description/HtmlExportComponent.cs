@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Net;
 using System.Text;
-using PelraTro.SelteVelCore.Common.Lib.ComponentBase;
 using PelraTro.SelteVelCore.Common.Lib.Extensions;
 using UnityEngine;
 

@@ -3,7 +3,7 @@ using System.IO;
 using System.Text;
 using System.Threading.Tasks;
 using Assets.Scripts.Utility;
-using PelraTro.SelteVelCore.Sdk.ConfigurationSave;
+using static PelraTro.SelteVelCore.Sdk.ConfigurationSave;
 using PelraTro.SelteVelCore.Sdk.Tools;
 using UniRx.Async;
 using FileExtension.SelteVelCore.ApiNew;

@@ -1,5 +1,4 @@
 using System;
-using PelraTro.SelteVelCore.Sdk_Common.Tools.Config;
 using UnityEngine;
 
 namespace PelraTro.SelteVelCore.API.Data

@@ -2,7 +2,7 @@ using Assets.Scripts.Utility;
 using PelraTro.ApiMonitor;
 using PelraTro.SelteVelCore.API;
 using PelraTro.SelteVelCore.Api2;
-using PelraTro.SelteVelCore.Sdk.ConfigurationSave;
+using static PelraTro.SelteVelCore.Sdk.ConfigurationSave;
 using UniRx.Async;
 using FileExtension;
 using FileExtension.sdk.Tools;
@@ -38,7 +38,7 @@ namespace PelraTro.SelteVelCore.Common.GifAnimation
             await ReadDictonaryInfoFromDiskAsync();
 
             PathParam path = new PathParam(FolderNameToServer);
-            var result = await NetworkSenderV2.SendAsync(ClientApiV2.Get.disk, path: path);
+            var result = await NetworkSenderV2.SendAsync(ClientApiV2.Get.disk, urlParam: path);
             if (!result.HasError)
             {
                 _dictionaryDataFiles.Clear();
@@ -98,7 +98,7 @@ namespace PelraTro.SelteVelCore.Common.GifAnimation
                 try
                 {
                     var nameWithoutNumber = GetNameWithoutNumber(diskItemDto.Name);
-                    var value = itemByName.GetValueOrDefault(nameWithoutNumber);
+                    var value = DictExtensions.GetValueOrDefault(itemByName, nameWithoutNumber);
                     if (value != null)
                     {
                         if (diskItemDto.Modified >= value.Modified)

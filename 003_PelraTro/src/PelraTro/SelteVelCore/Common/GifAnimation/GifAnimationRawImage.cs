@@ -11,7 +11,6 @@ using UniRx.Async;
 using FileExtension;
 using UnityEngine;
 using UnityEngine.UI;
-using Color = System.Drawing.Color;
 using Image = System.Drawing.Image;
 
 namespace PelraTro.SelteVelCore.Common.GifAnimation

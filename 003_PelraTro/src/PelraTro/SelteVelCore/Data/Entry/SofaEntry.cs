@@ -5,30 +5,24 @@ using System.Diagnostics;
 using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
-using PelraTro.SelteVelCore.APP;
 using PelraTro.SelteVelCore.API;
 using PelraTro.SelteVelCore.Api2;
-using PelraTro.SelteVelCore.Data.DataContainers;
-using PelraTro.SelteVelCore.Session;
 using Dummiesman;
 using FileExtension;
-using FileExtension.Extension;
 using FileExtension.sdk.Tools;
 using Google.Protobuf.Collections;
 using JetBrains.Annotations;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Linq;
-using Proto.Gen;
 using Ru.Seltevel.Data.V2;
 using SDK.Tools.AssetBundleLoader;
-using SelteVelModel;
-using SelteVelModel.Component;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityEngine.Events;
+using Wow.Common.WebRequests;
 using Object = UnityEngine.Object;
 
 namespace PelraTro.SelteVelCore.Data.Entry
@@ -261,7 +255,7 @@ namespace PelraTro.SelteVelCore.Data.Entry
 
         public string GetSofaAttribute(string attributeName)
         {
-            if (attributeDictionary.GetValueOrDefault(attributeName) is { } attributeProduct)
+            if (DictExtensions.GetValueOrDefault(attributeDictionary, attributeName) is { } attributeProduct)
             {
                 foreach (var t in attributeProduct.Values)
                 {

@@ -4,8 +4,6 @@ using System.Globalization;
 using System.Linq;
 using PelraTro.SelteVelCore.Common;
 using PelraTro.SelteVelCore.Data.Entry;
-using PelraTro.SelteVelCore.Data.Product.Description;
-using PelraTro.SelteVelCore.Data.Product.v2.Converter;
 using PelraTro.SelteVelCore.Data.Product.Legacy.Description;
 using Ru.Seltevel.Data.V2;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using PelraTro.SelteVelCore.Data.Product.Legacy.Converter.Impl;
-using PelraTro.SelteVelCore.Data.Product.v2.Converter;
 using PelraTro.SelteVelCore.Data.Product.Legacy.Description;
 using Ru.Seltevel.Data.V2;
 

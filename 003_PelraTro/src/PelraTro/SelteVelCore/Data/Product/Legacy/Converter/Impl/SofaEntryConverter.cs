@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ConvertUtilGen.Assets.Scripts.Gen;
 using PelraTro.SelteVelCore.Data.Entry;
 using PelraTro.SelteVelCore.Data.Product.Legacy.Description;
 using FileExtension.sdk.Tools;
@@ -192,7 +191,7 @@ namespace PelraTro.SelteVelCore.Data.Product.Legacy.Converter.Impl
 
             foreach (var childAttribute in childAttributes)
             {
-                var parentAttribute = baseAttributesMap.GetValueOrDefault(childAttribute.Name);
+                var parentAttribute = DictExtensions.GetValueOrDefault(baseAttributesMap, childAttribute.Name);
                 if (parentAttribute != null)
                 {
                     if (!childAttribute.Equals(parentAttribute))
