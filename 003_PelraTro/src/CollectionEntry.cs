@@ -212,6 +212,13 @@ public class CollectionEntry : EntryBase
             || !texturesStorage.ContainsKey(ImageQuality.FullSize)
             || !texturesStorage[ImageQuality.FullSize].IsReadyToUse)
         {
+            if (!texturesStorage.ContainsKey(ImageQuality.FullSize))
+            {
+                result?.Invoke();
+                IsLoading = false;
+                yield break;
+            }
+
             yield return texturesStorage[ImageQuality.FullSize].LoadTexture();
             unloadAfterAll = true;
         }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using PelraTro.SelteVelCore.Data;
 using Ru.Seltevel.Data.V2;
@@ -40,6 +41,13 @@ namespace Session
         {
             base.Clear();
         }
+        public override void SetEntries(IReadOnlyCollection<RoleDto> roles, bool isClear = true)
+        {
+            if (isClear) Clear();
+            foreach (var role in roles)
+                AddRole(role);
+        }
+
         public RolesToPermissionsCollection(string fileJsonName) : base(fileJsonName)
         {
         }

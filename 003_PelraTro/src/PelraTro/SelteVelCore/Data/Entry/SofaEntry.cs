@@ -219,7 +219,7 @@ namespace PelraTro.SelteVelCore.Data.Entry
             ProductEntry = new ProductEntry(){productDto = sofaEntry.ProductEntry.productDto.Clone()};
             ProductEntryBase = new ProductEntry(){productDto = sofaEntry.ProductEntry.productDto.BaseProduct.Clone()};
             OfferId = sofaEntry.OfferId;
-            BaseOfferId = sofaEntry.OfferId;
+            BaseOfferId = sofaEntry.BaseOfferId;
             productId = sofaEntry.productId;
             Disabled = sofaEntry.Disabled;
             defaultFabricId = sofaEntry.defaultFabricId;
