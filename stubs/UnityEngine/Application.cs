@@ -58,6 +58,7 @@ namespace UnityEngine
 
     public static class SystemInfo
     {
-        public static string deviceUniqueIdentifier => Environment.MachineName.ToLowerInvariant();
+        public static string deviceUniqueIdentifier { get; } = Convert.ToHexString(
+            System.Security.Cryptography.SHA1.HashData(System.Text.Encoding.UTF8.GetBytes(Environment.MachineName))).ToLowerInvariant();
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.Linq;
-using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
@@ -13,12 +12,13 @@ namespace PelraTro.Tests
     {
         private readonly Process _process;
 
-        public BackendServer(params string[] settings)
+        public BackendServer(params string[] settings) : this(TestEnvironment.FreePort(), settings)
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+        }
+
+        public BackendServer(int port, params string[] settings)
+        {
+            Port = port;
 
             var dll = typeof(BackendServer).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>()
                 .Single(a => a.Key == "BackendDll").Value;

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using FileExtension;
 using FileExtension.SelteVelCore.ApiNew.Api_v2;
+using PelraTro.ApiMonitor;
 using PelraTro.SelteVelCore.API;
 using PelraTro.SelteVelCore.API.Data;
 using PelraTro.SelteVelCore.Api2;
@@ -19,6 +20,11 @@ namespace Session
         private static Dictionary<string, SofaEntry> _favoriteSofas;
         private static ProductByProjectCollection _watchedFabrics;
         private static ProductByProjectCollection _watchedSofas;
+
+        static SessionInfo()
+        {
+            ApiMonitorConnector.apiMonitor = new ApiMonitorLog();
+        }
 
         public static string ServerUrl => NetworkValues.ServerUrl;
 
