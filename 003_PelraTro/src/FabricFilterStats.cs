@@ -133,6 +133,8 @@ public enum FabricType
     Терможаккард,
     Флок,
     Шинилл,
-    Декор
+    Декор,
+    COMMON,
+    Discount
 }
 #endregion // FilterFabric

@@ -22,7 +22,29 @@ public enum ImageQuality
     
     LowArt,
     Collage,
-    MidArt
+    MidArt,
+    HIGH,
+    High,
+    Low,
+    Medium,
+    Middle,
+    Original,
+    Small,
+    Tiny,
+    b,
+    bb,
+    bbb,
+    bc,
+    c,
+    d,
+    e,
+    g,
+    gloss,
+    hd,
+    md,
+    mobile,
+    mobile_thumbnail,
+    sd
 }
 
 [Serializable]

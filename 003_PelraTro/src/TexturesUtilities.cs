@@ -91,7 +91,7 @@ public static class TexturesUtilities
         return result;
     }
 
-    public static Texture2D ResizeTextureIfNeed(Texture2D texture, int maxWidth, int maxHeight)
+    public static Texture2D ResizeTextureIfNeed(this Texture2D texture, int maxWidth = 1024, int maxHeight = 1024)
     {
         if (texture.width <= maxWidth && texture.height <= maxHeight)
         {

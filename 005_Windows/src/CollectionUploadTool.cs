@@ -6,11 +6,10 @@ using UnityEngine;
 using System.IO;
 using Ru.Seltevel.Data.V2;
 using PelraTro.SelteVelCore.API;
-using PelraTro.SelteVelCore.API.Converter;
+using static PelraTro.SelteVelCore.API.Converter;
 using PelraTro.SelteVelCore.Common.Lib.Extensions;
 using CsvParsing;
 using Assets.Scripts.Utility;
-using DefaultNamespace.Windows.UploadTool;
 using FileExtension.SelteVelCore.ApiNew;
 using FileExtension.SelteVelCore.ApiNew.Api_v2;
 using FileExtension.sdk.Tools;
@@ -274,7 +273,7 @@ public class CollectionUploadTool
     {
         try
         {
-            CollectionEntry collectionFromServer = (CollectionEntry) collectionProductFromServer.ConvertProductToEntry();
+            CollectionEntry collectionFromServer = (CollectionEntry) ToLegacyConverter.ConvertProductToEntry(collectionProductFromServer);
             
             var fabricsOfferIdsInCollectionFromServer = collectionFromServer.fabricIds;
             Log($"Запрос существующих тканей на сервере для {collectionFromServer.name}");
@@ -364,7 +363,7 @@ public class CollectionUploadTool
             }
             
             Log($"    Обновление коллекции {collection?.name} на сервере");
-            var newCollectionProduct = collection.ConvertEntryToProduct();
+            var newCollectionProduct = ToLegacyConverter.ConvertEntryToProduct(collection);
              
             var responseUpdateCollection = await NetworkSenderV2.SendAsync(
                 ClientApiV2.Put.product_update,
@@ -404,7 +403,7 @@ public class CollectionUploadTool
         for (int i = 0; i < needUpdateFabrics.Count; i++)
         {
             var fabricOfferId = needUpdateFabrics[i];
-            var fabric = csvData.Fabrics.GetValueOrDefault(fabricOfferId);
+            var fabric = DictExtensions.GetValueOrDefault(csvData.Fabrics, fabricOfferId);
             Log("    Обновление ткани " + fabric?.name + " ...");
 
             if (fabric != null)
@@ -480,7 +479,7 @@ public class CollectionUploadTool
             }
 
             Log("    Создание коллекции на сервере " + collectionInCsv?.name);
-            var collectionProduct = collectionInCsv.ConvertEntryToProduct();
+            var collectionProduct = ToLegacyConverter.ConvertEntryToProduct(collectionInCsv);
             var createCollectionResponse = await NetworkSenderV2.SendAsync(ClientApiV2.Post.create, collectionProduct);
 
             if (createCollectionResponse.HasError)
@@ -520,7 +519,7 @@ public class CollectionUploadTool
 
             Log("    Обновление коллекции " + collectionInCsv?.name + " на сервере");
             collectionInCsv.productId = newProductId;
-            collectionProduct = collectionInCsv.ConvertEntryToProduct();
+            collectionProduct = ToLegacyConverter.ConvertEntryToProduct(collectionInCsv);
             var updateCollectionResponse = await NetworkSenderV2.SendAsync(ClientApiV2.Put.product_update, collectionProduct);
 
             if (updateCollectionResponse.HasError)
@@ -593,7 +592,7 @@ public class CollectionUploadTool
         }
         
         fabric.productId = productId;
-        var newFabricData = fabric.ConvertEntryToProduct();
+        var newFabricData = ToLegacyConverter.ConvertEntryToProduct(fabric);
         var responseFabric = await
             NetworkSenderV2.SendAsync(ClientApiV2.Put.product_update, newFabricData);
         
@@ -641,7 +640,7 @@ public class CollectionUploadTool
         CSVResultData csvData
         )
     {
-        var newFabricData = fabric.ConvertEntryToProduct();
+        var newFabricData = ToLegacyConverter.ConvertEntryToProduct(fabric);
         var createFabricResponse =
             await NetworkSenderV2.SendAsync(ClientApiV2.Post.create, newFabricData);
         
@@ -664,7 +663,7 @@ public class CollectionUploadTool
         }
         
         fabric.productId = newProductId;
-        newFabricData = fabric.ConvertEntryToProduct();
+        newFabricData = ToLegacyConverter.ConvertEntryToProduct(fabric);
         var responseFabric =
             await NetworkSenderV2.SendAsync(
                 ClientApiV2.Put.product_update, 
@@ -924,7 +923,7 @@ public class CollectionUploadTool
         var uploadImageResponse = await NetworkSenderV2.SendAsyncMultipart(
             ClientApiV2.Post.products_upload_image,
             productIdInUrl,
-            formData: formData);
+            multipartFormSections: formData);
         
         if (uploadImageResponse.HasError)
         {

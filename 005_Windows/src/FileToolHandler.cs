@@ -3,8 +3,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Assets.Scripts.Utility;
 using PelraTro.SelteVelCore.Common.Lib;
-using SelteVel.Core.YaDisk.Dotnet;
-using SelteVel.Core.YaDisk.Dotnet.Models;
 using Storage.Core;
 using Storage.Core.YaDisk;
 

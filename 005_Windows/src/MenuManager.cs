@@ -8,7 +8,6 @@ using PelraTro.SelteVelCore.API.Data;
 using PelraTro.SelteVelCore.Api2;
 using PelraTro.SelteVelCore.Common.Lib;
 using PelraTro.SelteVelCore.Data.Entry;
-using PelraTro.SelteVelCore.Utilities;
 using PelraTro.UiWindows.AuthorizationWindow;
 using PelraTro.UiWindows.MessageWindow;
 using DefaultNamespace.Controllers;
@@ -16,7 +15,6 @@ using FileExtension.SelteVelCore.ApiNew;
 using FileExtension.SelteVelCore.ApiNew.Api_v2;
 using FileExtension.sdk.Tools;
 using Ru.Seltevel.Data.V2;
-using UI;
 using UniRx.Async;
 using Windows.DescriptionWindow.Description;
 using UnityEngine;
@@ -25,6 +23,8 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Application = UnityEngine.Application;
 using Debug = UnityEngine.Debug;
+using PelraTro.SelteVelCore;
+using Wow.Common.Data;
 
 public class MenuManager : MonoBehaviour
 {
@@ -322,7 +322,7 @@ public class MenuManager : MonoBehaviour
         _previousWindows.Clear();
         foreach (var window in windows)
         {
-            UIAbstractWindow actWindow = _allWindows.GetValueOrDefault(window);
+            UIAbstractWindow actWindow = DictExtensions.GetValueOrDefault(_allWindows, window);
             _previousWindows.Push(actWindow);
             PreviousWindow = window;
         }
@@ -680,7 +680,7 @@ public class MenuManager : MonoBehaviour
         if (IsWindowShown(UIWindow.ListProject))
         {
             ((UiProjectsListWindow)_allWindows[UIWindow.ListProject]).FilterItems(
-                (_allWindows[UIWindow.MenuWindow] as UIMenuWindow)?.GetSearchTitle());
+                (_allWindows[UIWindow.MenuWindow] as UIMenuWindow)?.GetSearchTitle(), new FilterSofaStats());
         }
     }
 

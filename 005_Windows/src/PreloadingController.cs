@@ -1,11 +1,10 @@
 using System.Collections;
 using System.Linq;
-using SelteVel.Lib.Constants;
 using TMPro;
-using UI.Splash;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using PelraTro.SelteVelCore;
 
 public class PreloadingController : MonoBehaviour
 {

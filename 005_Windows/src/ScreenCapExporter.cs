@@ -10,7 +10,7 @@ using Crosstales.FB;
 using FileExtension.sdk.Tools;
 using UniRx.Async;
 using UnityEngine;
-using UnityEngine.Rendering;
+using PelraTro.SelteVelCore;
 
 public static class ScreenCapExporter
 {

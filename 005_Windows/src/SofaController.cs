@@ -5,13 +5,13 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using PelraTro.SelteVelCore.Api2;
-using PelraTro.SelteVelCore.Api2.Sofas;
 using PelraTro.SelteVelCore.Common.Lib.Extensions;
 using PelraTro.SelteVelCore.Data.Entry;
 using Controllers;
-using Cosmos;
 using Session;
 using UnityEngine;
+using PelraTro.SelteVelCore;
+using UniRx.Async;
 
 
 public class SofaController : MonoBehaviour
@@ -117,7 +117,7 @@ public class SofaController : MonoBehaviour
 
         foreach (var sofaEntry in loadSofasList)
         {
-            await sofaEntry.Load(sofaTexture2D => { });
+            await sofaEntry.Load((Texture2D sofaTexture2D) => { });
         }
 
         loadSofasList.Sort((a, b) => String.CompareOrdinal(a.name, b.name));
@@ -154,7 +154,7 @@ public class SofaController : MonoBehaviour
 
                 Debug.Log("-----LOAD TEXTURE FOR model: " + sofaEntry.name.ToUpper() + ", part: " + part.partName +
                           ", texture: " + part.Fabric?.name);
-                await part.Fabric?.Load(sprite => { });
+                await part.Fabric?.Load((Sprite sprite) => { });
             }
         }
 

@@ -5,6 +5,7 @@ using System.Linq;
 using UniRx.Async;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using PelraTro.SelteVelCore;
 
 public class SofaEditorController : MonoBehaviour
 {
@@ -229,7 +230,7 @@ public class SofaEditorController : MonoBehaviour
             {
                 if (Session.SessionInfo.CurrentFabric != null)
                 {
-                    StartCoroutine(Session.SessionInfo.CurrentSofa.Load((sprite) =>
+                    StartCoroutine(Session.SessionInfo.CurrentSofa.Load((Sprite sprite) =>
                     {
                         SofaModelUtil.SwitchMaterialForTexture(Session.SessionInfo.CurrentSofa, sofaRenderer, Session.SessionInfo.CurrentFabric, true);
                     },

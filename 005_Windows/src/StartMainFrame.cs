@@ -63,7 +63,7 @@ public class StartMainFrame : MonoBehaviour
     /// </summary>
     private void LoadUserData()
     {
-        if (UserData.LoadFromDisk() is UserData savedUserData)
+        if (UserDataSaveLoadTools.LoadFromDisk() is UserData savedUserData)
         {
             Session.SessionInfo.UserData.SetAndSaveData(savedUserData, false);
         }

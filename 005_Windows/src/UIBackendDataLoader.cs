@@ -2,22 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using PelraTro.Core.Utils;
-using PelraTro.ServerLink;
 using PelraTro.SelteVelCore;
 using PelraTro.SelteVelCore.Api2;
-using PelraTro.SelteVelCore.Broker.SwitchingValues;
 using PelraTro.SelteVelCore.Common.Lib;
 using PelraTro.SelteVelCore.Data;
 using PelraTro.SelteVelCore.Data.Entry;
-using PelraTro.SelteVelCore.Json;
-using SelteVel.Core;
-using PelraTro.Container;
-using PelraTro.SelteVelCore.Api2.Package;
-using PelraTro.SelteVelCore.Data.BundleData;
-using PelraTro.SelteVelCore.Data.CacheCountControl;
 using UniRx.Async;
-using SelteVelCore.Utils;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -278,7 +268,7 @@ public class UIBackendDataLoader : MonoBehaviour {
                         await new WaitForSeconds(0.016f);
                     }
 
-                    await textures.Value.DownloadTexture(TextureStorage.DownloadForceType.Force);
+                    await textures.Value.DownloadTexture(TextureStorage.DownloadForceType.FORCE);
                     loaedTexturesCount++;
                 }
             }
@@ -336,7 +326,7 @@ public class UIBackendDataLoader : MonoBehaviour {
                         await new WaitForSeconds(0.016f); // задержка нужна чтобы не было зависания ui
                     }
 
-                    await textures.Value.DownloadTexture(TextureStorage.DownloadForceType.Force);
+                    await textures.Value.DownloadTexture(TextureStorage.DownloadForceType.FORCE);
                     loaedTexturesCount++;
                 }
             }
@@ -393,7 +383,7 @@ public class UIBackendDataLoader : MonoBehaviour {
                         await new WaitForSeconds(0.016f); // задержка нужна чтобы не было зависания ui
                     }
 
-                    await textures.Value.DownloadTexture(TextureStorage.DownloadForceType.Force);
+                    await textures.Value.DownloadTexture(TextureStorage.DownloadForceType.FORCE);
                     loaedTexturesCount++;
                 }
             }

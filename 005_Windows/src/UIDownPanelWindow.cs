@@ -17,6 +17,7 @@ using Windows.DownPanel;
 using CollectionsUtils = PelraTro.SelteVelCore.CollectionsUtils;
 using SofaEntry = PelraTro.SelteVelCore.Data.Entry.SofaEntry;
 using SofaEntryTools = PelraTro.SelteVelCore.Data.Entry.SofaEntryTools;
+using PelraTro.SelteVelCore;
 
 public class UIDownPanelWindow : UIAbstractWindow, IWindowAnimation
 {

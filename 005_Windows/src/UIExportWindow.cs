@@ -1,33 +1,27 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Assets.MaterialUI.Scripts;
-using Assets.Scripts.UI.Windows;
 using Assets.Scripts.Utility;
-using PelraTro.SelteVelCore.API.Converter;
-using PelraTro.SelteVelCore.API.NetworkSendersFactory;
-using PelraTro.SelteVelCore.API.RequestTasks;
+using static PelraTro.SelteVelCore.API.Converter;
 using PelraTro.SelteVelCore.Api2;
 using PelraTro.SelteVelCore.Common.Lib.Extensions;
 using PelraTro.SelteVelCore.Data;
 using PelraTro.SelteVelCore.Data.Entry;
-using PelraTro.SelteVelCore.Data.List.Data;
 using PelraTro.SelteVelCore.Sdk;
 using PelraTro.UiWindows.ConfigViewSofa;
 using FileExtension.SelteVelCore.ApiNew;
 using FileExtension.SelteVelCore.ApiNew.Api_v2;
 using JetBrains.Annotations;
 using Ru.Seltevel.Data.V2;
-using SelteVel.SelteVelCore.API;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;
 using PelraTro.SelteVelCore.API;
-using IO.Vertx.Extension.Auth.Impl;
 using System.Linq;
 using System.IO;
 using UniRx;
 using UniRx.Async;
+using PelraTro.SelteVelCore;
 
 public class UIExportWindow : UIAbstractWindow
 {
@@ -170,7 +164,7 @@ public class UIExportWindow : UIAbstractWindow
                 await DataContainer.Sofas.SaveToJsonAsync();
                 SaveVariantsToFile();
                 ReturnWallColor();
-                await Session.SessionInfo.CurrentSofa.Load(sofaTexture2D =>
+                await Session.SessionInfo.CurrentSofa.Load((Texture2D sofaTexture2D) =>
                 {
                 
                 });
@@ -445,7 +439,7 @@ public class UIExportWindow : UIAbstractWindow
 
             DataContainer.Sofas.Add(currentSofaClone.id, currentSofaClone);
 
-            await DataContainer.Sofas[currentSofaClone.id].Load(sofaTexture2D =>
+            await DataContainer.Sofas[currentSofaClone.id].Load((Texture2D sofaTexture2D) =>
             {
               
             });

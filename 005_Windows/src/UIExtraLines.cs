@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
-using PelraTro.SelteVelCore.Common.AssetModular;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.UI.Extensions;
+using PelraTro.SelteVelCore;
 
 public class UIExtraLines : MonoBehaviour
 {

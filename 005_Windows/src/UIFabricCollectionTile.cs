@@ -3,26 +3,20 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Ai;
 using PelraTro.SelteVelCore.Common.Lib.Extensions;
 using PelraTro.SelteVelCore.Data;
 using PelraTro.SelteVelCore.Data.Entry;
 using Crosstales.FB;
 using DG.Tweening;
-using FileExtension.CSV;
 using FileExtension.SelteVelCore.ApiNew;
-using FileExtension.sdk.BackendRequests;
 using FileExtension.sdk.Tools;
-using FileExtension.Unity.AsyncAwaitUtil;
-using FileExtension.Unity.Io;
-using FileExtension.Unity.Tools;
 using JetBrains.Annotations;
-using RangeSlider;
 using Session;
 using UnityEngine;
 using UnityEngine.UI;
-using Logger = Log.Logger;
 using UiExtensions = PelraTro.SelteVelCore.Common.Lib.Extensions.Extensions;
+using PelraTro.SelteVelCore;
+using Api_v2 = FileExtension.SelteVelCore.ApiNew.Api_v2;
 
 public partial class UIFabricCollectionTile : MonoBehaviour
 {
@@ -94,7 +88,7 @@ public partial class UIFabricCollectionTile : MonoBehaviour
                 }
                     
                 _collectionIcon.sprite = _defaultImageCollection;
-                var textrureStorage = _collection.texturesStorage.GetValueOrDefault(Ai.ImageQuality.mobile_thumbnail);
+                var textrureStorage = DictExtensions.GetValueOrDefault(_collection.texturesStorage, ImageQuality.mobile_thumbnail);
 
                 if (textrureStorage != null && textrureStorage.Sprite != null)
                 {
@@ -441,7 +435,7 @@ public partial class UIFabricCollectionTile : MonoBehaviour
 
         foreach (var fabricTile in _fabricTiles)
         {
-            FabricEntry fabric = fabricEntries.GetValueOrDefault(fabricTile.fabricProductId);
+            FabricEntry fabric = DictExtensions.GetValueOrDefault(fabricEntries, fabricTile.fabricProductId);
 
             if (fabric != null)
             {

@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using FileExtension.sdk.Tools;
 using PelraTro.SelteVelCore.Common.Lib.Extensions;
-using PelraTro.SelteVelCore.Entries;
-using PelraTro.SelteVelCore.Log.Base;
-using PelraTro.SelteVelCore.ResourceLoad;
 using DefaultNamespace.Controllers;
 using DG.Tweening;
 using FileExtension.SelteVelCore.ApiNew;
@@ -14,6 +11,8 @@ using UniRx.Async;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
+using PelraTro.SelteVelCore;
+using Api_v2 = FileExtension.SelteVelCore.ApiNew.Api_v2;
 
 public class UIFabricWindow : UIAbstractWindow
 {
@@ -550,7 +549,7 @@ public class UIFabricWindow : UIAbstractWindow
 				isVisible = isVisible && collectionEntry.IsContainTag(FabricTag.EasyClean);
 
 			if (Session.SessionInfo.CurrentFabricFilter.hitTag)
-				isVisible = isVisible && collectionEntry.IsContainTag(FabricTag.Hot);
+				isVisible = isVisible && collectionEntry.IsContainTag(FabricTag.Hit);
 
 			if (Session.SessionInfo.CurrentFabricFilter.saleTag)
 				isVisible = isVisible && collectionEntry.IsContainTag(FabricTag.Sale);

@@ -1,6 +1,5 @@
 using PelraTro.SelteVelCore.Api2;
 using PelraTro.SelteVelCore.Common.Lib.Extensions;
-using PelraTro.SelteVelCore.Common.Lib.Utils;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -9,6 +8,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.UI.Extensions;
 using Color = UnityEngine.Color;
+using PelraTro.SelteVelCore;
 
 public class UIFilterSideWindow : UIAbstractWindow, IWindowAnimation
 {
@@ -328,7 +328,7 @@ public class UIFilterSideWindow : UIAbstractWindow, IWindowAnimation
             tab.transform.localScale = Vector3.one;
             tab.icon.color = DatabaseUI.Instance.colorStats[i].color;
             tab.name = DatabaseUI.Instance.colorStats[i].UiColorTitle.ToString();
-            tab.helpFrame.SetActive(DatabaseUI.Instance.colorStats[i].UiColorTitle == UIColors.White);
+            tab.helpFrame.SetActive(DatabaseUI.Instance.colorStats[i].UiColorTitle == UIColors.белый);
             tab.tabToggle.onValueChanged.AddListener(state =>
             {
                 if (_colorSelector.SelectedTabs == null) return;

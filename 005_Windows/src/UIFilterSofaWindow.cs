@@ -2,13 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using PelraTro.SelteVelCore.Data.Entry;
-using Data.Projects;
-using DefaultNamespace.Windows.Common;
-using Seltevel.Project.Data;
-using SelteVel.CMS.Data.Entry;
-using SelteVel.CMS.Data.Virtual;
 using UnityEngine;
 using UnityEngine.UI;
+using PelraTro.SelteVelCore;
 
 
 public class UIFilterSofaWindow : UIAbstractWindow

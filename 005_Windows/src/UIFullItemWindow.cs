@@ -2,14 +2,11 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using PelraTro.SelteVelCore;
-using PelraTro.SelteVelCore.Common.Lib.Database.FirebaseLib.SessionModel;
 using PelraTro.SelteVelCore.Common.Lib.Extensions;
-using PelraTro.SelteVelCore.CommonLib.FirebaseLib.Models;
 using PelraTro.SelteVelCore.Data;
 using DefaultNamespace.Controllers;
-using DefaultNamespace.Lib.SwipeLib.UI;
 using FileExtension.sdk.Tools;
-using Seltevel.ClientProject.Scripts.Session;
+using Session;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
@@ -388,7 +385,7 @@ public class UIFullItemWindow : UIAbstractWindow
         {
             string fName = companions[i].TrimStart(' ');
 
-            FabricEntry fabricsEntry = fabricEntriesInProject.GetValueOrDefault(fName);
+            FabricEntry fabricsEntry = DictExtensions.GetValueOrDefault(fabricEntriesInProject, fName);
 
             if (fabricsEntry is {IsShow: true})
             {

@@ -5,6 +5,7 @@ using PelraTro.SelteVelCore.Data.Entry;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using PelraTro.SelteVelCore;
 
 public class UIItemDraggableTile : UIItemTile, IPointerEnterHandler, IPointerExitHandler, IPointerDownHandler,
                                    IBeginDragHandler, IDragHandler, IEndDragHandler, IPointerClickHandler

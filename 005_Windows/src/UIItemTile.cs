@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Assets.Seltevel_bot.Scripts.Utils.DataManagers;
 using PelraTro.SelteVelCore.Common.Lib.Extensions;
 using FrontShadow;
 using Session;
@@ -143,7 +142,7 @@ public class UIItemTile : MonoBehaviour
         string                       titleText,
         string                       descriptionText,
         Sprite                       smallImage,
-        Action<UIItemTile> buttonAction,
+        Action<UIItemTile> buttonAction = null,
         UnityEngine.Events.UnityAction<bool> favoriteAction = null,
         bool                         enableFavorite = false,
         UnityEngine.Events.UnityAction<bool> deleteAction   = null,

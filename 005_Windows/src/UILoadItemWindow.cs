@@ -6,16 +6,14 @@ using PelraTro.SelteVelCore.Common.Lib;
 using PelraTro.SelteVelCore.Common.Lib.Extensions;
 using PelraTro.SelteVelCore.Data;
 using Crosstales.FB;
-using DefaultNamespace.Common;
 using SDK.Tools.AssetBundleLoader;
-using SDK.Tools.YandexDisk;
 using Session;
 using TMPro;
-using UI.LogIn;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Path = System.IO.Path;
+using PelraTro.SelteVelCore;
 
 public class UILoadItemWindow : UIAbstractWindow
 {

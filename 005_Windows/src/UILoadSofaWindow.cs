@@ -1,4 +1,3 @@
-using SDK.Tools.DLC;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -3,11 +3,11 @@ using PelraTro.SelteVelCore.Common.Lib.Extensions;
 using PelraTro.SelteVelCore.Data.Entry;
 using DefaultNamespace.Controllers;
 using Session;
-using UI.SelectCity;
 using UnityEngine;
 using UnityEngine.UI;
 using Windows.DescriptionWindow.Description;
 using Windows.Screenshot;
+using PelraTro.SelteVelCore;
 
 public class UIMenuWindow : UIAbstractWindow
 {

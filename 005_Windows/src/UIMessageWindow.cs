@@ -1,5 +1,4 @@
 using System.Collections;
-using UI.Keyboard;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using PelraTro.SelteVelCore.Common.Lib.Extensions;
-using SelteVel;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -7,6 +7,7 @@ using DefaultNamespace;
 using DefaultNamespace.Controllers;
 using UnityEngine;
 using UnityEngine.UI;
+using PelraTro.SelteVelCore;
 
 public class UISofaInfoWindow : UIAbstractWindow, IWindowAnimation
 {

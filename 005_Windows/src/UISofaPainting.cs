@@ -7,6 +7,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using FileExtension.sdk.Tools;
 using static Session.SessionInfo;
+using PelraTro.SelteVelCore;
 
 public class UISofaPainting : MonoBehaviour
 {
@@ -81,7 +82,7 @@ public class UISofaPainting : MonoBehaviour
                 var transform = hit.transform;
                 if (transform.tag.Equals("sofaPiece"))
                 {
-                    var isDekorFabric = _draggableFabric?.type == FabricType.Pillow;
+                    var isDekorFabric = _draggableFabric?.type == FabricType.Декор;
                     if (transform.name.StartsWith(DekorPrefixName) && isDekorFabric
                         || (!transform.name.StartsWith(DekorPrefixName) && !isDekorFabric))
                     {
@@ -244,7 +245,7 @@ public class UISofaPainting : MonoBehaviour
             IsFabricLoading =false;
         }, ImageQuality.Medium, ImageQuality.High));
         
-        StartCoroutine(fabric.Load(loadedSprite=>
+        StartCoroutine(fabric.Load((Sprite loadedSprite)=>
         {
             IsEnableDragging = true;
             _draggableFabric = fabric;
@@ -268,7 +269,7 @@ public class UISofaPainting : MonoBehaviour
 
         if (Input.GetKey(KeyCode.LeftControl) && _sofaRenderer.material != _previousSofaMaterial)
         {
-            SofaController.SwitchMaterialForAllTextures(Session.SessionInfo.CurrentSofa, _draggableFabric, _draggableFabric?.type == FabricType.Pillow);
+            SofaController.SwitchMaterialForAllTextures(Session.SessionInfo.CurrentSofa, _draggableFabric, _draggableFabric?.type == FabricType.Декор);
             DraggableEndDrag();
         }
     }

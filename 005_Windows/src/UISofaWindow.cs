@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using PelraTro.SelteVelCore;
 using PelraTro.SelteVelCore.Api2;
 using PelraTro.SelteVelCore.Common.Lib.Extensions;
 using PelraTro.SelteVelCore.Data.Entry;
@@ -8,7 +9,6 @@ using DefaultNamespace;
 using DefaultNamespace.Controllers;
 using FileExtension.sdk.Tools;
 using SofaWindowScripts;
-using UI.UIWindows;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -196,7 +196,7 @@ public class UISofaWindow : UIListItemsWindow
                     nameGroup = manufacturer.name;
                 }
 
-                var list = effectsGroup.GetValueOrDefault(nameGroup);
+                var list = DictExtensions.GetValueOrDefault(effectsGroup, nameGroup);
                 if (list == null)
                 {
                     list = new List<SofaEntry>();
@@ -261,9 +261,9 @@ public class UISofaWindow : UIListItemsWindow
             var localSofaId = sofaEntry.id;
             var isVariant = !string.IsNullOrEmpty(sofaEntry.superId);
             
-            loadingTile.Init(title: sofaEntry.name,
-                description: sofaEntry.GetSofaAttribute("type_of_furniture"),
-                sprite: null,
+            loadingTile.Init(titleText: sofaEntry.name,
+                descriptionText: sofaEntry.GetSofaAttribute("type_of_furniture"),
+                smallImage: null,
                (tile) => { SelectSofa(tile, sofaEntry); },
                (state) =>
                {

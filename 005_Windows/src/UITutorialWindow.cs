@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using NaughtyAttributes;
-using UI.UIWindows;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,7 +1,6 @@
 using Controllers;
 using DefaultNamespace;
 using DefaultNamespace.Controllers;
-using UI.UIWindows;
 using UnityEngine.UI;
 
 public class UIUpdateWindow : UIAbstractWindow

@@ -6,6 +6,7 @@ using Crosstales.FB;
 using DefaultNamespace.Controllers;
 using UnityEngine;
 using UnityEngine.UI;
+using PelraTro.SelteVelCore;
 
 public class UiProjectsListWindow : UIListItemsWindow
 {

@@ -6,6 +6,10 @@ namespace UnityEngine
         public bool enabled { get; set; } = true;
 
         public bool isTrigger { get; set; }
+
+        public Vector3 ClosestPoint(Vector3 position) => transform.position;
+
+        public Vector3 ClosestPointOnBounds(Vector3 position) => transform.position;
     }
 
     public class Collider2D : Behaviour

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Resources and TextAsset: resources are files under the data root's Resources folder.
 using System.IO;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -18,6 +19,11 @@ namespace UnityEngine
         public static T Load<T>(string path) where T : Object
         {
             return Load(path) as T;
+        }
+
+        public static T[] FindObjectsOfTypeAll<T>() where T : Object
+        {
+            return GameObject.All.ToArray().SelectMany(go => go.Components).OfType<T>().ToArray();
         }
 
         public static AsyncOperation UnloadUnusedAssets()

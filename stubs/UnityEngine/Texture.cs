@@ -243,6 +243,13 @@ namespace UnityEngine
         }
     }
 
+    public static class Graphics
+    {
+        public static void Blit(Texture source, RenderTexture dest)
+        {
+        }
+    }
+
     public sealed class Sprite : Object
     {
         public Texture2D texture { get; private set; }

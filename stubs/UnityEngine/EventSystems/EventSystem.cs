@@ -13,8 +13,38 @@ namespace UnityEngine.EventSystems
     {
     }
 
+    public class EventSystem : UIBehaviour
+    {
+        private static EventSystem _current;
+
+        public static EventSystem current
+        {
+            get => _current != null ? _current : _current = new GameObject("EventSystem").AddComponent<EventSystem>();
+            set => _current = value;
+        }
+
+        public GameObject currentSelectedGameObject { get; private set; }
+
+        public void SetSelectedGameObject(GameObject selected) => currentSelectedGameObject = selected;
+
+        public bool IsPointerOverGameObject() => false;
+
+        public void RaycastAll(PointerEventData eventDataCurrentPosition, List<RaycastResult> raycastResults)
+        {
+        }
+    }
+
+    public struct RaycastResult
+    {
+        public GameObject gameObject { get; set; }
+    }
+
     public class PointerEventData : BaseEventData
     {
+        public PointerEventData(EventSystem eventSystem)
+        {
+        }
+
         public Vector2 position { get; set; }
 
         public GameObject pointerEnter { get; set; }
@@ -77,5 +107,23 @@ namespace UnityEngine.EventSystems
     public interface IPointerExitHandler : IEventSystemHandler
     {
         void OnPointerExit(PointerEventData eventData);
+    }
+}
+
+namespace UnityEngine.EventSystems
+{
+    public interface IBeginDragHandler : IEventSystemHandler
+    {
+        void OnBeginDrag(PointerEventData eventData);
+    }
+
+    public interface IDragHandler : IEventSystemHandler
+    {
+        void OnDrag(PointerEventData eventData);
+    }
+
+    public interface IEndDragHandler : IEventSystemHandler
+    {
+        void OnEndDrag(PointerEventData eventData);
     }
 }

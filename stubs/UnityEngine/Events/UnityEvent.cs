@@ -53,3 +53,28 @@ namespace UnityEngine.Events
         }
     }
 }
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
+
+    [Serializable]
+    public class UnityEvent<T0, T1> : UnityEventBase
+    {
+        private readonly List<UnityAction<T0, T1>> _listeners = new List<UnityAction<T0, T1>>();
+
+        public void AddListener(UnityAction<T0, T1> call) => _listeners.Add(call);
+
+        public void RemoveListener(UnityAction<T0, T1> call) => _listeners.Remove(call);
+
+        public override void RemoveAllListeners() => _listeners.Clear();
+
+        public void Invoke(T0 arg0, T1 arg1)
+        {
+            foreach (var listener in _listeners.ToArray())
+            {
+                listener(arg0, arg1);
+            }
+        }
+    }
+}

@@ -29,6 +29,10 @@ namespace UnityEngine.UI
     public class Text : MaskableGraphic
     {
         public string text { get; set; } = "";
+
+        public Font font { get; set; }
+
+        public FontStyle fontStyle { get; set; }
     }
 
     public class Selectable : UIBehaviour
@@ -36,6 +40,12 @@ namespace UnityEngine.UI
         public bool interactable { get; set; } = true;
 
         public Graphic targetGraphic { get; set; }
+
+        public ColorBlock colors { get; set; }
+
+        public Selectable FindSelectableOnUp() => null;
+
+        public Selectable FindSelectableOnDown() => null;
     }
 
     public class Button : Selectable

@@ -66,7 +66,7 @@ namespace PelraTro.SelteVelCore
             await UniTask.SwitchToMainThread();
         }
 
-        public static HashSet<CollectionEntry> GetCollectionsByFabricsBySaved(IEnumerable<FabricEntry> fabricEntries, bool onlyProject = true)
+        public static HashSet<CollectionEntry> GetCollectionsByFabricsBySaved(this IEnumerable<FabricEntry> fabricEntries, bool onlyProject = true)
         {
             var project = Session.SessionInfo.CurrentProject;
 

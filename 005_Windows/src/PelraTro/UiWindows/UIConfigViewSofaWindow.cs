@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using PelraTro.UI;
 using PelraTro.UiWindows.ConfigViewSofa;
 using DG.Tweening;
 using TMPro;
@@ -8,10 +7,10 @@ using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
 using PelraTro.SelteVelCore.Common;
-using Assets.Scripts.Utility.UI;
 using PelraTro.SelteVelCore.Common.Lib;
 using PelraTro.SelteVelCore.Sdk;
 using Debug = System.Diagnostics.Debug;
+using PelraTro.SelteVelCore;
 
 
 namespace PelraTro.UiWindows

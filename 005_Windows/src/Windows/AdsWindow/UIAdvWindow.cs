@@ -10,8 +10,6 @@ using FileExtension.sdk.Tools;
 using UniRx.Async;
 using UnityEngine;
 using UnityEngine.UI;
-using Windows.FabricListWindow;
-using Session = Assets.Scripts.Modules.Controllers.Session;
 
 namespace Windows.AdsWindow
 {
@@ -89,7 +87,7 @@ namespace Windows.AdsWindow
             Manager.ShowUiElements(UiElementsEnum.ButtonBack | UiElementsEnum.TabsButtons | UiElementsEnum.SofaInfo);
             Manager.SetStackWindows(UIWindow.DescriptionWindow);
 
-            Manager.ShowWindow(UIWindow.DowloadScreen, allowAxisOperate: false, pauseModelsLogic: false);
+            Manager.ShowWindow(UIWindow.DowloadScreen, isSetAsActive: false, isHidePrevious: false);
             Manager.HideWindow(UIWindow.DowloadScreen);
             Manager.HideButtonInfo();
             Manager.ActionUnselectAllTabsForWindow(UIWindow.Ads);

@@ -59,7 +59,7 @@ namespace Windows.DescriptionWindow
             _iosAnimation.Show();
             _androidAnimation.Show();
             
-            var infoText = projectDto.Attributes.GetValueOrDefault("info");
+            var infoText = DictExtensions.GetValueOrDefault(projectDto.Attributes, "info");
             if (!String.IsNullOrEmpty(infoText))
             {
                 _descriptionLabel.text = infoText;

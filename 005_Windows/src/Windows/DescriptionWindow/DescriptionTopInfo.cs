@@ -7,6 +7,7 @@ using FileExtension.sdk.Tools;
 using Ru.Seltevel.Data.V2;
 using TMPro;
 using UnityEngine;
+using PelraTro.SelteVelCore;
 
 namespace Windows.DescriptionWindow
 {

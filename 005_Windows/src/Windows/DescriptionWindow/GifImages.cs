@@ -4,6 +4,7 @@ using PelraTro.SelteVelCore.Common.GifAnimation;
 using PelraTro.SelteVelCore.Common.Lib.Extensions;
 using UniRx.Async;
 using UnityEngine;
+using PelraTro.SelteVelCore;
 
 namespace Windows.DescriptionWindow
 {

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using PelraTro.SelteVelCore.Common.Lib.Extensions;
 using FileExtension.sdk.Tools;
 using UnityEngine;
+using PelraTro.SelteVelCore;
 
 namespace Windows.DescriptionWindow
 {

@@ -10,6 +10,7 @@ using NaughtyAttributes;
 using UnityEngine;
 using Windows.DescriptionWindow.Description;
 using Windows.DownPanel;
+using PelraTro.SelteVelCore;
 
 namespace Windows.DescriptionWindow
 {
@@ -185,10 +186,10 @@ namespace Windows.DescriptionWindow
                 var dict = dictAttributes;
                 switch (sofaAttribute.exportDataFrom)
                 {
-                    case ExportDataFrom.SofaAttributesEntry:
+                    case ExportDataFrom.SofaAttribute:
                         dict = dictAttributes;
                         break;
-                    case ExportDataFrom.ConfiguratorTab:
+                    case ExportDataFrom.FromConfigurator:
                         dict = dictConfigurator;
                         break;
                     default:

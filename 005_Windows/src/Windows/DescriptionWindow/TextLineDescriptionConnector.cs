@@ -50,7 +50,7 @@ namespace Windows.DescriptionWindow
 
         public override void SetSofa(SofaEntry sofa)
         {
-            var attribute = sofa.attributeDictionary.GetValueOrDefault(nameAttribute);
+            var attribute = DictExtensions.GetValueOrDefault(sofa.attributeDictionary, nameAttribute);
 
             bool detect = false;
             if (attribute != null)

@@ -39,7 +39,7 @@ namespace Windows.DescriptionWindow
                 var result = patternLine;
                 foreach (var parsedString in _parsedStrings)
                 {
-                    var attribute = sofaAttributeDictionary.GetValueOrDefault(parsedString);
+                    var attribute = DictExtensions.GetValueOrDefault(sofaAttributeDictionary, parsedString);
                     if (attribute != null)
                     {
                         foreach (var value in attribute.Values)

@@ -4,6 +4,7 @@ using PelraTro.SelteVelCore.Data.Entry;
 using FileExtension.sdk.Tools;
 using TMPro;
 using UnityEngine;
+using PelraTro.SelteVelCore;
 
 namespace Windows.DescriptionWindow
 {
@@ -11,7 +12,7 @@ namespace Windows.DescriptionWindow
     {
         public override void SetSofa(SofaEntry sofa)
         {
-            var attribute = sofa.attributeDictionary.GetValueOrDefault(nameAttribute);
+            var attribute = DictExtensions.GetValueOrDefault(sofa.attributeDictionary, nameAttribute);
 
             bool detect = false;
             if (attribute != null)

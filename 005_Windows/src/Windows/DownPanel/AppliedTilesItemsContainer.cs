@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using PelraTro.SelteVelCore;
 using PelraTro.SelteVelCore.Data.Entry;
-using DELTation.Toon_RTS.Assets.Scripts.Pure.SpritePaitingObject;
 using FileExtension.sdk.Tools;
 using Google.Protobuf.Collections;
 using UnityEngine;

@@ -7,7 +7,6 @@ using PelraTro.SelteVelCore.Common.Lib.Extensions;
 using PelraTro.SelteVelCore.Data.Entry;
 using FileExtension.sdk.Tools;
 using UnityEngine;
-using VirtualDictionaryExtension;
 
 namespace Windows.DownPanel
 {

@@ -37,7 +37,7 @@ namespace Windows.DownPanel
             foreach (var tile in _fabricItems)
             {
                 var collection = tile.GetCollection();
-                var dictCollection = dictCollections.GetValueOrDefault(collection.name);
+                var dictCollection = DictExtensions.GetValueOrDefault(dictCollections, collection.name);
                 if (dictCollection == null)
                 {
                     dictCollection = new List<UIFabricCollectionTile>();

@@ -34,7 +34,7 @@ namespace Windows.DownPanel
                 }
 
                 var name = companions[i].TrimStart(' ');
-                var entry = dictFabricsByNameInProject.GetValueOrDefault(name);
+                var entry = DictExtensions.GetValueOrDefault(dictFabricsByNameInProject, name);
                 if (entry != null)
                 {
                     _fabricsCompanions.Add(entry);

@@ -1,5 +1,4 @@
 using System;
-using PelraTro.Scene.LoadScene;
 using PelraTro.SelteVelCore.Common.Lib.Extensions;
 using PelraTro.UiWindows.AuthorizationWindow;
 using PelraTro.UiWindows.ConfigViewSofa;

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using UniRx.Async;
 using UnityEngine;
@@ -8,8 +9,9 @@ namespace PelraTro.SelteVelCore.Common
     {
         private static int _lastLocalId;
 
-        public static async UniTask<FabricEntry> CreateLocalFabric(Vector2 rapport, string pathToImage)
+        public static async UniTask<FabricEntry> CreateLocalFabric(Vector2 rapport, string pathToImage, Action<string> onProgress = null)
         {
+            onProgress?.Invoke("Загрузка изображения");
             var fullSize = new TextureStorage();
             await fullSize.LoadingTextureAsync(pathToImage, ImageQuality.FullSize);
             return new FabricEntry

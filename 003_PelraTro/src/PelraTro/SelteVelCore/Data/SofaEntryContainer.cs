@@ -147,6 +147,11 @@ namespace PelraTro.SelteVelCore.Data
             });
         }
 
+        public Dictionary<string, SofaEntry[]> GetSofasVariants()
+        {
+            return GetSofasVariants(this);
+        }
+
         public static Dictionary<string, SofaEntry[]> GetSofasVariants(IDictionary<string, SofaEntry> sofasDictionary)
         {
             if (sofasDictionary == null)

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using CP.Extensions;
 using UnityEngine;
 using UnityEngine.UI;
 using FileExtension.sdk.Tools;
@@ -36,7 +35,7 @@ namespace Windows.DescriptionWindow.Configurator
         {
             base.SetSofa(sofa);
 
-            var attribute = sofa.attributeDictionary.GetValueOrDefault(nameAttribute);
+            var attribute = DictExtensions.GetValueOrDefault(sofa.attributeDictionary, nameAttribute);
             nameText.text = "";
             var isShow = false;
             _optionData.Clear();

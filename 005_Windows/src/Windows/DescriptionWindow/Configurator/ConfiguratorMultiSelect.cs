@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using CP.Extensions;
 using UnityEngine;
 using UnityEngine.UI;
 using FileExtension.sdk.Tools;
@@ -30,7 +29,7 @@ namespace Windows.DescriptionWindow.Configurator
             base.SetSofa(sofa);
             RemoveOld();
 
-            var attribute = sofa.attributeDictionary.GetValueOrDefault(nameAttribute);
+            var attribute = DictExtensions.GetValueOrDefault(sofa.attributeDictionary, nameAttribute);
             nameText.text = "";
             var isShow = false;
             

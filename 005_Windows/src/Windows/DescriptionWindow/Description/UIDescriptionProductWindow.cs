@@ -1,30 +1,11 @@
 using Controllers;
-using CP;
-using CP.Loaders;
-using CP.UI;
-using CP.Utils;
-using CP.Utils.Other;
 using FileExtension.sdk.Tools;
-using Ru.Seltevel.Api.Content.Collection;
 using UnityEngine;
 using UnityEngine.UI;
 using UniRx.Async;
-using Proto;
-using AsyncAwaitUtil;
 using PelraTro.SelteVelCore.Data;
 using PelraTro.SelteVelCore.Data.Entry;
-using SrvCommon;
 using Windows.DownPanel;
-using Windows.DownPanel.ExportSettings;
-using Windows.DownPanel.Menu.TabsContent;
-using Windows.LoadViewSave;
-using Content.Api.Sofa.DataContainer;
-using Core.Connection.UpdateModel.State;
-using Core.Data.Container;
-using Core.UI.Export.Export3Ds;
-using Gen.Seltevel.Common.Data;
-using ModelEditorGoods;
-using UI.Menu.TabMenu.ModelMaterial.Materials.RecentMaterialTab;
 
 namespace Windows.DescriptionWindow.Description
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Ru.Seltevel.Data.V2;
 using Session;
-using PelraTro.SelteVelCore.API.Converter;
+using static PelraTro.SelteVelCore.API.Converter;
 using PelraTro.SelteVelCore.Data.Entry;
 using FileExtension.sdk.Tools;
 using PelraTro.SelteVelCore.API;
@@ -13,6 +13,7 @@ using UnityEngine.UI;
 using Debug = UnityEngine.Debug;
 using FileExtension.SelteVelCore.ApiNew;
 using FileExtension.SelteVelCore.ApiNew.Api_v2;
+using PelraTro.SelteVelCore;
 namespace Windows.DescriptionWindow.Fabric
 {
     public class ButtonAddModelToAds : MonoBehaviour
@@ -64,7 +65,7 @@ namespace Windows.DescriptionWindow.Fabric
                     var oldValue = sofaEntry.isUsingProductId;
                     sofaEntry.isUsingProductId = false;
                     var networkReply =
-                        await NetworkSenderV2.SendAsync(ClientApiV2.Put.product_update, sofaEntry.ConvertEntryToProduct());
+                        await NetworkSenderV2.SendAsync(ClientApiV2.Put.product_update, ToLegacyConverter.ConvertEntryToProduct(sofaEntry));
                     sofaEntry.isUsingProductId = oldValue;
                     
                     if (networkReply.HasError)

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using PelraTro.SelteVelCore.Data.Entry;
 using FileExtension.sdk.Tools;
+using PelraTro.SelteVelCore;
 
 namespace Windows.DescriptionWindow.Fabric
 {

@@ -2,10 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using Controllers;
-using CP;
-using CP.Extensions;
-using CP.Utils;
-using CP.Utils.NaughtyAttributes;
 using FileExtension.sdk.Tools;
 using UniRx.Async;
 using UnityEngine;
@@ -14,7 +10,6 @@ using UnityEngine.UI;
 using PelraTro.SelteVelCore.Common.Lib.Extensions;
 using PelraTro.SelteVelCore.Data;
 using PelraTro.SelteVelCore.Data.Entry;
-using Types;
 
 namespace Windows.DescriptionWindow.Fabric
 {

@@ -1,22 +1,15 @@
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using Controllers;
-using CP;
-using CP.Extensions;
-using CP.Utils;
-using CP.Utils.Other;
 using FileExtension.sdk.Tools;
-using Gen.Seltevel.Common.Data;
 using TMPro;
 using UnityEngine.UI;
 using NaughtyAttributes;
 using System;
 using UnityEngine;
-using UnityEngine.Assertions.Must;
 using System.Threading;
 using PelraTro.SelteVelCore.Common.Lib.Extensions;
 using PelraTro.SelteVelCore.Data.Entry;
-using Types;
 using UniRx.Async;
 using UnityEngine.Events;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using CP;
 using UnityEngine.UI;
 using UnityEngine;
 

@@ -12,6 +12,7 @@ using FileExtension;
 using UnityEngine;
 using UnityEngine.UI;
 using Image = System.Drawing.Image;
+using Graphics = System.Drawing.Graphics;
 
 namespace PelraTro.SelteVelCore.Common.GifAnimation
 {

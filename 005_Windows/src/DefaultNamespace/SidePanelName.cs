@@ -1,0 +1,7 @@
+namespace DefaultNamespace
+{
+    public static class SidePanelName
+    {
+        public const UIWindow FilterWindow = UIWindow.FilterWindow;
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class DontDestroyOnLoadObject : MonoBehaviour
+{
+    private void Awake()
+    {
+        DontDestroyOnLoad(gameObject);
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace FrontShadow
+{
+    public class UiFrontShadow : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+using UnityEngine.UI;
+
+[Serializable]
+public class MultyDropdownText
+{
+    public MultyDropdown Dropdown;
+    public Text Text;
+}

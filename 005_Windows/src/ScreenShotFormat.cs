@@ -1,0 +1,5 @@
+public enum ScreenShotFormat
+{
+    PNG,
+    JPG,
+}
