@@ -7,7 +7,7 @@ public class VirtualDictionary<TKey, TValue> : IDictionary<TKey, TValue>
 
     public virtual TValue this[TKey key]
     {
-        get => _dictionary[key];
+        get => _dictionary.TryGetValue(key, out var value) ? value : default;
         set => _dictionary[key] = value;
     }
 

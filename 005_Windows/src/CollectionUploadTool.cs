@@ -507,7 +507,7 @@ public class CollectionUploadTool
                 catch (Exception uploadException)
                 {
                     LogWarning("    " + uploadException.Message);
-                    deleteProductId = collectionProduct?.ProductId;
+                    deleteProductId = newProductId;
                     throw;
                 }
             }

@@ -125,7 +125,7 @@ public class PreloadingController : MonoBehaviour
         {
             Debug.Log($"Downloading collection: {collectionEntry.name}");
             TextLoadingInformation.text = $"Загрузка: {collectionEntry.name}".ToUpper();
-            collectionEntry.LoadTextures(()=>
+            yield return collectionEntry.LoadTextures(()=>
             {
 
             });

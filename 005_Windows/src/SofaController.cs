@@ -555,7 +555,7 @@ public class SofaController : MonoBehaviour
     {
         yield return new WaitForFixedUpdate();
 
-        if (forceToDefault)
+        if (forceToDefault && sofaEntry != null)
         {
             yield return DataContainer.Sofas.ReadFromDiskAsync().ToCoroutine();
             sofaEntry = DataContainer.Sofas[sofaEntry.id];

@@ -180,6 +180,7 @@ public class UIBackendDataLoader : MonoBehaviour {
                 _messageWindowSceneLoader.ShowWindowErrorWaitCloseAsync(sb.ToString(), true);
             };
             await DownloadInfoFromServer.UpdateDataFromServerErrorExceptionAsync();
+            lastServerVersion = DateTime.UtcNow;
         }
         catch (TokenNotFoundException e) 
         {

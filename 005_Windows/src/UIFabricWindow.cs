@@ -227,7 +227,7 @@ public class UIFabricWindow : UIAbstractWindow
 					await collectionEntry.texturesStorage[quality].LoadSprite(null);
 				}
 
-				if (loadingTile == null) continue;
+				if (loadingTile == null) { itemTilesForLoading.RemoveAt(index); continue; }
 
 				FabricEntry fabricEntry = null;
 				var idFabric = collectionEntry.fabricProductId.FirstOrDefault();
@@ -235,7 +235,7 @@ public class UIFabricWindow : UIAbstractWindow
 				{
 					DataContainer.Fabrics.TryGetValue(idFabric, out fabricEntry);
 				}
-				if (fabricEntry == null) continue;
+				if (fabricEntry == null) { itemTilesForLoading.RemoveAt(index); continue; }
 
 				Sprite sprite = null;
 				if (collectionEntry.texturesStorage != null && collectionEntry.texturesStorage.ContainsKey(quality))
@@ -464,7 +464,7 @@ public class UIFabricWindow : UIAbstractWindow
 						if (!result.HasError)
 						{
 							DataContainer.Fabrics.Remove(fabricEntry.productId.ToString());
-							Session.SessionInfo.ProjectsCollection.RemoveProductById(collectionEntry.productId);
+							Session.SessionInfo.ProjectsCollection.RemoveProductById(fabricEntry.productId);
 						}
 					}
 				}

@@ -157,6 +157,7 @@ public class UiProjectsListWindow : UIListItemsWindow
                     tile.Init(CutString(projectDto.Name), string.Empty, null, pressedTile => OnPressProjectItem(projectDto, tile),
                         state => { }, false, a => { }, false);
                     _projectsItems.Add(projectDto, tile);
+                    index++;
 
                     if (index % 5 == 0)
                     {

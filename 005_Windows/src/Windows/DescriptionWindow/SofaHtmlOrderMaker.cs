@@ -126,7 +126,7 @@ namespace Windows.DescriptionWindow
                 var productDate = DateTime.Now;
                 if (contactMailsJson == null || contactMailsJson.Count == 0)
                 {
-                    return;
+                    contactMailsJson = new List<ContactMailJsonData>();
                 }
                 
                 var contact = contactMailsJson.FirstOrDefault();
