@@ -25,6 +25,8 @@ namespace UnityEngine
 
         public static float DeltaTime { get; private set; } = 1f / 60f;
 
+        private static bool _ownThread;
+
         /// <summary>Makes the calling thread the main thread.</summary>
         public static void Start()
         {
@@ -47,6 +49,7 @@ namespace UnityEngine
 
                 using (var started = new ManualResetEventSlim())
                 {
+                    _ownThread = true;
                     var thread = new Thread(() =>
                     {
                         Start();
@@ -63,7 +66,10 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Runs frames until <paramref name="until"/> is true or the timeout passes; true if it became true.</summary>
+        /// <summary>
+        /// Runs frames until <paramref name="until"/> is true or the timeout passes; true if it became true.
+        /// When the loop already runs on a thread of its own, it waits for that loop's frames instead.
+        /// </summary>
         public static bool Run(Func<bool> until, TimeSpan timeout)
         {
             if (Context == null)
@@ -79,7 +85,11 @@ namespace UnityEngine
                     return false;
                 }
 
-                Tick();
+                if (!_ownThread)
+                {
+                    Tick();
+                }
+
                 Thread.Sleep(5);
             }
 

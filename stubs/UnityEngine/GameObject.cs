@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 
 namespace UnityEngine
 {
@@ -91,25 +92,50 @@ namespace UnityEngine
             return component;
         }
 
+        /// <summary>Copies the object, its components and children; references inside the copied tree point at the copies, as in Unity.</summary>
         internal GameObject Clone(Transform parent)
         {
-            var clone = new GameObject(name) { _activeSelf = _activeSelf };
+            var copies = new Dictionary<Object, Object>();
+            var clone = CloneTree(parent, copies);
+            foreach (var component in copies.Values.OfType<Component>())
+            {
+                for (var type = component.GetType(); type != null && type != typeof(Component); type = type.BaseType)
+                {
+                    foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    {
+                        if (typeof(Object).IsAssignableFrom(field.FieldType) && field.GetValue(component) is Object target
+                            && copies.TryGetValue(target, out var copy))
+                        {
+                            field.SetValue(component, copy);
+                        }
+                    }
+                }
+            }
+
+            foreach (var component in copies.Values.OfType<Component>().ToList())
+            {
+                FrameLoop.Added(component);
+            }
+
+            return clone;
+        }
+
+        private GameObject CloneTree(Transform parent, Dictionary<Object, Object> copies)
+        {
+            var clone = new GameObject(name) { _activeSelf = _activeSelf, tag = tag };
+            copies[this] = clone;
             clone.Components.Clear();
             foreach (var component in Components)
             {
                 var copy = component.CloneFor(clone);
                 clone.Components.Add(copy);
-            }
-
-            foreach (Transform child in transform.Children.ToList())
-            {
-                child.gameObject.Clone(clone.transform);
+                copies[component] = copy;
             }
 
             clone.transform.SetParent(parent);
-            foreach (var component in clone.Components.Skip(1))
+            foreach (Transform child in transform.Children.ToList())
             {
-                FrameLoop.Added(component);
+                child.gameObject.CloneTree(clone.transform, copies);
             }
 
             return clone;

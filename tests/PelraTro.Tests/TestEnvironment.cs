@@ -11,7 +11,7 @@ namespace PelraTro.Tests
 {
     /// <summary>
     /// The player's data folder of the test run, as the host sets it before the app starts: its settings.json
-    /// points the app at the backend replacement on a free loopback port.
+    /// points the app at the backend replacement on a free loopback port. The frame loop runs on a thread of its own.
     /// </summary>
     internal static class TestEnvironment
     {
@@ -25,6 +25,7 @@ namespace PelraTro.Tests
         internal static void Initialize()
         {
             UnityEngine.Application.DataRoot = DataRoot;
+            UnityEngine.FrameLoop.EnsureRunning();
             Directory.CreateDirectory(UnityEngine.Application.streamingAssetsPath);
             File.WriteAllText(Path.Combine(UnityEngine.Application.streamingAssetsPath, "settings.json"),
                 $"{{\"ServerUrl\":\"{BackendUrl}/\",\"ContentUrl\":\"{BackendUrl}/content\",\"UpdateContentRoot\":\"{BackendUrl}/content/update\"}}");

@@ -19,13 +19,14 @@ namespace UnityEngine.SceneManagement
 
         public GameObject[] GetRootGameObjects()
         {
-            return new GameObject[0];
+            return SceneManager.Roots(name);
         }
     }
 
     public static class SceneManager
     {
         private static readonly List<string> Loaded = new List<string>();
+        private static readonly Dictionary<string, List<GameObject>> RootObjects = new Dictionary<string, List<GameObject>>();
 
         /// <summary>The scenes asked for, in order.</summary>
         public static List<string> Requested { get; } = new List<string>();
@@ -66,6 +67,33 @@ namespace UnityEngine.SceneManagement
             lock (Loaded)
             {
                 return Loaded.Count == 0 ? new Scene() : GetSceneByName(Loaded[Loaded.Count - 1]);
+            }
+        }
+
+        /// <summary>A scene that the host builds from code, as the scene files are not part of the build.</summary>
+        public static Scene CreateScene(string sceneName)
+        {
+            lock (Loaded)
+            {
+                Loaded.Add(sceneName);
+                RootObjects[sceneName] = new List<GameObject>();
+                return GetSceneByName(sceneName);
+            }
+        }
+
+        public static void MoveGameObjectToScene(GameObject go, Scene scene)
+        {
+            lock (Loaded)
+            {
+                RootObjects[scene.name].Add(go);
+            }
+        }
+
+        internal static GameObject[] Roots(string sceneName)
+        {
+            lock (Loaded)
+            {
+                return RootObjects.TryGetValue(sceneName ?? "", out var roots) ? roots.ToArray() : new GameObject[0];
             }
         }
 
