@@ -32,7 +32,7 @@ public class LocalDiskFileToolHandler : FileToolHandler
 
 	public override async Task<byte[]> ReadFileBytes(string subPathToFile)
 	{
-		if (subPathToFile.IndexOf('\\') == 0)
+		if (subPathToFile.IndexOf('\\') == 0 || subPathToFile.IndexOf('/') == 0)
 		{
 			subPathToFile = subPathToFile.Remove(0, 1);
 		}

@@ -157,6 +157,9 @@ public static class ApiV2
             }
 
             product.CreatedAt = stored.CreatedAt;
+            // Attachments change only through the image and attach endpoints.
+            product.Attachments.Clear();
+            product.Attachments.AddRange(stored.Attachments);
             store.Save(product);
             return new Empty();
         });

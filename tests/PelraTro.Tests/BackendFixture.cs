@@ -10,12 +10,15 @@ namespace PelraTro.Tests
         public BackendFixture()
         {
             Outbox = Path.Combine(TestEnvironment.DataRoot, "outbox");
-            Server = new BackendServer(TestEnvironment.BackendPort, "--Outbox=" + Outbox);
+            DiskRoot = Path.Combine(TestEnvironment.DataRoot, "disk");
+            Server = new BackendServer(TestEnvironment.BackendPort, "--Outbox=" + Outbox, "--DiskRoot=" + DiskRoot);
         }
 
         public BackendServer Server { get; }
 
         public string Outbox { get; }
+
+        public string DiskRoot { get; }
 
         public void Dispose()
         {

@@ -9,7 +9,7 @@ namespace PelraTro.Tests
 {
     public class CsvCatalogueTests
     {
-        private static string Row(Dictionary<int, string> cells)
+        internal static string Row(Dictionary<int, string> cells)
         {
             var line = new StringBuilder();
             for (var i = 0; i < 39; i++)
@@ -20,7 +20,7 @@ namespace PelraTro.Tests
             return line.ToString();
         }
 
-        private static Dictionary<int, string> Fabric(string id, string name, string collection, string type, string blesk) => new Dictionary<int, string>
+        internal static Dictionary<int, string> Fabric(string id, string name, string collection, string type, string blesk) => new Dictionary<int, string>
         {
             [0] = name, [1] = name + " описание", [3] = id, [4] = "мягкость", [6] = "синий,белый", [7] = collection,
             [12] = type, [14] = "32", [15] = "16", [17] = "чистка", [18] = "1", [19] = "1", [20] = "3",

@@ -25,6 +25,13 @@ namespace Crosstales.FB
 
         public static string OpenSingleFolder(string title, string directory) => NextPath;
 
-        public static string SaveFile(string title, string directory, string defaultName, string extension) => NextPath;
+        /// <summary>The folder and file name that the last save dialog proposed.</summary>
+        public static (string directory, string defaultName) LastSave { get; private set; }
+
+        public static string SaveFile(string title, string directory, string defaultName, string extension)
+        {
+            LastSave = (directory, defaultName + "." + extension);
+            return NextPath;
+        }
     }
 }
