@@ -19,6 +19,8 @@ namespace PelraTro.Tests
         public void LoaderSyncsTheCatalogueIntoTheCacheAndAsksForTheMainScene()
         {
             SessionInfo.UserData.ResetAccountToAnonymous();
+            DataContainer.ClearAll();
+            Directory.Delete(DataContainer.PathToConfigs(), true);
 
             Assert.True(Example.Program.Run(TimeSpan.FromMinutes(3)));
 

@@ -2,6 +2,7 @@
 // which run in the engine stand-in's frame loop and continue on its main thread.
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using UnityEngine;
@@ -96,15 +97,20 @@ public sealed class CoroutineAwaiter : INotifyCompletion
         continuation();
     }
 
+    /// <summary>Steps the coroutine and the ones it yields, so that an exception anywhere reaches the awaiting method.</summary>
     private IEnumerator Wrap(IEnumerator coroutine)
     {
-        while (true)
+        var stack = new Stack<IEnumerator>();
+        stack.Push(coroutine);
+        while (stack.Count > 0)
         {
+            var top = stack.Peek();
             try
             {
-                if (!coroutine.MoveNext())
+                if (!top.MoveNext())
                 {
-                    break;
+                    stack.Pop();
+                    continue;
                 }
             }
             catch (Exception e)
@@ -113,7 +119,13 @@ public sealed class CoroutineAwaiter : INotifyCompletion
                 break;
             }
 
-            yield return coroutine.Current;
+            if (top.Current is IEnumerator nested && !(top.Current is CustomYieldInstruction))
+            {
+                stack.Push(nested);
+                continue;
+            }
+
+            yield return top.Current;
         }
 
         Action continuation;
