@@ -19,6 +19,8 @@ namespace PelraTro.Tests
 
         public static int BackendPort { get; } = FreePort();
 
+        public static string RepoRoot { get; } = FindRepoRoot();
+
         public static string BackendUrl => $"http://127.0.0.1:{BackendPort}";
 
         [ModuleInitializer]
@@ -29,6 +31,17 @@ namespace PelraTro.Tests
             Directory.CreateDirectory(UnityEngine.Application.streamingAssetsPath);
             File.WriteAllText(Path.Combine(UnityEngine.Application.streamingAssetsPath, "settings.json"),
                 $"{{\"ServerUrl\":\"{BackendUrl}/\",\"ContentUrl\":\"{BackendUrl}/content\",\"UpdateContentRoot\":\"{BackendUrl}/content/update\"}}");
+        }
+
+        private static string FindRepoRoot()
+        {
+            var folder = new DirectoryInfo(AppContext.BaseDirectory);
+            while (!File.Exists(Path.Combine(folder.FullName, "PelraTro.sln")))
+            {
+                folder = folder.Parent;
+            }
+
+            return folder.FullName;
         }
 
         public static int FreePort()
