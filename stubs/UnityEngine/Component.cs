@@ -7,6 +7,12 @@ namespace UnityEngine
     {
         public GameObject gameObject { get; internal set; }
 
+        public override string name
+        {
+            get => gameObject.name;
+            set => gameObject.name = value;
+        }
+
         public Transform transform => gameObject.transform;
 
         public string tag

@@ -9,7 +9,7 @@ namespace UnityEngine
     {
         internal bool destroyed;
 
-        public string name { get; set; }
+        public virtual string name { get; set; }
 
         public int GetInstanceID()
         {
