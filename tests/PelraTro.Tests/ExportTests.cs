@@ -63,15 +63,17 @@ namespace PelraTro.Tests
             return window;
         }
 
-        private static async Task Press(UIExportWindow window, string button, Func<bool> done)
+        /// <summary>Presses a button of the window and waits until the window's job has ended and its buttons are back.</summary>
+        private static async Task Press(UIExportWindow window, string button)
         {
+            var exit = (Button)Scene.Field(window, "_buttonExit");
             await Scene.OnMainThread(() =>
             {
                 ((Button)Scene.Field(window, button)).onClick.Invoke();
                 return Task.CompletedTask;
             });
             var deadline = DateTime.UtcNow.AddSeconds(20);
-            while (!done() && DateTime.UtcNow < deadline)
+            while (!exit.interactable && DateTime.UtcNow < deadline)
             {
                 await Task.Delay(50);
             }
@@ -83,7 +85,7 @@ namespace PelraTro.Tests
             var window = await Stage();
             var before = DataContainer.Sofas.Keys.ToList();
 
-            await Press(window, "_buttonSaveToVariant", () => SessionInfo.CurrentSofa.IsLocalVariant);
+            await Press(window, "_buttonSaveToVariant");
 
             var variant = DataContainer.Sofas.Values.Single(s => !before.Contains(s.id));
             Assert.Equal(("101", 1), (variant.superId, variant.variantProjectId));
@@ -97,15 +99,12 @@ namespace PelraTro.Tests
         public async Task ConfiguredSofaIsSavedToTheServerWithItsPicture()
         {
             var window = await Stage();
-            ProductDto saved = null;
 
-            await Press(window, "_buttonUploadToServer", () =>
-            {
-                using var http = new HttpClient();
-                http.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", SessionInfo.UserData.Token);
-                saved = ProductGetAllResponse.Parser.ParseJson(http.GetStringAsync($"{TestEnvironment.BackendUrl}/api/v2/products/list?id=101").Result).Values[0];
-                return saved.Attachments.Any(a => a.Name.EndsWith("HIGH.jpg")) && saved.Attributes.Any(a => a.Name == "parts");
-            });
+            await Press(window, "_buttonUploadToServer");
+
+            using var http = new HttpClient();
+            http.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", SessionInfo.UserData.Token);
+            var saved = ProductGetAllResponse.Parser.ParseJson(await http.GetStringAsync($"{TestEnvironment.BackendUrl}/api/v2/products/list?id=101")).Values[0];
 
             Assert.Contains(saved.Attachments, a => a.Name == "oskar101HIGH.jpg");
             var parts = saved.Attributes.Single(a => a.Name == "parts").Values;
