@@ -27,9 +27,12 @@ namespace UnityEngine
 
         private static bool _ownThread;
 
+        private static Thread _mainThread;
+
         /// <summary>Makes the calling thread the main thread.</summary>
         public static void Start()
         {
+            _mainThread = Thread.CurrentThread;
             Context = new MainThreadContext();
             SynchronizationContext.SetSynchronizationContext(Context);
         }
@@ -75,6 +78,31 @@ namespace UnityEngine
             if (Context == null)
             {
                 Start();
+            }
+
+            if (_ownThread && Thread.CurrentThread != _mainThread)
+            {
+                var check = until;
+                until = () =>
+                {
+                    using (var checkedOnMain = new ManualResetEventSlim())
+                    {
+                        var result = false;
+                        Context.Post(_ =>
+                        {
+                            try
+                            {
+                                result = check();
+                            }
+                            finally
+                            {
+                                checkedOnMain.Set();
+                            }
+                        }, null);
+                        checkedOnMain.Wait();
+                        return result;
+                    }
+                };
             }
 
             var started = DateTime.UtcNow;
@@ -151,7 +179,12 @@ namespace UnityEngine
                 Coroutines.Add(coroutine);
             }
 
-            Step(coroutine);
+            // Off the main thread the loop takes the first step on its next frame.
+            if (Thread.CurrentThread == _mainThread)
+            {
+                Step(coroutine);
+            }
+
             return coroutine;
         }
 
