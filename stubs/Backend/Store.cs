@@ -13,7 +13,6 @@ public sealed class Store
     private static readonly JsonParser Parser = new JsonParser(JsonParser.Settings.Default.WithIgnoreUnknownFields(true));
     private static readonly Regex DeviceId = new Regex("^[0-9a-f]{40}$");
 
-    private readonly Dictionary<string, string> _tokens = new Dictionary<string, string>();
     private readonly Dictionary<int, Timestamp> _deleted = new Dictionary<int, Timestamp>();
 
     public object Sync { get; } = new object();
@@ -81,7 +80,7 @@ public sealed class Store
 
         lock (Sync)
         {
-            return _tokens.TryGetValue(token, out var login) ? login : DeviceId.IsMatch(token) ? AnonymousLogin : null;
+            return Users.Values.FirstOrDefault(user => TokenOf(user) == token)?.Login ?? (DeviceId.IsMatch(token) ? AnonymousLogin : null);
         }
     }
 
@@ -94,10 +93,14 @@ public sealed class Store
                 return null;
             }
 
-            var token = "t-" + Guid.NewGuid().ToString("N");
-            _tokens[token] = user.Login;
-            return new LoginResponse { Token = token, Permissions = { Permissions(user) } };
+            return new LoginResponse { Token = TokenOf(user), Permissions = { Permissions(user) } };
         }
+    }
+
+    /// <summary>A user's token stays the same while the password does, so a restarted server still knows it.</summary>
+    private static string TokenOf(User user)
+    {
+        return "t-" + Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(System.Text.Encoding.UTF8.GetBytes(user.Login + "\n" + user.Password))).ToLowerInvariant();
     }
 
     public IEnumerable<string> Permissions(User user)
