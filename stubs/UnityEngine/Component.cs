@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Component and Behaviour.
-using System.Collections.Generic;
+using System;
 
 namespace UnityEngine
 {
@@ -36,11 +36,10 @@ namespace UnityEngine
             return gameObject.GetComponentInChildren<T>(includeInactive);
         }
 
-        internal virtual Component CloneFor(GameObject owner)
+        internal Component CloneFor(GameObject owner)
         {
-            var copy = (Component)MemberwiseClone();
+            var copy = (Component)Activator.CreateInstance(GetType(), true);
             copy.gameObject = owner;
-            copy.destroyed = false;
             return copy;
         }
     }

@@ -1,8 +1,10 @@
 // Stand-in for UnityEngine.GameObject: keeps its components; the frame loop calls their messages.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using UnityEngine.Events;
 
 namespace UnityEngine
 {
@@ -92,24 +94,19 @@ namespace UnityEngine
             return component;
         }
 
-        /// <summary>Copies the object, its components and children; references inside the copied tree point at the copies, as in Unity.</summary>
+        /// <summary>
+        /// Copies the object, its components and children as Unity does: each component is made anew and gets the
+        /// original's serialized fields (a script's public and [SerializeField] fields, an engine component's state);
+        /// references inside the copied tree point at the copies, arrays, lists and [Serializable] objects are copied,
+        /// and events start without the listeners that code added.
+        /// </summary>
         internal GameObject Clone(Transform parent)
         {
             var copies = new Dictionary<Object, Object>();
             var clone = CloneTree(parent, copies);
-            foreach (var component in copies.Values.OfType<Component>())
+            foreach (var pair in copies.Where(p => p.Key is Component))
             {
-                for (var type = component.GetType(); type != null && type != typeof(Component); type = type.BaseType)
-                {
-                    foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    {
-                        if (typeof(Object).IsAssignableFrom(field.FieldType) && field.GetValue(component) is Object target
-                            && copies.TryGetValue(target, out var copy))
-                        {
-                            field.SetValue(component, copy);
-                        }
-                    }
-                }
+                CopyFields(pair.Key, pair.Value, typeof(Component), copies);
             }
 
             foreach (var component in copies.Values.OfType<Component>().ToList())
@@ -118,6 +115,68 @@ namespace UnityEngine
             }
 
             return clone;
+        }
+
+        private static void CopyFields(object original, object copy, Type upTo, Dictionary<Object, Object> copies)
+        {
+            for (var type = original.GetType(); type != upTo; type = type.BaseType)
+            {
+                var script = type.Assembly.GetName().Name == "Assembly-CSharp";
+                foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (!field.IsNotSerialized && !field.IsInitOnly && IsSerialized(field.FieldType)
+                        && (!script || field.IsPublic || field.IsDefined(typeof(SerializeField))))
+                    {
+                        field.SetValue(copy, CopyValue(field.GetValue(original), copies));
+                    }
+                }
+            }
+        }
+
+        private static bool IsSerialized(Type type)
+        {
+            if (type.IsArray || type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+            {
+                return IsSerialized(type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0]);
+            }
+
+            return type.IsValueType || type == typeof(string) || typeof(Object).IsAssignableFrom(type)
+                || type.IsSerializable && !typeof(Delegate).IsAssignableFrom(type) && !(type.Namespace ?? "").StartsWith("System");
+        }
+
+        private static object CopyValue(object value, Dictionary<Object, Object> copies)
+        {
+            switch (value)
+            {
+                case Object target:
+                    return copies.TryGetValue(target, out var copy) ? copy : target;
+                case null:
+                case string _:
+                case ValueType _:
+                    return value;
+                case UnityEventBase _:
+                    return Activator.CreateInstance(value.GetType(), true);
+                case Array array:
+                    var arrayCopy = (Array)array.Clone();
+                    for (var i = 0; i < array.Length; i++)
+                    {
+                        arrayCopy.SetValue(CopyValue(array.GetValue(i), copies), i);
+                    }
+
+                    return arrayCopy;
+                case IList list:
+                    var listCopy = (IList)Activator.CreateInstance(value.GetType());
+                    foreach (var item in list)
+                    {
+                        listCopy.Add(CopyValue(item, copies));
+                    }
+
+                    return listCopy;
+                default:
+                    var objectCopy = Activator.CreateInstance(value.GetType(), true);
+                    CopyFields(value, objectCopy, typeof(object), copies);
+                    return objectCopy;
+            }
         }
 
         private GameObject CloneTree(Transform parent, Dictionary<Object, Object> copies)

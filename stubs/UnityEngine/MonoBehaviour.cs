@@ -1,11 +1,14 @@
 // Stand-in for UnityEngine.MonoBehaviour: coroutines run in the frame loop that the host ticks.
+using System;
 using System.Collections;
 
 namespace UnityEngine
 {
     public class MonoBehaviour : Behaviour
     {
+        [NonSerialized]
         internal bool awoken;
+        [NonSerialized]
         internal bool started;
 
         public Coroutine StartCoroutine(IEnumerator routine)

@@ -1,4 +1,5 @@
 // Stand-in for UnityEngine.Transform and RectTransform: the hierarchy and plain position values.
+using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -7,8 +8,10 @@ namespace UnityEngine
 {
     public class Transform : Component, IEnumerable
     {
+        [NonSerialized]
         internal List<Transform> Children = new List<Transform>();
 
+        [NonSerialized]
         private Transform _parent;
 
         public Vector3 position { get; set; }
@@ -95,14 +98,6 @@ namespace UnityEngine
                     yield return t;
                 }
             }
-        }
-
-        internal override Component CloneFor(GameObject owner)
-        {
-            var copy = (Transform)base.CloneFor(owner);
-            copy.Children = new List<Transform>();
-            copy._parent = null;
-            return copy;
         }
     }
 

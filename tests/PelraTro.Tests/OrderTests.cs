@@ -84,7 +84,8 @@ namespace PelraTro.Tests
             var customer = Scene.Build<WindowCustomerInfo>(("_fullName", typeof(TMP_InputField)), ("_email", typeof(TMP_InputField)),
                 ("_telephone", typeof(TMP_InputField)), ("_comment", typeof(TMP_InputField)), ("_buttonSend", typeof(Button)));
             Scene.Wire(sender, "_windowCustomerInfo", customer);
-            Scene.Wire(sender, "_messageWindowScene", Scene.MessageWindowLoader(sender.gameObject));
+            var messageWindowLoader = Scene.MessageWindowLoader(sender.gameObject);
+            Scene.Wire(sender, "_messageWindowScene", messageWindowLoader);
             sender.SetOrderComponent(OrderMaker());
 
             sender.SetUserInfo(Customer(""));
@@ -108,6 +109,19 @@ namespace PelraTro.Tests
             Assert.Contains("Анна Петрова", message.Body);
             Assert.Equal(new[] { "image_project", "image_sofa", "image_seltevel" }, message.Attachments.Select(a => a.Name));
             Assert.All(message.Attachments, a => Assert.True(new Texture2D(1, 1).LoadImage(File.ReadAllBytes(Path.Combine(folder, a.Name)))));
+
+            // The reply's window closes by its own "Ok" button, a copy of the window's button prefab.
+            PelraTro.UiWindows.MessageWindow.MessageWindowScene window = null;
+            Assert.True(FrameLoop.Run(() => (window = (PelraTro.UiWindows.MessageWindow.MessageWindowScene)Scene.Field(messageWindowLoader, "_loadedScene")) != null
+                && ((TextMeshProUGUI)Scene.Field(window, "messageText")).text == "Заказ успешно отправлен.", TimeSpan.FromSeconds(10)));
+            var ok = Assert.Single((System.Collections.Generic.List<PelraTro.UiWindows.MessageWindow.ButtonContextComponent>)Scene.Field(window, "_buttons"));
+            await Scene.OnMainThread(() =>
+            {
+                ((Button)Scene.Field(ok, "button")).onClick.Invoke();
+                return Task.CompletedTask;
+            });
+            Assert.False(window.gameObject.activeSelf);
+            Assert.True(FrameLoop.Run(() => ((CanvasGroup)Scene.Field(sender, "_canvasGroup")).interactable, TimeSpan.FromSeconds(10)));
         }
     }
 }
