@@ -2,11 +2,14 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using FileExtension.SelteVelCore.ApiNew.Api_v2;
+using PelraTro.SelteVelCore;
 using PelraTro.SelteVelCore.API;
+using PelraTro.SelteVelCore.Api2;
 using PelraTro.UiWindows.AuthorizationWindow;
 using Ru.Seltevel.Data.V2;
 using Session;
 using Storage.Core.YaDisk;
+using UniRx.Async;
 using UnityEngine;
 using Xunit;
 
@@ -62,6 +65,16 @@ namespace PelraTro.Tests
                 created[2].Attributes.Single(a => a.Name == "fabric_ids").Values.Select(v => v.Value).OrderBy(v => v));
             var makers = await NetworkSenderV2.SendAsync(ClientApiV2.Get.manufacturers, new SortPageSizeUrlParam { size = 100 });
             Assert.Contains(makers.data.Values, m => m.Id == "Фабрика Б" && m.Address == "Турция");
+
+            // Synced, the imported fabric is shown in the catalogue with its rapport, the texture a sofa part gets.
+            Scene.ModelStorage();
+            await DownloadInfoFromServer.UpdateDataFromServerErrorExceptionAsync();
+            var fabric = DataContainer.Fabrics.Values.Single(f => f.OfferId == prefix + "F-1");
+            Texture texture = null;
+            await fabric.Load((Texture loaded) => texture = loaded);
+            Assert.True(fabric.IsShowByTextures);
+            Assert.Same(texture, fabric.GetTexture(ImageQuality.FullSize));
+            Assert.True(((Texture2D)texture).GetPixel(4, 4).b > 0.8f);
 
             config.isForceUpdate = true;
             await new CollectionUploadTool().UploadCollection(config);

@@ -109,6 +109,10 @@ namespace PelraTro.Tests
             Assert.Contains(saved.Attachments, a => a.Name == "oskar101HIGH.jpg");
             var parts = saved.Attributes.Single(a => a.Name == "parts").Values;
             Assert.Contains("\"x\": 3", parts.Single(p => p.Value == "seat").Attributes.Single(a => a.Name == "texture_config").Values[0].Value);
+
+            // After a sync the sofa list and the order show the new picture.
+            await DownloadInfoFromServer.UpdateDataFromServerErrorExceptionAsync();
+            Assert.EndsWith("oskar101HIGH.jpg", DataContainer.Sofas["101"].texturesStorage[ImageQuality.FullSize].Path);
         }
     }
 }
