@@ -79,9 +79,11 @@ public class WindowAddLocalFabric : MonoBehaviour
         var xString = _rapportWidth.text.Replace('.', ',');
         var yString = _rapportHeight.text.Replace('.', ',');
 
+        var commaDecimal = new System.Globalization.NumberFormatInfo { NumberDecimalSeparator = "," };
+
         Vector2 result;
-        if (float.TryParse(xString, out result.x) &&
-            float.TryParse(yString, out result.y) &&
+        if (float.TryParse(xString, System.Globalization.NumberStyles.Float, commaDecimal, out result.x) &&
+            float.TryParse(yString, System.Globalization.NumberStyles.Float, commaDecimal, out result.y) &&
             System.IO.File.Exists(_selectedFolderPath))
         {
             OnSelectConfig?.Invoke(new Config

@@ -117,7 +117,7 @@ namespace PelraTro.Tests
 
             FileBrowser.NextPath = image;
             window.OnPressSelectLocalFile();
-            ((TMP_InputField)Scene.Field(window, "_rapportWidth")).text = "32";
+            ((TMP_InputField)Scene.Field(window, "_rapportWidth")).text = "12.5";
             Assert.False(((Button)Scene.Field(window, "_buttonCreateNewLocalFabric")).interactable);
             ((TMP_InputField)Scene.Field(window, "_rapportHeight")).text = "16";
             Assert.True(((Button)Scene.Field(window, "_buttonCreateNewLocalFabric")).interactable);
@@ -125,7 +125,7 @@ namespace PelraTro.Tests
             var fabric = await CreateLocalFabricsTool.CreateLocalFabric(config.Rapport, config.PathToImage, window.SetTextProgress);
 
             Assert.True(fabric.IsLocalFabric);
-            Assert.Equal(("linen", new Vector3(32, 16, 0)), (fabric.name, fabric.textureApplyingSize));
+            Assert.Equal(("linen", new Vector3(12.5f, 16, 0)), (fabric.name, fabric.textureApplyingSize));
             Assert.Equal(Color.green, fabric.texturesStorage[ImageQuality.FullSize].Texture.GetPixel(1, 1));
         }
 

@@ -66,7 +66,8 @@ namespace Loading
 
             await SetTextInfoAsync("Загрузка продуктов проекта", onLogLoad);
 
-            var isUpdateProducts = await UpdateProductProject(currentProject, products);
+            var deleteIds = new List<int>();
+            var isUpdateProducts = await UpdateProductProject(currentProject, products, deleteIds);
 
             var isNeedLoadAllCollections = RequestUtils.IsNeedLoadAllCollections(new[] { currentProject });
             var isUpdateCollections = await UpdateProductByOfferId(isNeedLoadAllCollections, products);
@@ -79,6 +80,7 @@ namespace Loading
                 {
                     ProductsDto = products.Values,
                     ProjectsDto = SessionInfo.ProjectsCollection.GetProjectsDto(),
+                    DeleteIdsList = deleteIds,
                     ClearAll = false
                 });
             }
@@ -91,7 +93,7 @@ namespace Loading
         }
 
         private static async UniTask<bool> UpdateProductProject(ProjectDto currentProject,
-            Dictionary<int, ProductDto> products)
+            Dictionary<int, ProductDto> products, List<int> deleteIds)
         {
             var projectId = currentProject.Id;
 
@@ -112,6 +114,7 @@ namespace Loading
                 if (!resourceChangesDto.LastModifiedAt.Equals(savedLastUpdate?.products_last_modified))
                 {
                     var needUpdate = new HashSet<int>(resourceChangesDto.ChangeIds);
+                    deleteIds.AddRange(resourceChangesDto.DeleteIds);
 
                     //Проверяем через проекты
                     foreach (var productId in currentProject.Products)

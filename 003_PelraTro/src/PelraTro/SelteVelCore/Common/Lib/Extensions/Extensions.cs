@@ -60,13 +60,13 @@ namespace PelraTro.SelteVelCore.Common.Lib.Extensions
         public static T GetNextElement<T>(this T[] elements, T current) where T : class
         {
             var index = Array.IndexOf(elements, current);
-            return index >= 0 && index + 1 < elements.Length ? elements[index + 1] : null;
+            return index >= 0 ? elements[(index + 1) % elements.Length] : null;
         }
 
         public static T GetPreviousElement<T>(this T[] elements, T current) where T : class
         {
             var index = Array.IndexOf(elements, current);
-            return index > 0 ? elements[index - 1] : null;
+            return index >= 0 ? elements[(index + elements.Length - 1) % elements.Length] : null;
         }
 
         public static T CreateGameobject<T>(this T prefab, Transform parent) where T : Component
