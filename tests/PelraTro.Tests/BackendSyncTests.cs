@@ -64,7 +64,7 @@ namespace PelraTro.Tests
 
             Assert.Equal(new[] { "Берлин", "Оскар" }, new[] { "101", "111" }.Select(id => DataContainer.Sofas[id].name).OrderBy(n => n));
             Assert.Equal(45000f, DataContainer.Sofas["101"].VariantCollection.First().price);
-            Assert.All(new[] { "301", "302", "303", "304" }, id => Assert.True(DataContainer.Fabrics.ContainsKey(id)));
+            Assert.All(new[] { "301", "302", "303", "304" }, id => Assert.True(DataContainer.Fabrics[id].IsShowByTextures));
             Assert.Equal(new[] { "301", "302" }, DataContainer.Collections["201"].fabricProductId);
             Assert.Equal(new[] { "303", "304" }, DataContainer.Collections["202"].fabricProductId);
             Assert.All(new[] { "sofas.json", "fabrics.json", "collections.json", "manufacturer.json", "roles.json", "projects.json" },
@@ -90,8 +90,14 @@ namespace PelraTro.Tests
         }
 
         [Fact]
-        public async Task MobileSyncLoadsCitiesShortProjectsAndOneProjectsProducts()
+        public async Task MobileSyncLoadsCitiesShortProjectsAndOneProjectsProductsAndDropsDeletedOnes()
         {
+            using var http = await ManagerClient();
+            var created = await http.PostAsync(TestEnvironment.BackendUrl + "/api/v2/products/create",
+                new StringContent("{\"categoryId\":2,\"name\":\"Velvet Temporary\"}", Encoding.UTF8, "application/json"));
+            var temporary = Ru.Seltevel.Data.V2.ProductIdDto.Parser.ParseJson(await created.Content.ReadAsStringAsync()).ProductId.ToString();
+            (await http.PostAsync($"{TestEnvironment.BackendUrl}/api/v2/projects/2/products/add/{temporary}",
+                new StringContent("{}", Encoding.UTF8, "application/json"))).EnsureSuccessStatusCode();
             DataContainer.ClearAll();
             SessionInfo.ProjectsCollection.RemoveAll(false);
 
@@ -101,18 +107,29 @@ namespace PelraTro.Tests
 
             await LoadingProducts.LoadingAllProductByProjectAsync(2);
 
-            Assert.All(new[] { "301", "302", "303", "304" }, id => Assert.True(DataContainer.Fabrics.ContainsKey(id)));
+            Assert.All(new[] { "301", "302", "303", "304", temporary }, id => Assert.True(DataContainer.Fabrics.ContainsKey(id)));
             Assert.Equal(new[] { "301", "302" }, DataContainer.Collections["201"].fabricProductId);
             Assert.Equal(new[] { "303", "304" }, DataContainer.Collections["202"].fabricProductId);
+
+            (await http.DeleteAsync($"{TestEnvironment.BackendUrl}/api/v2/products/{temporary}")).EnsureSuccessStatusCode();
+            await LoadingProducts.LoadingAllProductByProjectAsync(2);
+
+            Assert.False(DataContainer.Fabrics.ContainsKey(temporary));
         }
 
-        private static async Task ChangeProductOnServer(int productId, string name)
+        private static async Task<HttpClient> ManagerClient()
         {
-            using var http = new HttpClient();
+            var http = new HttpClient();
             var login = await http.PostAsync(TestEnvironment.BackendUrl + "/api/v2/auth/login",
                 new StringContent("{\"login\":\"manager\",\"password\":\"manager-password\"}", Encoding.UTF8, "application/json"));
             var token = Ru.Seltevel.Data.V2.LoginResponse.Parser.ParseJson(await login.Content.ReadAsStringAsync()).Token;
             http.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token);
+            return http;
+        }
+
+        private static async Task ChangeProductOnServer(int productId, string name)
+        {
+            using var http = await ManagerClient();
             var list = Ru.Seltevel.Data.V2.ProductGetAllResponse.Parser.ParseJson(
                 await http.GetStringAsync($"{TestEnvironment.BackendUrl}/api/v2/products/list?id={productId}"));
             var product = list.Values.Single();
