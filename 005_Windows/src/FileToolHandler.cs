@@ -42,6 +42,11 @@ public class LocalDiskFileToolHandler : FileToolHandler
 
 public class YandexDiskFileToolHandler : FileToolHandler
 {
+	public YandexDiskFileToolHandler()
+	{
+		YaDiskStorage.BASE_ADDRESS = FileExtension.NetworkValues.YaDiskApiUrl ?? YaDiskStorage.BASE_ADDRESS;
+	}
+
 	public override async Task<string[]> GetAllFilesNamesInDirectory(string subPathToImages, string[] searchPatten)
 	{
 		subPathToImages = subPathToImages.Replace("\\", "/");

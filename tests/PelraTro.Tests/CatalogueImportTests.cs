@@ -96,7 +96,6 @@ namespace PelraTro.Tests
         {
             var folder = Directory.CreateDirectory(Path.Combine(_backend.DiskRoot, "import-disk")).FullName;
             var csv = Catalogue(folder, "Y-");
-            YaDiskStorage.BASE_ADDRESS = TestEnvironment.BackendUrl + "/v1/disk/public/resources";
             await ImportAndCheck("Y-", new CollectionUploadTool.Config
             {
                 selectedFilePath = csv, selectedFolderPath = "https://disk.yandex.ru/d/import-disk",

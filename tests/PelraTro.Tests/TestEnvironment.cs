@@ -30,7 +30,8 @@ namespace PelraTro.Tests
             UnityEngine.FrameLoop.EnsureRunning();
             Directory.CreateDirectory(UnityEngine.Application.streamingAssetsPath);
             File.WriteAllText(Path.Combine(UnityEngine.Application.streamingAssetsPath, "settings.json"),
-                $"{{\"ServerUrl\":\"{BackendUrl}/\",\"ContentUrl\":\"{BackendUrl}/content\",\"UpdateContentRoot\":\"{BackendUrl}/content/update\"}}");
+                $"{{\"ServerUrl\":\"{BackendUrl}/\",\"ContentUrl\":\"{BackendUrl}/content\",\"UpdateContentRoot\":\"{BackendUrl}/content/update\","
+                + $"\"YaDiskApiUrl\":\"{BackendUrl}/v1/disk/public/resources\"}}");
         }
 
         private static string FindRepoRoot()

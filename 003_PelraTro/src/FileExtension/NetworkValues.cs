@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace FileExtension
 {
-    /// <summary>The server, content and update addresses, read from settings.json in the streaming assets.</summary>
+    /// <summary>The server, content, update and Yandex Disk API addresses, read from settings.json in the streaming assets.</summary>
     public static class NetworkValues
     {
         private static Settings _settings;
@@ -14,6 +14,9 @@ namespace FileExtension
         public static string ContentUrl => Get().ContentUrl;
 
         public static string UpdateContentRoot => Get().UpdateContentRoot;
+
+        /// <summary>Optional: null keeps the Yandex Disk address that 006 names.</summary>
+        public static string YaDiskApiUrl => Get().YaDiskApiUrl;
 
         public static void ClearUrl(ref string url)
         {
@@ -36,6 +39,7 @@ namespace FileExtension
             public string ServerUrl = "";
             public string ContentUrl = "";
             public string UpdateContentRoot = "";
+            public string YaDiskApiUrl;
         }
     }
 }
