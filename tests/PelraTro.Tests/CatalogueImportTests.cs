@@ -8,7 +8,6 @@ using PelraTro.SelteVelCore.Api2;
 using PelraTro.UiWindows.AuthorizationWindow;
 using Ru.Seltevel.Data.V2;
 using Session;
-using Storage.Core.YaDisk;
 using UniRx.Async;
 using UnityEngine;
 using Xunit;
