@@ -22,29 +22,7 @@ public enum ImageQuality
     
     LowArt,
     Collage,
-    MidArt,
-    HIGH = FullSize,
-    High = FullSize,
-    Low = LQ,
-    Medium = MQ,
-    Middle = MQ,
-    Original = FullSize,
-    Small = FullSize,
-    Tiny = LQ,
-    b = LowArt,
-    bb = Art,
-    bbb = FullSize,
-    bc = MidArt,
-    c = HQ,
-    d = MQ,
-    e = LQ,
-    g = MipMap,
-    gloss = MetalMap,
-    hd = HQ,
-    md = MQ,
-    mobile = MQ,
-    mobile_thumbnail = LQ,
-    sd = LQ
+    MidArt
 }
 
 [Serializable]

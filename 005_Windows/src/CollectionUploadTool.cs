@@ -707,13 +707,13 @@ public class CollectionUploadTool
             var firstTextureImage = fullPathImages.FirstOrDefault(t => t.Contains("(", StringComparison.OrdinalIgnoreCase) && t.Contains("glossiness") == false);
             if (!string.IsNullOrEmpty(firstTextureImage))
             {
-                fabric.texturesStorage.Add(ImageQuality.bbb, new TextureStorage(Assets.Scripts.Utility.FileUtility.PathCombine("/rapports/", fabric.type.ToDescription(), fabric.name + ImageQuality.bbb + ".jpg").Replace("//", "/").Replace("\\", "/"), Assets.Scripts.Utility.FileUtility.PathCombine("/rapports/", fabric.type.ToString(), fabric.name + ImageQuality.bbb + ".jpg"), ImageQuality.bbb));
-                var ts = fabric.texturesStorage[ImageQuality.bbb];
+                fabric.texturesStorage.Add(ImageQuality.FullSize, new TextureStorage(Assets.Scripts.Utility.FileUtility.PathCombine("/rapports/", fabric.type.ToDescription(), fabric.name + ImageQuality.FullSize + ".jpg").Replace("//", "/").Replace("\\", "/"), Assets.Scripts.Utility.FileUtility.PathCombine("/rapports/", fabric.type.ToString(), fabric.name + ImageQuality.FullSize + ".jpg"), ImageQuality.FullSize));
+                var ts = fabric.texturesStorage[ImageQuality.FullSize];
             
                 var data = await fileHandler.ReadFileBytes(firstTextureImage);
                 ts.Data = data;
                 ts.hash = Crypto.getMD5(ts.Data);
-                fabric.texturesStorage[ImageQuality.bbb].LoadTextureRAM(fabric.texturesStorage[ImageQuality.bbb].Data);
+                fabric.texturesStorage[ImageQuality.FullSize].LoadTextureRAM(fabric.texturesStorage[ImageQuality.FullSize].Data);
             }
             else
             {
@@ -730,8 +730,8 @@ public class CollectionUploadTool
                 t.Contains("glossiness") == false);
             if (!string.IsNullOrEmpty(secondTextureImage))
             {
-                fabric.texturesStorage.Add(ImageQuality.bb, new TextureStorage(Assets.Scripts.Utility.FileUtility.PathCombine("/rapports/", fabric.type.ToDescription(), fabric.name + ImageQuality.bb + ".jpg").Replace("//", "/").Replace("\\", "/"), Assets.Scripts.Utility.FileUtility.PathCombine("/rapports/", fabric.type.ToString(), fabric.name + ImageQuality.bb + ".jpg"), ImageQuality.bb));
-                var ts = fabric.texturesStorage[ImageQuality.bb];
+                fabric.texturesStorage.Add(ImageQuality.Art, new TextureStorage(Assets.Scripts.Utility.FileUtility.PathCombine("/rapports/", fabric.type.ToDescription(), fabric.name + ImageQuality.Art + ".jpg").Replace("//", "/").Replace("\\", "/"), Assets.Scripts.Utility.FileUtility.PathCombine("/rapports/", fabric.type.ToString(), fabric.name + ImageQuality.Art + ".jpg"), ImageQuality.Art));
+                var ts = fabric.texturesStorage[ImageQuality.Art];
                 
                 var data = await fileHandler.ReadFileBytes(secondTextureImage);
             
@@ -739,12 +739,12 @@ public class CollectionUploadTool
                 ts.hash = Crypto.getMD5(ts.Data);
                 ts.LoadTextureRAM(ts.Data);
             }
-            else if (fabric.texturesStorage.ContainsKey(ImageQuality.bbb))
+            else if (fabric.texturesStorage.ContainsKey(ImageQuality.FullSize))
             {
-                fabric.texturesStorage.Add(ImageQuality.bb, new TextureStorage(Assets.Scripts.Utility.FileUtility.PathCombine("///rapports/", fabric.type.ToDescription(), fabric.name + ImageQuality.bb + ".jpg"), Assets.Scripts.Utility.FileUtility.PathCombine("///rapports/", fabric.type.ToString(), fabric.name + ImageQuality.bb + ".jpg"), ImageQuality.bb));
-                var ts = fabric.texturesStorage[ImageQuality.bb];
-                ts.GenerateFromTextureOverwrite(fabric.texturesStorage[ImageQuality.bbb].Texture, false);
-                ts.Data = fabric.texturesStorage[ImageQuality.bb].Texture.EncodeToJPG();
+                fabric.texturesStorage.Add(ImageQuality.Art, new TextureStorage(Assets.Scripts.Utility.FileUtility.PathCombine("///rapports/", fabric.type.ToDescription(), fabric.name + ImageQuality.Art + ".jpg"), Assets.Scripts.Utility.FileUtility.PathCombine("///rapports/", fabric.type.ToString(), fabric.name + ImageQuality.Art + ".jpg"), ImageQuality.Art));
+                var ts = fabric.texturesStorage[ImageQuality.Art];
+                ts.GenerateFromTextureOverwrite(fabric.texturesStorage[ImageQuality.FullSize].Texture, false);
+                ts.Data = fabric.texturesStorage[ImageQuality.Art].Texture.EncodeToJPG();
             
                 ts.hash = Crypto.getMD5(ts.Data);
             }
@@ -757,8 +757,8 @@ public class CollectionUploadTool
             var glosTextureImage = fullPathImages.FirstOrDefault(t => t.Contains("glossiness", StringComparison.OrdinalIgnoreCase));
             if (!string.IsNullOrEmpty(glosTextureImage))
             {
-                fabric.texturesStorage.Add(ImageQuality.gloss, new TextureStorage(Assets.Scripts.Utility.FileUtility.PathCombine("/rapports/", fabric.type.ToDescription(), fabric.name + ImageQuality.gloss + ".jpg").Replace("//", "/").Replace("\\", "/"), Assets.Scripts.Utility.FileUtility.PathCombine("/rapports/", fabric.type.ToString(), fabric.name + ImageQuality.gloss + ".jpg"), ImageQuality.gloss));
-                var ts = fabric.texturesStorage[ImageQuality.gloss];
+                fabric.texturesStorage.Add(ImageQuality.MetalMap, new TextureStorage(Assets.Scripts.Utility.FileUtility.PathCombine("/rapports/", fabric.type.ToDescription(), fabric.name + ImageQuality.MetalMap + ".jpg").Replace("//", "/").Replace("\\", "/"), Assets.Scripts.Utility.FileUtility.PathCombine("/rapports/", fabric.type.ToString(), fabric.name + ImageQuality.MetalMap + ".jpg"), ImageQuality.MetalMap));
+                var ts = fabric.texturesStorage[ImageQuality.MetalMap];
                 
                 var data = await fileHandler.ReadFileBytes(glosTextureImage);
                 ts.Data = data;
@@ -771,8 +771,8 @@ public class CollectionUploadTool
             var collection = collectionCsv;
             try
             {
-                CreateTextureFabric(fabric, collection, ImageQuality.bc, ImageQuality.bb); 
-                CreateTextureFabric(fabric, collection, ImageQuality.b, ImageQuality.bc);
+                CreateTextureFabric(fabric, collection, ImageQuality.MidArt, ImageQuality.Art); 
+                CreateTextureFabric(fabric, collection, ImageQuality.LowArt, ImageQuality.MidArt);
             }
             catch (Exception e)
             {
@@ -781,9 +781,9 @@ public class CollectionUploadTool
             
             try
             {
-                CreateTextureFabric(fabric, collection, ImageQuality.c, ImageQuality.bbb);
-                CreateTextureFabric(fabric, collection, ImageQuality.d, ImageQuality.c);
-                CreateTextureFabric(fabric, collection, ImageQuality.e, ImageQuality.d);
+                CreateTextureFabric(fabric, collection, ImageQuality.HQ, ImageQuality.FullSize);
+                CreateTextureFabric(fabric, collection, ImageQuality.MQ, ImageQuality.HQ);
+                CreateTextureFabric(fabric, collection, ImageQuality.LQ, ImageQuality.MQ);
             }
             catch (Exception e)
             {
@@ -792,7 +792,7 @@ public class CollectionUploadTool
             
             try
             {
-                CreateTextureFabric(fabric, collection, ImageQuality.g, ImageQuality.bbb);
+                CreateTextureFabric(fabric, collection, ImageQuality.MipMap, ImageQuality.FullSize);
             }
             catch (Exception e)
             {
@@ -869,13 +869,13 @@ public class CollectionUploadTool
         
         try
         {
-            collection.texturesStorage.Add(ImageQuality.bbb, new TextureStorage(Assets.Scripts.Utility.FileUtility.PathCombine("/collections/", collection.name + ImageQuality.bbb + ".jpg").Replace("//", "/").Replace("\\", "/"), Assets.Scripts.Utility.FileUtility.PathCombine("/collections/", collection.name + ImageQuality.bbb + ".jpg"), ImageQuality.bbb));
+            collection.texturesStorage.Add(ImageQuality.FullSize, new TextureStorage(Assets.Scripts.Utility.FileUtility.PathCombine("/collections/", collection.name + ImageQuality.FullSize + ".jpg").Replace("//", "/").Replace("\\", "/"), Assets.Scripts.Utility.FileUtility.PathCombine("/collections/", collection.name + ImageQuality.FullSize + ".jpg"), ImageQuality.FullSize));
             
-            var fullSizeStorage = collection.texturesStorage[ImageQuality.bbb];
+            var fullSizeStorage = collection.texturesStorage[ImageQuality.FullSize];
             var dataCollectionFullSize = await fileHandler.ReadFileBytes(collectionImageFullpath);
             fullSizeStorage.Data = dataCollectionFullSize;
-            fullSizeStorage.hash = Crypto.getMD5(collection.texturesStorage[ImageQuality.bbb].Data);
-            fullSizeStorage.LoadTextureRAM(collection.texturesStorage[ImageQuality.bbb].Data);
+            fullSizeStorage.hash = Crypto.getMD5(collection.texturesStorage[ImageQuality.FullSize].Data);
+            fullSizeStorage.LoadTextureRAM(collection.texturesStorage[ImageQuality.FullSize].Data);
             
             if (_config.stopUploading)
             {
@@ -883,12 +883,12 @@ public class CollectionUploadTool
             }
             
             var mqStorage = new TextureStorage();
-            mqStorage.Path =  $"collections/{collection.name}{ImageQuality.d}.jpg";
+            mqStorage.Path =  $"collections/{collection.name}{ImageQuality.MQ}.jpg";
             
-            await mqStorage.LoadingTextureAsync(ImageQuality.d, fullSizeStorage.Texture, false);
+            await mqStorage.LoadingTextureAsync(ImageQuality.MQ, fullSizeStorage.Texture, false);
             
-            collection.texturesStorage.Add(ImageQuality.d, mqStorage);
-            mqStorage.hash = Crypto.getMD5(collection.texturesStorage[ImageQuality.d].Data);
+            collection.texturesStorage.Add(ImageQuality.MQ, mqStorage);
+            mqStorage.hash = Crypto.getMD5(collection.texturesStorage[ImageQuality.MQ].Data);
             
             if (_config.stopUploading)
             {
@@ -896,12 +896,12 @@ public class CollectionUploadTool
             }
             
             var ldStorage = new TextureStorage();
-            ldStorage.Path =  $"collections/{collection.name}{ImageQuality.e}.jpg";
+            ldStorage.Path =  $"collections/{collection.name}{ImageQuality.LQ}.jpg";
 
-            await ldStorage.LoadingTextureAsync(ImageQuality.e, collection.texturesStorage[ImageQuality.d].Texture, true);
+            await ldStorage.LoadingTextureAsync(ImageQuality.LQ, collection.texturesStorage[ImageQuality.MQ].Texture, true);
             
-            collection.texturesStorage.Add(ImageQuality.e, ldStorage);
-            ldStorage.hash = Crypto.getMD5(collection.texturesStorage[ImageQuality.e].Data);
+            collection.texturesStorage.Add(ImageQuality.LQ, ldStorage);
+            ldStorage.hash = Crypto.getMD5(collection.texturesStorage[ImageQuality.LQ].Data);
         }
         catch (Exception e)
         {

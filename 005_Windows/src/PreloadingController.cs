@@ -100,7 +100,7 @@ public class PreloadingController : MonoBehaviour
             if (!Session.SessionInfo.skipLoading)
                 currentSofa++;
             yield return sofaEntry.Load(
-                (Sprite sofaTexture2D) => { }, ImageQuality.Medium);
+                (Sprite sofaTexture2D) => { }, ImageQuality.MQ);
             yield return sofaEntry.LoadObject(sofaEntry.CacheAction, o =>
             {
                 sofaEntry.Unload(true, false);
@@ -132,19 +132,19 @@ public class PreloadingController : MonoBehaviour
             yield return collectionEntry.Load((Texture2D texture2D) =>
             {
 
-            }, ImageQuality.Medium);
+            }, ImageQuality.MQ);
             yield return collectionEntry.Load((Texture2D texture2D) =>
             {
 
-            }, ImageQuality.Low);
+            }, ImageQuality.LQ);
             yield return collectionEntry.Load((Texture2D texture2D) =>
             {
 
-            }, ImageQuality.High);
+            }, ImageQuality.FullSize);
             yield return collectionEntry.Load((Sprite sprite) =>
             {
 
-            },ImageQuality.Medium);
+            },ImageQuality.MQ);
             _sliderLoading.value += stepBarLoad;
             if (!Session.SessionInfo.skipLoading)
                 currentCollection++;

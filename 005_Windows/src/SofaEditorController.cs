@@ -234,7 +234,7 @@ public class SofaEditorController : MonoBehaviour
                     {
                         SofaModelUtil.SwitchMaterialForTexture(Session.SessionInfo.CurrentSofa, sofaRenderer, Session.SessionInfo.CurrentFabric, true);
                     },
-                            ImageQuality.Original));
+                            ImageQuality.FullSize));
                 }
         
             }

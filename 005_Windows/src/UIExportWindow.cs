@@ -136,7 +136,7 @@ public class UIExportWindow : UIAbstractWindow
                     return;
                 }
                 await SetWallWhiteColor();
-                var fileName = FileUtility.PathCombine("sofas", string.Format("{0}{1}{2}.jpg", Path.GetFileNameWithoutExtension(Session.SessionInfo.CurrentSofa.bundleName), Session.SessionInfo.CurrentSofa.id, ImageQuality.HIGH));
+                var fileName = FileUtility.PathCombine("sofas", string.Format("{0}{1}{2}.jpg", Path.GetFileNameWithoutExtension(Session.SessionInfo.CurrentSofa.bundleName), Session.SessionInfo.CurrentSofa.id, ImageQuality.FullSize));
                 UpdateSofaPieces();
                 Session.SessionInfo.CurrentSofa.showOnAds = IsShownOnAds;
 				var path = FileUtility.PathCombine(Session.SessionInfo.LocalCachePath, fileName);
@@ -145,12 +145,12 @@ public class UIExportWindow : UIAbstractWindow
                 var textureStorage = new TextureStorage()
                 {
                     Path = fileName,
-                    Quality = ImageQuality.HIGH,
+                    Quality = ImageQuality.FullSize,
                     Url = fileName,
                     Data = File.ReadAllBytes(path)
                 };
 
-                Session.SessionInfo.CurrentSofa.texturesStorage[ImageQuality.HIGH] = textureStorage;
+                Session.SessionInfo.CurrentSofa.texturesStorage[ImageQuality.FullSize] = textureStorage;
                 textureStorage.hash = Crypto.getMD5(textureStorage.Data);
 
                 if (UISofaPainting.DefaultSofaFabric != null)
@@ -414,21 +414,21 @@ public class UIExportWindow : UIAbstractWindow
             {
                 currentSofaClone.defaultFabricId = UISofaPainting.DefaultSofaFabric.id;
             }
-            var fileName = FileUtility.PathCombine("sofas", string.Format("{0}{1}{2}.jpg", Path.GetFileNameWithoutExtension(Session.SessionInfo.CurrentSofa.bundleName), currentSofaClone.id, ImageQuality.HIGH));
+            var fileName = FileUtility.PathCombine("sofas", string.Format("{0}{1}{2}.jpg", Path.GetFileNameWithoutExtension(Session.SessionInfo.CurrentSofa.bundleName), currentSofaClone.id, ImageQuality.FullSize));
             UpdateSofaPieces();
             var fileFullPath = FileUtility.PathCombine(Session.SessionInfo.LocalCachePath, fileName);
             ScreenCapExporter.CreateScreenCap(fileFullPath, 420, 240);
             var textureStorage = new TextureStorage()
             {
                 Path = fileName,
-                Quality = ImageQuality.HIGH,
+                Quality = ImageQuality.FullSize,
                 Url = fileName,
                 Data = File.ReadAllBytes(fileFullPath)
             };
 
             textureStorage.hash = Crypto.getMD5(textureStorage.Data);
 
-            currentSofaClone.texturesStorage[ImageQuality.HIGH] = textureStorage;
+            currentSofaClone.texturesStorage[ImageQuality.FullSize] = textureStorage;
             if (UISofaPainting.DefaultSofaFabric != null)
             {
                 currentSofaClone.defaultFabricId = UISofaPainting.DefaultSofaFabric.id;

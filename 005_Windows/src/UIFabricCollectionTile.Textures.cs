@@ -9,7 +9,7 @@ public partial class UIFabricCollectionTile
 
         foreach (var fabric in _fabrics)
         {
-            fabric.UnloadMobile(ImageQuality.mobile);
+            fabric.UnloadMobile(ImageQuality.MQ);
         }
     }
 }

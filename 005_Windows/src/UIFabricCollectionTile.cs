@@ -60,7 +60,7 @@ public partial class UIFabricCollectionTile : MonoBehaviour
                     _collectionIcon.sprite = sprite;
                 }
             }
-        }, ImageQuality.mobile_thumbnail);
+        }, ImageQuality.LQ);
     }
     
     public void Init(FabricCollectionTileInit initData)
@@ -88,7 +88,7 @@ public partial class UIFabricCollectionTile : MonoBehaviour
                 }
                     
                 _collectionIcon.sprite = _defaultImageCollection;
-                var textrureStorage = DictExtensions.GetValueOrDefault(_collection.texturesStorage, ImageQuality.mobile_thumbnail);
+                var textrureStorage = DictExtensions.GetValueOrDefault(_collection.texturesStorage, ImageQuality.LQ);
 
                 if (textrureStorage != null && textrureStorage.Sprite != null)
                 {
@@ -439,8 +439,8 @@ public partial class UIFabricCollectionTile : MonoBehaviour
 
             if (fabric != null)
             {
-                yield return fabric.Load(() => { }, ImageQuality.mobile);
-                fabricTile.SetSmallImage(fabric.GetSprite(ImageQuality.mobile));
+                yield return fabric.Load(() => { }, ImageQuality.MQ);
+                fabricTile.SetSmallImage(fabric.GetSprite(ImageQuality.MQ));
             }
         }
 

@@ -221,7 +221,7 @@ public class UIFabricWindow : UIAbstractWindow
 
 			if (collectionEntry != null)
 			{
-				var quality = ImageQuality.Small;
+				var quality = ImageQuality.FullSize;
 				if (collectionEntry.texturesStorage != null && collectionEntry.texturesStorage.ContainsKey(quality))
 				{
 					await collectionEntry.texturesStorage[quality].LoadSprite(null);

@@ -133,7 +133,7 @@ public class UIFullItemWindow : UIAbstractWindow
     {
         foreach (FabricEntry fabric in _abstractCollection.Fabrics)
         {
-            fabric.Unload(ImageQuality.sd, ImageQuality.hd);
+            fabric.Unload(ImageQuality.LQ, ImageQuality.HQ);
         }
         
         base.HideWindow();
@@ -233,7 +233,7 @@ public class UIFullItemWindow : UIAbstractWindow
     public void SetFabricValues(FabricEntry fabric)
     {
         Debug.Log("Fabric - " + fabric.productId);
-        _currentFabric?.Unload(ImageQuality.sd);
+        _currentFabric?.Unload(ImageQuality.LQ);
 
         _titleText.text = fabric.name;
 
@@ -302,11 +302,11 @@ public class UIFullItemWindow : UIAbstractWindow
     private IEnumerator SetFullImageToFabric(FabricEntry fabricEntry)
     {
         Sprite spriteFullSize = null;
-        yield return fabricEntry.Load(sprite => { spriteFullSize = sprite; }, ImageQuality.sd);
+        yield return fabricEntry.Load(sprite => { spriteFullSize = sprite; }, ImageQuality.LQ);
 
         if (spriteFullSize == null)
         {
-            yield return fabricEntry.Load(sprite => { spriteFullSize = sprite; }, ImageQuality.md);
+            yield return fabricEntry.Load(sprite => { spriteFullSize = sprite; }, ImageQuality.MQ);
         }
 
         _fullSizeImage.sprite = spriteFullSize;
@@ -419,7 +419,7 @@ public class UIFullItemWindow : UIAbstractWindow
 
                             SetCollection(collectionValue, fabricsEntry);
                         });
-                }, ImageQuality.hd);
+                }, ImageQuality.HQ);
             }
 
             yield return new WaitForEndOfFrame();

@@ -147,7 +147,7 @@ public class UIPageView : MonoBehaviour
             {
                 yield return _items[localIndex].Load(
                     sprite => { spriteFabric = sprite; },
-                    ImageQuality.Tiny);
+                    ImageQuality.LQ);
             }
                 
             _itemTiles[localIndex].Init(

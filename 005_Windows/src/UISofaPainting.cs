@@ -243,14 +243,14 @@ public class UISofaPainting : MonoBehaviour
         {
             IsEnableDragging = true;
             IsFabricLoading =false;
-        }, ImageQuality.Medium, ImageQuality.High));
+        }, ImageQuality.MQ, ImageQuality.FullSize));
         
         StartCoroutine(fabric.Load((Sprite loadedSprite)=>
         {
             IsEnableDragging = true;
             _draggableFabric = fabric;
             IsFabricLoading = false;
-        }, ImageQuality.Medium));
+        }, ImageQuality.MQ));
     }
 
     /// <summary>

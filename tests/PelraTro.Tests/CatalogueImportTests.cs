@@ -60,6 +60,7 @@ namespace PelraTro.Tests
             var created = await Products(prefix + "Plush", prefix + "F-1", prefix + "F-2");
             Assert.Equal(new[] { prefix + "F-1", prefix + "F-2", prefix + "Plush" }, created.Select(p => p.OfferId));
             Assert.All(created, product => Assert.NotEmpty(product.Attachments));
+            Assert.Contains(created[0].Attachments, a => a.Name == prefix + "BlueFullSize.jpg");
             Assert.Equal(new[] { prefix + "F-1", prefix + "F-2" },
                 created[2].Attributes.Single(a => a.Name == "fabric_ids").Values.Select(v => v.Value).OrderBy(v => v));
             var makers = await NetworkSenderV2.SendAsync(ClientApiV2.Get.manufacturers, new SortPageSizeUrlParam { size = 100 });

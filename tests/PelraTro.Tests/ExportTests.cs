@@ -91,7 +91,7 @@ namespace PelraTro.Tests
             Assert.Equal(("101", 1), (variant.superId, variant.variantProjectId));
             Assert.True(variant.productId < 0);
             Assert.Equal(new Vector2(3, 3), variant.parts.Single(p => p.partName == "seat").tiling);
-            Assert.True(File.Exists(Path.Combine(SessionInfo.LocalCachePath, variant.texturesStorage[ImageQuality.HIGH].Path)));
+            Assert.True(File.Exists(Path.Combine(SessionInfo.LocalCachePath, variant.texturesStorage[ImageQuality.FullSize].Path)));
             Assert.Contains(variant.id, File.ReadAllText(SessionInfo.PathToUserFolder("sofas_variants.json")));
         }
 
@@ -106,13 +106,13 @@ namespace PelraTro.Tests
             http.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", SessionInfo.UserData.Token);
             var saved = ProductGetAllResponse.Parser.ParseJson(await http.GetStringAsync($"{TestEnvironment.BackendUrl}/api/v2/products/list?id=101")).Values[0];
 
-            Assert.Contains(saved.Attachments, a => a.Name == "oskar101HIGH.jpg");
+            Assert.Contains(saved.Attachments, a => a.Name == "oskar101FullSize.jpg");
             var parts = saved.Attributes.Single(a => a.Name == "parts").Values;
             Assert.Contains("\"x\": 3", parts.Single(p => p.Value == "seat").Attributes.Single(a => a.Name == "texture_config").Values[0].Value);
 
             // After a sync the sofa list and the order show the new picture.
             await DownloadInfoFromServer.UpdateDataFromServerErrorExceptionAsync();
-            Assert.EndsWith("oskar101HIGH.jpg", DataContainer.Sofas["101"].texturesStorage[ImageQuality.FullSize].Path);
+            Assert.EndsWith("oskar101FullSize.jpg", DataContainer.Sofas["101"].texturesStorage[ImageQuality.FullSize].Path);
         }
     }
 }

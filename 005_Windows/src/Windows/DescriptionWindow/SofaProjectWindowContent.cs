@@ -98,7 +98,7 @@ namespace Windows.DescriptionWindow
             var texture = new Texture2D(1, 1);
             if(MenuManager.Instance.IsWindowShown(UIWindow.ConfigureSofa))
             {
-                await MenuManager.Instance.StartCoroutine(currentSofa.Load(t => { texture = t; }, ImageQuality.High));
+                await MenuManager.Instance.StartCoroutine(currentSofa.Load(t => { texture = t; }, ImageQuality.FullSize));
                 texture = texture.ResizeTextureIfNeed();
             }
             else

@@ -133,7 +133,7 @@ namespace Windows.DownPanel
                             item.SetActionHandler(_tileItemActionHandler);
                             item.SetIsShowDeleteButton(_tileItemActionHandler.displayDeleteButton && _tileItemActionHandler.onIsShowDeleteButton.Invoke(sofaEntry));
                         }
-                    }, ImageQuality.Small);
+                    }, ImageQuality.FullSize);
                 }
 
                 try

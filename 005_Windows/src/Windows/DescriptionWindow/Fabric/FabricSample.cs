@@ -54,7 +54,7 @@ namespace Windows.DescriptionWindow.Fabric
            {
                if (_itemImage != null)
                    _itemImage.sprite = sprite;
-           }, ImageQuality.Middle);
+           }, ImageQuality.MQ);
         }
 
         private void UpdateLabelPrice(FabricEntry fabric, CollectionEntry collectionEntry)
