@@ -43,7 +43,7 @@ public static class CSVParserNew
                 var fabricIds = new List<string>(collection.fabricIds);
                 fabricIds.Add(fabricEntry.OfferId);
                 collection.fabricIds = fabricIds.ToArray();
-                collection.manufacturerId = manufacturers.Select(x => x.id.Trim()).ToArray();
+                collection.manufacturerId = (collection.manufacturerId ?? new string[0]).Union(manufacturers.Select(x => x.id.Trim())).ToArray();
                 foreach (var manufacturerEntry in manufacturers)
                 {
                     resultData.Manufacturers[manufacturerEntry.id] = manufacturerEntry;

@@ -6,7 +6,7 @@ public class CSVParserTools
 {
     public string[] ParsingCsvFileLines(string content)
     {
-        var lastLine = content.Substring(0, content.IndexOf("\n"));
+        var lastLine = content.Split('\n')[0];
         int countAllDelimiters = CountChars(lastLine, ';');
 
         var allLines = content.Split('\n');

@@ -55,5 +55,21 @@ namespace PelraTro.Tests
             var error = Assert.Single(CSVParserNew.errorLines);
             Assert.Equal(3, error.lineFabric);
         }
+
+        [Fact]
+        public void RowsWithoutTrailingDelimiterAndRecordsOverSeveralLinesKeepTheirCells()
+        {
+            var header = Row(Enumerable.Range(0, 39).ToDictionary(i => i, i => "col" + i)).TrimEnd(';');
+            var split = Fabric("F-2", "Linen Grey", "Linen", "Велюр", "0");
+            split[1] = "первая строка \nвторая строка \nтретья строка";
+            var csv = string.Join("\n", header, Row(Fabric("F-1", "Velvet Blue", "Velvet", "Велюр", "3")).TrimEnd(';'), Row(split).TrimEnd(';'));
+
+            var result = CSVParserNew.ParseAsNomenclature(new ParserHandler().Parsing(csv));
+
+            Assert.Equal(new[] { "F-1", "F-2" }, result.Fabrics.Keys.OrderBy(k => k));
+            Assert.Equal("Seltevel", result.Collections["Velvet"].brand);
+            Assert.Equal("первая строка вторая строка третья строка", result.Fabrics["F-2"].description);
+            Assert.Single(new ParserHandler().Parsing(header));
+        }
     }
 }

@@ -39,6 +39,11 @@ public class ParserHandler
                 }
             }
 
+            if (starPosition < line.Length)
+            {
+                values.Add(RemoveEscChars(line.Substring(starPosition)));
+            }
+
             var addingColumns = _countAllDelimiters - values.Count;
             for (int i = 0; i < addingColumns; i++)
             {
@@ -80,7 +85,7 @@ public class ParserHandler
 
     public string[] ParsingCsvFileLines(string content)
     {
-        var lastLine = content.Substring(0, content.IndexOf("\n"));
+        var lastLine = content.Split('\n')[0];
         _countAllDelimiters = CountChars(lastLine, ';');
 
         var allLines = content.Split('\n');
@@ -91,7 +96,7 @@ public class ParserHandler
         foreach (var line in allLines)
         {
             var countChars = CountChars(line, ';');
-            if (countChars+delimiters < _countAllDelimiters && last != null)
+            if (countChars+delimiters <= _countAllDelimiters && last != null)
             {
                 last.Append(line);
                 delimiters = CountChars(last.ToString(), ';');
@@ -102,7 +107,7 @@ public class ParserHandler
                 {
                     var updatedString = UpdateString(last.ToString());
                     newLines.Add(updatedString);
-                    delimiters = 0;
+                    delimiters = countChars;
                 }
                 else
                 {
