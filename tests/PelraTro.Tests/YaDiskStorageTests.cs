@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -56,6 +57,20 @@ namespace PelraTro.Tests
 
             Assert.False((await storage.GetItem("/rapports/linen")).Exists());
             Assert.False((await new YaDiskStorage("https://disk.yandex.ru/d/unknown").GetItem("/")).Exists());
+        }
+
+        [Fact]
+        public async Task FailedDownloadThrowsAndFailedRequestsWaitBeforeTheNextAttempt()
+        {
+            var file = await new YaDiskStorage(PublicUrl).GetItem("/fabric00.jpg");
+            File.Delete(Path.Combine(_diskRoot, "catalogue", "fabric00.jpg"));
+            await Assert.ThrowsAsync<Exception>(() => file.Read());
+
+            YaDiskStorage.BASE_ADDRESS = $"http://127.0.0.1:{TestEnvironment.FreePort()}/v1/disk/public/resources";
+            var storage = new YaDiskStorage(PublicUrl) { repeatCount = 3, repeatDelay = TimeSpan.FromMilliseconds(300) };
+            var watch = Stopwatch.StartNew();
+            await Assert.ThrowsAsync<Exception>(() => storage.GetItem("/"));
+            Assert.True(watch.ElapsedMilliseconds >= 600);
         }
     }
 }

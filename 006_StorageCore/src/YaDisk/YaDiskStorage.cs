@@ -108,6 +108,8 @@ namespace Storage.Core.YaDisk
                         return responce;
                     }
                 }
+
+                await Task.Delay(repeatDelay);
             }
         }
 

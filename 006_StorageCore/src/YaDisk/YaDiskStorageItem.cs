@@ -84,6 +84,11 @@ namespace Storage.Core.YaDisk
         {
             var req = UnityWebRequest.Get(_yaDiskItem.file);
             await req.SendWebRequest();
+            if (req.isNetworkError || req.isHttpError)
+            {
+                throw new Exception(req.error);
+            }
+
             return req.downloadHandler.data;
         }
     }
