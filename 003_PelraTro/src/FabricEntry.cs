@@ -399,6 +399,10 @@ public class FabricEntry : EntryBase {
 
     public IEnumerator Load(Action<Texture> finishCallback, ImageQuality imageQuality = ImageQuality.FullSize) {
         while (IsLoading) yield return null;
+        if (texturesStorage == null) {
+            texturesStorage = new Dictionary<ImageQuality, TextureStorage>();
+        }
+
         if (texturesStorage == null || !texturesStorage.ContainsKey(ImageQuality.FullSize)) {
             yield return LoadTexture(ImageQuality.FullSize);
         }
@@ -425,6 +429,10 @@ public class FabricEntry : EntryBase {
 
     public IEnumerator Load(Action<Sprite> finishCallback, ImageQuality imageQuality = ImageQuality.FullSize) {
         while (IsLoading) yield return null;
+        if (texturesStorage == null) {
+            texturesStorage = new Dictionary<ImageQuality, TextureStorage>();
+        }
+
         if (texturesStorage == null || !texturesStorage.ContainsKey(ImageQuality.FullSize)) {
             switch (imageQuality) {
                 case ImageQuality.HQ:

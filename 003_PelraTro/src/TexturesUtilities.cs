@@ -78,7 +78,7 @@ public static class TexturesUtilities
                 {
                     for (var dx = -radius; dx <= radius; dx++)
                     {
-                        sum += source.GetPixel(x + dx, y + dy);
+                        sum += source.GetPixel(Mathf.Clamp(x + dx, 0, source.width - 1), Mathf.Clamp(y + dy, 0, source.height - 1));
                         count++;
                     }
                 }

@@ -39,6 +39,10 @@ namespace Controllers
             {
                 pieceRenderer.material.mainTexture = DatabaseUI.Instance.defaultTextureFabric;
                 pieceRenderer.material.mainTextureScale = new Vector2(1, 1);
+                if (callUpdateAction)
+                {
+                    GlobalEvents.SofaMaterialUpdatedAction(sofaEntry);
+                }
                 return;
             }
             

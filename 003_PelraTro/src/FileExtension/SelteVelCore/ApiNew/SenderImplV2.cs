@@ -79,12 +79,18 @@ namespace FileExtension.SelteVelCore.ApiNew
                     if (typeof(TResult) != typeof(Api_v2.NoResponse))
                     {
                         var result = await Deserializer.DeserializeGoogleProtoThreadAsync<TResult>(unityWebRequest.downloadHandler.text);
+                        if (result == null)
+                        {
+                            throw new System.FormatException("Can't parse reply as " + typeof(TResult).Name);
+                        }
                         reply.data = result;
                     }
                 }
                 catch (System.Exception ex)
                 {
                     Debug.LogException(ex);
+                    isError = true;
+                    reply.IsNetworkError = true;
                 }
             }
 

@@ -31,6 +31,7 @@ namespace PelraTro.SelteVelCore.API
             }
             catch (Exception)
             {
+                throw;
             }
 
             return retValue;

@@ -19,6 +19,8 @@ namespace PelraTro.SelteVelCore.Sdk {
             var newConfig = new ConfigurationData();
 
             lightIntensive = newConfig.lightIntensive;
+            lightAngle = newConfig.lightAngle;
+            lightDistance = newConfig.lightDistance;
             pointInLightPlan = newConfig.pointInLightPlan;
             sliderWarmSofa = newConfig.sliderWarmSofa;
             colorWarmSofa = newConfig.colorWarmSofa;

@@ -40,7 +40,7 @@ namespace PelraTro.SelteVelCore.Common.Lib.Extensions
 
         public static void DestroyAllChildren(this Transform parent, bool immediate)
         {
-            foreach (Transform child in parent)
+            foreach (Transform child in parent.Cast<Transform>().ToArray())
             {
                 Destroy(child.gameObject, immediate);
             }
@@ -48,7 +48,7 @@ namespace PelraTro.SelteVelCore.Common.Lib.Extensions
 
         public static void DestroyAllChildrenByType<T>(this Transform parent, bool immediate) where T : Component
         {
-            foreach (Transform child in parent)
+            foreach (Transform child in parent.Cast<Transform>().ToArray())
             {
                 if (child.GetComponent<T>() != null)
                 {
