@@ -131,10 +131,9 @@ public class CollectionEntry : EntryBase
                 yield return fabric.Load(() => { }, ImageQuality.HQ);
                 yield return fabric.LoadTextures(delegate
                 {
-                    TextureScale.Bilinear(fabric.texturesStorage[ImageQuality.HQ].Texture, partImageWight,
-                        partImageHeight);
-                    first3Tiles.Add(fabric.texturesStorage[ImageQuality.HQ].Texture);
-                    if (wasLoaded)
+                    first3Tiles.Add(TexturesUtilities.ScaleBilinear(fabric.texturesStorage[ImageQuality.HQ].Texture, partImageWight,
+                        partImageHeight));
+                    if (!wasLoaded)
                     {
                         fabric.Unload(ImageQuality.HQ);
                     }
@@ -290,8 +289,8 @@ public class CollectionEntry : EntryBase
             needReload = texturesStorage[imageQuality].hash != fileHash;
         }
 
-        if (texturesStorage.ContainsKey(ImageQuality.FullSize) && !texturesStorage.ContainsKey(imageQuality) ||
-            needReload)
+        if (texturesStorage.ContainsKey(ImageQuality.FullSize) && (!texturesStorage.ContainsKey(imageQuality) ||
+            needReload))
         {
             needReload = texturesStorage[ImageQuality.FullSize].hash != fileHash;
             if (texturesStorage[ImageQuality.FullSize].Texture == null &&

@@ -272,6 +272,8 @@ public class TextureStorage
     private void RescaleTexture(Texture2D original, ImageQuality quality, bool isSquare = false)
     {
         bool isDensed = false;
+        if (original == null)
+            return;
 
         float width = original.width;
         float height = original.height;
@@ -301,7 +303,7 @@ public class TextureStorage
                 break;
             case ImageQuality.MipMap:
                 Texture = new Texture2D(original.width / 6, original.height / 6, original.format, true);
-                Texture.SetPixels(original.GetPixels());
+                Texture.SetPixels(TexturesUtilities.ScaleBilinear(original, original.width / 6, original.height / 6).GetPixels());
                 Texture.mipMapBias = 0f;
                 Texture.filterMode = FilterMode.Trilinear;
                 Texture.requestedMipmapLevel = 6;

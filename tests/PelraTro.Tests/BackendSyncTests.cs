@@ -1,14 +1,17 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
+using FileExtension.SelteVelCore.ApiNew;
 using Loading;
 using PelraTro.ApiMonitor;
 using PelraTro.SelteVelCore;
 using PelraTro.SelteVelCore.API.Data;
 using PelraTro.SelteVelCore.Api2;
+using PelraTro.SelteVelCore.Data.Entry;
 using PelraTro.UiWindows.AuthorizationWindow;
 using Session;
 using Xunit;
@@ -51,6 +54,12 @@ namespace PelraTro.Tests
             SessionInfo.UserData.Token = "t-unknown";
             var exception = await Assert.ThrowsAsync<TokenNotFoundException>(() => RequestUtils.RequestAllCurrentUserDataExceptionAsync().AsTask());
             Assert.Contains("Token not found", exception.exceptionMessage);
+
+            DataContainer.Manufacturers.SetEntries(new[] { new ManufacturerEntry { id = "Фабрика", name = "Фабрика" } });
+            await Assert.ThrowsAnyAsync<Exception>(() => DownloadInfoFromServer.UpdateDataFromServerErrorExceptionAsync().AsTask());
+            Assert.Equal("Фабрика", DataContainer.Manufacturers["Фабрика"].name);
+
+            Assert.True((await NetworkSenderV1.SendAsync(ClientApi.Get.history_updates)).HasError);
         }
 
         [Fact]
@@ -70,6 +79,7 @@ namespace PelraTro.Tests
             Assert.All(new[] { "sofas.json", "fabrics.json", "collections.json", "manufacturer.json", "roles.json", "projects.json" },
                 file => Assert.True(File.Exists(Path.Combine(DataContainer.PathToConfigs(), file)), file));
             Assert.True(File.Exists(Paths.lastUpdateDataDataFullPath));
+            Assert.NotNull(await DataContainer.GifAnimationDataContainer.LoadData("intro"));
 
             await ChangeProductOnServer(302, "Velvet Crimson");
             var requested = new List<string>();
@@ -115,6 +125,31 @@ namespace PelraTro.Tests
             await LoadingProducts.LoadingAllProductByProjectAsync(2);
 
             Assert.False(DataContainer.Fabrics.ContainsKey(temporary));
+        }
+
+        [Fact]
+        public async Task ProductsAreFetchedInBatchesPastIdsTheServerLacks()
+        {
+            await LogIn("FabricAnonymous", "FabricAnonymous");
+            var ids = new[] { 301 }.Concat(Enumerable.Range(100000, 499)).Concat(new[] { 302 }).ToList();
+
+            var products = await RequestUtils.RequestProductsByIsd(ids);
+
+            Assert.Equal(new[] { 301, 302 }, products.Keys.OrderBy(id => id));
+        }
+
+        [Fact]
+        public async Task SofaModelThatFailedToDownloadLoadsOnTheNextTry()
+        {
+            Scene.ModelStorage();
+            var sofa = new SofaEntry { productId = 991, name = "Тест", bundleName = "retry.obj", bundleDownloadUrl = "models/missing.obj" };
+
+            await Scene.OnMainThread(async () => await sofa.LoadObject(null));
+            Assert.True(sofa.BundleObject == null);
+
+            sofa.bundleDownloadUrl = "models/oskar.obj";
+            await Scene.OnMainThread(async () => await sofa.LoadObject(null));
+            Assert.True(sofa.BundleObject != null);
         }
 
         private static async Task<HttpClient> ManagerClient()

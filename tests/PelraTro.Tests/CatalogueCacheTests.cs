@@ -2,6 +2,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using PelraTro.SelteVelCore;
 using PelraTro.SelteVelCore.API;
+using PelraTro.SelteVelCore.Api2;
 using PelraTro.SelteVelCore.Data.Entry;
 using Ru.Seltevel.Data.V2;
 using UniRx.Async;
@@ -46,6 +47,52 @@ namespace PelraTro.Tests
 
             Assert.True(finished);
             Assert.False(collection.IsLoading);
+
+            var onlyMq = new CollectionEntry { productId = 32, name = "OnlyMQ" };
+            onlyMq.texturesStorage[ImageQuality.MQ] = new TextureStorage("content/collections/onlyMQ.jpg", "collections/onlyMQ.jpg", ImageQuality.MQ) { hash = "old" };
+            await onlyMq.LoadTexture(ImageQuality.MQ);
+        }
+
+        [Fact]
+        public void MipMapIsTheWholeImageScaledDown()
+        {
+            var original = new UnityEngine.Texture2D(12, 12);
+            for (var x = 0; x < 12; x++)
+            {
+                for (var y = 0; y < 12; y++)
+                {
+                    original.SetPixel(x, y, x < 6 ? UnityEngine.Color.red : UnityEngine.Color.blue);
+                }
+            }
+
+            var mipMap = new TextureStorage(original, $"fabrics/mipmap{System.Guid.NewGuid():N}.jpg", ImageQuality.MipMap);
+
+            Assert.Equal((2, 2, UnityEngine.Color.blue), (mipMap.Texture.width, mipMap.Texture.height, mipMap.Texture.GetPixel(1, 0)));
+        }
+
+        [Fact]
+        public void ReloadedContainersSkipNullEntriesAndIndexFabricsByTheirCurrentNames()
+        {
+            DataContainer.Collections.SetEntries(new[] { null, new CollectionEntry { productId = 40, name = "Linen", fabricIds = new[] { "41" } } });
+            Assert.Equal("Linen", DataContainer.Collections["40"].name);
+
+            DataContainer.Fabrics.SetEntries(new[] { new FabricEntry { productId = 41, name = "Linen Grey" } });
+            var reloaded = new FabricEntry { productId = 41, name = "Linen Grey" };
+            DataContainer.Fabrics.SetEntries(new[] { reloaded });
+            Assert.Same(reloaded, DataContainer.Fabrics.GetByName("Linen Grey"));
+            DataContainer.Fabrics.SetEntries(new[] { new FabricEntry { productId = 42, name = "Linen Sand" } });
+            Assert.Null(DataContainer.Fabrics.GetByName("Linen Grey"));
+        }
+
+        [Fact]
+        public void ProjectSofaListTakesSofasWithoutAServerProduct()
+        {
+            DataContainer.ClearAll();
+            DataContainer.Sofas["50"] = new SofaEntry { productId = 50, name = "Угловой", bundleName = "corner.obj" };
+
+            var sofas = SofaEntryTools.GetSofasVariantsByProject(new ProjectData(new ProjectDto { Products = { new ProductIdDto { ProductId = 50 } } }));
+
+            Assert.Equal("Угловой", Assert.Single(sofas).name);
         }
     }
 }

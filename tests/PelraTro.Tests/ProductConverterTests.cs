@@ -82,6 +82,31 @@ namespace PelraTro.Tests
         }
 
         [Fact]
+        public void SofaWithoutABaseProductOrPartsOfItsOwnConverts()
+        {
+            Scene.ModelStorage();
+            var baseless = ServerSofa().BaseProduct;
+            baseless.BaseProduct = null;
+            (baseless.CategoryId, baseless.CreatedAt, baseless.UpdatedAt) = (Converter.sofaId, Created, Created);
+            var sofa = (SofaEntry)Converter.ToLegacyConverter.ConvertProductToEntry(baseless);
+
+            Assert.Equal("Оскар", sofa.Clone(false).name);
+            var back = Converter.ToLegacyConverter.ConvertEntryToProduct(sofa);
+            Assert.Null(back.BaseProduct);
+            Assert.Contains(back.Attributes, a => a.Name == "furniture_style" && a.Values.Single().Value == "Классика");
+
+            var child = ServerSofa();
+            child.Attributes.Add(Converter.ToLegacyConverter.ConvertEntryToProduct(new SofaEntry
+            {
+                texturesStorage = { [ImageQuality.FullSize] = Texture(ImageQuality.FullSize, "sofas/oscar-blue.jpg") },
+                ProductEntryBase = new ProductEntry { productDto = new ProductDto() },
+            }).Attributes.Single(a => a.Name == "texture_storage"));
+            var variant = (SofaEntry)Converter.ToLegacyConverter.ConvertProductToEntry(child);
+            Assert.Equal("sofas/oscar-blue.jpg", variant.texturesStorage[ImageQuality.FullSize].Path);
+            Assert.Equal("seat", Assert.Single(variant.parts).partName);
+        }
+
+        [Fact]
         public void FabricAndCollectionSurviveTheRoundTrip()
         {
             var fabric = new FabricEntry
@@ -90,7 +115,7 @@ namespace PelraTro.Tests
                 colors = new[] { UIColors.синий }, tags = new[] { FabricTag.Hit, FabricTag.EasyClean },
                 careList = new[] { FabricCare.чистка }, detailsList = new[] { FabricDetail.мягкость },
                 manufacturerIds = new[] { "Фабрика" }, storeMinimumOrder = 3, storePrice = 1200,
-                textureApplyingSize = new Vector3(32, 16, 0),
+                textureApplyingSize = new Vector3(32, 16, 0), textureApplyingGlossiness = 0.5f, textureApplyingAsSteady = true,
                 texturesStorage = { [ImageQuality.FullSize] = Texture(ImageQuality.FullSize, "rapports/blue.jpg") },
             };
             var collection = new CollectionEntry
@@ -110,7 +135,7 @@ namespace PelraTro.Tests
             Assert.Equal(fabric.tags, fabricBack.tags);
             Assert.Equal(fabric.careList, fabricBack.careList);
             Assert.Equal(fabric.detailsList, fabricBack.detailsList);
-            Assert.Equal(new Vector3(32, 16, 0), fabricBack.textureApplyingSize);
+            Assert.Equal((new Vector3(32, 16, 0), 0.5f, true), (fabricBack.textureApplyingSize, fabricBack.textureApplyingGlossiness, fabricBack.textureApplyingAsSteady));
             Assert.Equal("h-rapports/blue.jpg", fabricBack.texturesStorage[ImageQuality.FullSize].hash);
 
             var collectionBack = (CollectionEntry)Converter.ToLegacyConverter.ConvertProductToEntry(collectionDto);

@@ -11,7 +11,7 @@ namespace PelraTro.SelteVelCore
             System.Threading.CancellationToken cancellationToken = default)
         {
             int pollingDelayTime = (int)(secondsDelay * 1000f);
-            return UniTask.Delay(pollingDelayTime, cancellationToken: cancellationToken);
+            return UniTask.Delay(pollingDelayTime, ignoreTimeScale, delayTiming, cancellationToken);
         }
 
         public static YieldAwaitable WaitForUpdate()

@@ -57,6 +57,7 @@ namespace FileExtension.SelteVelCore.ApiNew
                 data = result,
                 webResponseStatus = response.status,
                 IsHttpError = response.status == WebResponseStatus.error,
+                IsNetworkError = response.status == WebResponseStatus.warning,
                 url = unityWebRequest.url,
             };
 

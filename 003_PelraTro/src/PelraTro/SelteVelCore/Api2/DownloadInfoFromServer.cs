@@ -396,7 +396,7 @@ namespace PelraTro.SelteVelCore.Api2
                 }
                 else
                 {
-                    nextPage = false;
+                    return null;
                 }
 
 
@@ -603,6 +603,7 @@ namespace PelraTro.SelteVelCore.Api2
             catch (Exception exception)
             {
                 UnityEngine.Debug.LogException(exception);
+                throw;
             }
         }
 

@@ -226,10 +226,10 @@ namespace PelraTro.SelteVelCore.Api2
                     break;
                 }
 
-                startIndex += l_products.Count;
+                startIndex += countGet;
                 products.AddRange(l_products, p => p.ProductId);
 
-                if(l_products.Count < countGet)
+                if(startIndex >= allCount)
                 {
                     break;
                 }

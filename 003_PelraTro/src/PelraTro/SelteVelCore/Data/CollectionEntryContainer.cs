@@ -20,7 +20,7 @@ namespace PelraTro.SelteVelCore.Data
 
             // 20.03.2022 Временная фиксация проблемы бэка
             var collectionSort = new List<CollectionEntry>(collectionEntries);
-            collectionSort.Sort((x, y) => String.Compare(x.name, y.name, StringComparison.Ordinal));
+            collectionSort.Sort((x, y) => String.Compare(x?.name, y?.name, StringComparison.Ordinal));
             foreach (var collectionEntry in collectionSort)
             {
                 try

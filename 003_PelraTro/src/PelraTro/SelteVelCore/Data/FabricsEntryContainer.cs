@@ -51,7 +51,11 @@ namespace PelraTro.SelteVelCore.Data
 
         public override void SetEntries(IReadOnlyCollection<FabricEntry> fabricsList, bool isClear = true)
         {
-            if (isClear) Clear();
+            if (isClear)
+            {
+                Clear();
+                FabricsByName.Clear();
+            }
 
             foreach (var fabricEntry in fabricsList)
             {
@@ -60,8 +64,8 @@ namespace PelraTro.SelteVelCore.Data
                     if (!String.IsNullOrEmpty(fabricEntry.id))
                     {
                         this[fabricEntry.id] = fabricEntry;
-                        if (!FabricsByName.ContainsKey(fabricEntry.name))
-                            FabricsByName.Add(fabricEntry.name, fabricEntry);
+                        if (!FabricsByName.TryGetValue(fabricEntry.name, out var byName) || byName.id == fabricEntry.id)
+                            FabricsByName[fabricEntry.name] = fabricEntry;
                     }
                 }
                 catch (Exception e)

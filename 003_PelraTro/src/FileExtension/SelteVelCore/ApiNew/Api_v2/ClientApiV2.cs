@@ -29,7 +29,7 @@ namespace FileExtension.SelteVelCore.ApiNew.Api_v2
   public class Get
   {
     public ApiGetMethod<NoParams, PermissionGetAllResponse> permissions =
-      new ApiGetMethod<NoParams, PermissionGetAllResponse>("/api/v2/admin/permissions ");
+      new ApiGetMethod<NoParams, PermissionGetAllResponse>("/api/v2/admin/permissions");
 
     public ApiGetMethod<NoParams, RoleGetAllResponse> roles =
       new ApiGetMethod<NoParams, RoleGetAllResponse>("/api/v2/admin/roles");

@@ -178,7 +178,7 @@ namespace PelraTro.SelteVelCore.Common.GifAnimation
             ApiDownloadFileInfo fileInfo = null;
             foreach (var value in _dictionaryDataFiles.Values)
             {
-                if (value.name.Equals(nameWithExtension, StringComparison.OrdinalIgnoreCase))
+                if (GetNameWithoutNumber(value.name).Equals(nameWithExtension, StringComparison.OrdinalIgnoreCase))
                 {
                     fileInfo = value;
                 }

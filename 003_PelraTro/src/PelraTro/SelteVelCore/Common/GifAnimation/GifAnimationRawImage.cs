@@ -54,6 +54,7 @@ namespace PelraTro.SelteVelCore.Common.GifAnimation
 
             _cancellationTask?.Cancel();
             _cancellationTask = new CancellationTokenSource();
+            var cancellation = _cancellationTask;
             using (var ms = new MemoryStream(bites))
             {
                 IsLoadedFrames = false;
@@ -66,13 +67,25 @@ namespace PelraTro.SelteVelCore.Common.GifAnimation
 
                 rawImage.texture = await GetFrame(0);
                 var newListTexture = await GetFrameAsync();
+                if (cancellation.IsCancellationRequested)
+                {
+                    newListTexture?.ForEach(Destroy);
+                    return;
+                }
+
                 _framesTexture2Ds = newListTexture;
 
                 await UniTask.SwitchToMainThread();
 
-                if (_cancellationTask.IsCancellationRequested)
+                if (cancellation.IsCancellationRequested)
                 {
                     StopAllCoroutines();
+                }
+
+                if (_framesTexture2Ds != null && _framesTexture2Ds.Count > 0)
+                {
+                    Destroy(rawImage.texture);
+                    rawImage.texture = _framesTexture2Ds[0];
                 }
 
                 if (aspecRectToHeight)
@@ -90,7 +103,7 @@ namespace PelraTro.SelteVelCore.Common.GifAnimation
             _gifImage.SelectActiveFrame(_frameDimension, 0);
             var propItem = _gifImage.GetPropertyItem(0x5100);
             var time = (propItem.Value[0] + propItem.Value[1] * 256) * 10;
-            _delay = time / 10000f;
+            _delay = time / 1000f;
 
             Width = _gifImage.Width;
             Height = _gifImage.Height;

@@ -217,7 +217,7 @@ namespace PelraTro.SelteVelCore.Data.Entry
             }
 
             ProductEntry = new ProductEntry(){productDto = sofaEntry.ProductEntry.productDto.Clone()};
-            ProductEntryBase = new ProductEntry(){productDto = sofaEntry.ProductEntry.productDto.BaseProduct.Clone()};
+            ProductEntryBase = new ProductEntry(){productDto = sofaEntry.ProductEntry.productDto.BaseProduct?.Clone()};
             OfferId = sofaEntry.OfferId;
             BaseOfferId = sofaEntry.BaseOfferId;
             productId = sofaEntry.productId;
@@ -429,6 +429,12 @@ namespace PelraTro.SelteVelCore.Data.Entry
                         isDownloaded = true;
                         filenameLoadedFile = pathLoadedFile;
                     }, true);
+                if (filenameLoadedFile == null)
+                {
+                    isDownloading = false;
+                    return;
+                }
+
                 if (ccc)
                 {
 
@@ -491,6 +497,11 @@ namespace PelraTro.SelteVelCore.Data.Entry
 
         public bool IsContainParentId()
         {
+            if (ProductEntry?.productDto == null)
+            {
+                return false;
+            }
+
             foreach (var variantProduct in ProductEntry.productDto.Variants)
             {
                 foreach (var productAttribute in variantProduct.Attributes)

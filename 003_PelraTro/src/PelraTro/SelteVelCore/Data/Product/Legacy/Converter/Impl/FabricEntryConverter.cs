@@ -180,7 +180,9 @@ namespace PelraTro.SelteVelCore.Data.Product.Legacy.Converter.Impl
                 $"  \"size\": {{\n" + 
                 $"    \"x\": {size.x.ToString(CultureInfo.InvariantCulture)},\n" + 
                 $"    \"y\": {size.y.ToString(CultureInfo.InvariantCulture)}\n" + 
-                $"  }}\n" +
+                $"  }},\n" +
+                $"  \"glossiness\": {entry.textureApplyingGlossiness.ToString(CultureInfo.InvariantCulture)},\n" +
+                $"  \"asSteady\": {(entry.textureApplyingAsSteady ? "true" : "false")}\n" +
                 $"}}"
             );
             attributesBuilder.SetValue(description.texture_storage, entry.texturesStorage.Values,_textureStorageConverter.ConvertValueToAttribute);

@@ -92,7 +92,7 @@ namespace PelraTro.SelteVelCore.Data.Product.Legacy.Converter.Impl
             
             try
             {
-                value.parts = attributesMap.GetValue(description.parts, _sofaPartConverter.ConvertAttributeToValue, null).ToList();
+                value.parts = attributesMap.GetValue(description.parts, _sofaPartConverter.ConvertAttributeToValue, value.parts.ToArray()).ToList();
                 value.texturesStorage = attributesMap.GetValue(description.texture_storage, _textureStorageConverter.ConvertAttributeToValue, value.texturesStorage.Values.ToArray()).ToDictionary(it => it.Quality, it => it);
             }
             catch
@@ -156,10 +156,10 @@ namespace PelraTro.SelteVelCore.Data.Product.Legacy.Converter.Impl
                 attributesBuilder.SetValue(description.transformation_type, entry.transformation_type);
                 attributesBuilder.SetValue(description.furniture_style, entry.furniture_style);
 
-                productDto.BaseProduct = entry.ProductEntryBase.productDto;
+                productDto.BaseProduct = entry.ProductEntryBase?.productDto;
                 var modifyAttributes = attributesBuilder.Merge(productDto.Attributes);
                 productDto.Attributes.Clear();
-                var compareOverrideAttributes = CompareOverrideAttributes(productDto.BaseProduct.Attributes, modifyAttributes);
+                var compareOverrideAttributes = CompareOverrideAttributes(productDto.BaseProduct?.Attributes ?? Enumerable.Empty<ProductAttributeDto>(), modifyAttributes);
 
                 productDto.Attributes.AddRange(compareOverrideAttributes);
 
