@@ -16,8 +16,8 @@ public class CameraFollowing : MonoBehaviour
 
     private void FixedUpdate()
     {
-        transform.position = Vector3.Lerp(lastPosition, FollowTarget.transform.position, Time.deltaTime * RotationSpeed);
-        transform.rotation = Quaternion.Lerp(lastRotation, FollowTarget.transform.rotation, Time.deltaTime * MoveSpeed);
+        transform.position = Vector3.Lerp(lastPosition, FollowTarget.transform.position, Time.deltaTime * MoveSpeed);
+        transform.rotation = Quaternion.Lerp(lastRotation, FollowTarget.transform.rotation, Time.deltaTime * RotationSpeed);
 
         lastRotation = transform.rotation;
         lastPosition = transform.position;

@@ -952,6 +952,7 @@ public class CollectionUploadTool
             if (responseGetFabricByArtikul.HasError)
             {
                 ShowError(responseGetFabricByArtikul);
+                StopUpload();
             }
             
             return responseGetFabricByArtikul.data;
@@ -959,6 +960,7 @@ public class CollectionUploadTool
         catch (Exception e)
         {
             Debug.LogException(e);
+            StopUpload();
         }
 
         return null;

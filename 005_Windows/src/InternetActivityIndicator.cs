@@ -45,6 +45,7 @@ public class InternetActivityIndicator : MonoBehaviour
 		private void OnDisable ()
 		{
 				disabled = true;
+				StopAllCoroutines ();
 		}
 
 		private void OnEnable ()

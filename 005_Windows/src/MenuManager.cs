@@ -138,14 +138,22 @@ public class MenuManager : MonoBehaviour
         {
             SetTextInfo("Авторизация");
 
-            if (Session.SessionInfo.UserData != null && !string.IsNullOrEmpty(Session.SessionInfo.UserData.Token))
+            try
             {
-                await Session.SessionInfo.UpdateUserData();
-            }
+                if (Session.SessionInfo.UserData != null && !string.IsNullOrEmpty(Session.SessionInfo.UserData.Token))
+                {
+                    await Session.SessionInfo.UpdateUserData();
+                }
 
-            if (Session.SessionInfo.UserData == null || string.IsNullOrEmpty(Session.SessionInfo.UserData.Token))
+                if (Session.SessionInfo.UserData == null || string.IsNullOrEmpty(Session.SessionInfo.UserData.Token))
+                {
+                    await Session.SessionInfo.FitUserDataExceptionAsync(new LoginPasswordData(UserData.DefaultUser.Login, UserData.DefaultUser.Password));
+                }
+            }
+            catch (Exception e)
             {
-                await Session.SessionInfo.FitUserDataExceptionAsync(new LoginPasswordData(UserData.DefaultUser.Login, UserData.DefaultUser.Password));
+                Debug.LogException(e);
+                await _messageWindowSceneLoader.ShowWindowErrorWaitCloseAsync(e.Message, true);
             }
         }
 
@@ -198,7 +206,11 @@ public class MenuManager : MonoBehaviour
         await Session.SessionInfo.LoadSavedDataFromDiscAsync();
         await DataContainer.ReadAllDataFromDisk();
 
-        await UpdateLocalDataFromServer();
+        if (!await UpdateLocalDataFromServer())
+        {
+            SceneManager.LoadScene(_sceneLoadIfErrorDB.SceneName);
+            return;
+        }
 
         await Session.SessionInfo.LoadSavedDataFromDiscAsync();
 
@@ -266,6 +278,7 @@ public class MenuManager : MonoBehaviour
                 text.text = "Подключение отсутствует";
             }
 
+            isContinue = false;
             Instance.ActionShowMessage("Необходимо подключение к интернету.\nПовторить попытку?", () =>
             {
                 if (restartScene)

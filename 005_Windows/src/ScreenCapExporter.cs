@@ -202,6 +202,9 @@ public static class ScreenCapExporter
         }
 
         RenderTexture.active = old_rt;
+        temprenderTex.Release();
+        UnityEngine.Object.Destroy(temprenderTex);
+        UnityEngine.Object.Destroy(screenShot);
 
         renderCamera1.targetTexture = null;
         mainCamera.gameObject.SetActive(true);

@@ -259,8 +259,9 @@ public class SofaController : MonoBehaviour
             SofaModelUtil.SwitchMaterialForTexture(
                 sofaEntry,
                 sofaPiece.GetComponent<Renderer>(),
-                sofaPartEntry.Fabric
+                sofaPartEntry?.Fabric
             );
+            sofaPartEntry ??= sofaEntry.parts.First(t => t.partName.Equals(sofaPiece.name));
             MoveMaterial(
                 sofaEntry,
                 sofaPiece.GetComponent<Renderer>(),
@@ -532,10 +533,10 @@ public class SofaController : MonoBehaviour
             DataContainer.Sofas.Values.Count)];
 
 
-        if (adsView && randomSofa.showOnAds == false)
+        if (adsView && randomSofa.showOnAds == false && DataContainer.Sofas.Values.Any(sofa => sofa.showOnAds))
         {
             //Костыль
-            yield return SwitchToRandomSofa(true);
+            yield return SwitchToRandomSofa(true, result);
         }
 
         else

@@ -11,7 +11,7 @@ public class SofaEditorController : MonoBehaviour
 {
     public KeyCode UpdateSofaKeyCode = KeyCode.U;
 
-    public KeyCode PrintSofaKeyCode = KeyCode.S;
+    public KeyCode PrintSofaKeyCode = KeyCode.P;
 
     public KeyCode SaveToFileSofaKeyCode = KeyCode.R;
 
@@ -97,7 +97,7 @@ public class SofaEditorController : MonoBehaviour
                 {
                     sofaPart.tiling = sofaPiece.GetComponent<Renderer>().material.mainTextureScale;
                     Vector4 offset = sofaPiece.GetComponent<Renderer>().material.GetVector("_UVOffset");
-                    sofaPart.offset = new Vector2(offset.x * Time.deltaTime * 2, offset.y * 2 * Time.deltaTime);
+                    sofaPart.offset = new Vector2(offset.x, offset.y);
                     sofaPart.angle = sofaPiece.GetComponent<Renderer>().material.GetFloat("_Angle");
                     if (sofaPart.Fabric != null)
                         sofaPart.Fabric.textureApplyingGlossiness = sofaPiece.material.GetFloat("_Glossiness");

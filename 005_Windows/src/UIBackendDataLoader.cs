@@ -34,6 +34,7 @@ public class UIBackendDataLoader : MonoBehaviour {
     [SerializeField] private SceneReference _mainScene;
 
     private float collectionsPercentage = 0.0f;
+    private bool _loadingSkipped;
 
     public Action<string, float> LoadingStatus =
         (message, progress) => Debug.Log($"{message}:{progress}");
@@ -106,6 +107,7 @@ public class UIBackendDataLoader : MonoBehaviour {
         {
             TextLoadingInformation.text = "Пропускаем загрузку контента";
             SkipLoading();
+            return;
         }
 
         _buttonExit.onClick.AddListener(() => Application.Quit());
@@ -118,7 +120,7 @@ public class UIBackendDataLoader : MonoBehaviour {
 
         await DownloadData();
 
-        if (!Session.SessionInfo.errorLoading)
+        if (!Session.SessionInfo.errorLoading && !_loadingSkipped)
         {
             TextLoadingInformation.text = "Загружаем приложение...".ToUpper();
             await SceneManager.LoadSceneAsync(_mainScene.SceneName);
@@ -231,6 +233,7 @@ public class UIBackendDataLoader : MonoBehaviour {
         // пропуск диванов без bundle
         foreach (var sofaEntry in listSofas.Where(t => !string.IsNullOrEmpty(t.bundleDownloadUrl)))
         {
+            if (_loadingSkipped) return;
             var index = ++counter;
             if (DataContainer.Sofas.ContainsKey(sofaEntry.id))
             {
@@ -297,6 +300,7 @@ public class UIBackendDataLoader : MonoBehaviour {
 
         foreach (var collectionEntry in listCollections.Where(t => !string.IsNullOrEmpty(t.id)))
         {
+            if (_loadingSkipped) return;
             var index = ++counter;
             // обновляем значения лежащие в кэше (потому что могли уже быть загружены данные до обновления) 
             if (DataContainer.Collections.ContainsKey(collectionEntry.id))
@@ -356,6 +360,7 @@ public class UIBackendDataLoader : MonoBehaviour {
             listFabrics.Where(t => !string.IsNullOrEmpty(t.id) && t.texturesStorage.Count > 0).ToArray();
         for (int i = 0; i < collo.Length; i++)
         {
+            if (_loadingSkipped) return;
             var fabricEntry = collo[i];
             var index = i;
             // перезаписываем ткани в общей базе, если такие определённые объекты уже есть, но избегаем дубликатов
@@ -397,6 +402,7 @@ public class UIBackendDataLoader : MonoBehaviour {
 
     private void SkipLoading()
     {
+        _loadingSkipped = true;
         DataContainer.UseCache = true;
         Session.SessionInfo.skipLoading = true;
 
@@ -408,6 +414,7 @@ public class UIBackendDataLoader : MonoBehaviour {
 
     private void SkipAllLoading()
     {
+        _loadingSkipped = true;
         DataContainer.UseCache = true;
         Session.SessionInfo.skipLoading = true;
 

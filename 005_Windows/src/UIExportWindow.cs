@@ -50,12 +50,22 @@ public class UIExportWindow : UIAbstractWindow
                 _buttonUploadToServer.interactable = false;
                 SaveProjectAsync(DataContainer.Sofas[Session.SessionInfo.CurrentSofa.id].showOnAds);
             });
-        _buttonSaveToVariant.onClick.AddListener(() =>
+        _buttonSaveToVariant.onClick.AddListener(async () =>
         {
             _buttonExit.interactable = false;
             _buttonSaveToVariant.interactable = false;
             _buttonUploadToServer.interactable = false;
-            ExportProjectAsync();
+            try
+            {
+                await ExportProjectAsync();
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+                Session.SessionInfo.CurrentSofa.BundleObject.SetActive(true);
+                ReturnWallColor();
+                Return();
+            }
         });
         UpdateButtonsUpdates();
     }
@@ -158,7 +168,12 @@ public class UIExportWindow : UIAbstractWindow
                     Session.SessionInfo.CurrentSofa.defaultFabricId = UISofaPainting.DefaultSofaFabric.id;
                 }
 
-                await UploadOrCreateSofaProductToServer(textureStorage, Session.SessionInfo.CurrentSofa);
+                if (!await UploadOrCreateSofaProductToServer(textureStorage, Session.SessionInfo.CurrentSofa))
+                {
+                    ReturnWallColor();
+                    Return();
+                    return;
+                }
                 Session.SessionInfo.CurrentSofa.superId = null;
                 DataContainer.Sofas[Session.SessionInfo.CurrentSofa.productId.ToString()] = Session.SessionInfo.CurrentSofa;
                 await DataContainer.Sofas.SaveToJsonAsync();
@@ -180,6 +195,8 @@ public class UIExportWindow : UIAbstractWindow
         catch (Exception e)
         {
             Debug.LogException(e);
+            ReturnWallColor();
+            Return();
         }
     }
 
@@ -199,16 +216,16 @@ public class UIExportWindow : UIAbstractWindow
         return variantDto;
     }
 
-    async private UniTask UploadOrCreateSofaProductToServer(TextureStorage textureStorage, SofaEntry sofaEntry)
+    async private UniTask<bool> UploadOrCreateSofaProductToServer(TextureStorage textureStorage, SofaEntry sofaEntry)
     {
         if (sofaEntry is null)
         {
-            return;
+            return false;
         }
         sofaEntry.Disabled = false;
         if (sofaEntry.superId is null)
         {
-            await UpdateSofaProductToServer(textureStorage, sofaEntry);
+            return await UpdateSofaProductToServer(textureStorage, sofaEntry);
         }
         else
         {
@@ -224,7 +241,7 @@ public class UIExportWindow : UIAbstractWindow
             if (addInProject.HasError)
             {
                 MenuManager.Instance.ShowErrorReplyMessage(addInProject);
-                return;
+                return false;
             }
             else
             {
@@ -239,12 +256,12 @@ public class UIExportWindow : UIAbstractWindow
                 sofaEntry.ProductEntry.productDto.ProductId = newProductId;
 
                 if (await UploadNewImage(textureStorage, sofaEntry))
-                    return;
+                    return false;
 
                 if (addInProject.HasError)
                 {
                     MenuManager.Instance.ShowErrorReplyMessage(addInProject);
-                    return;
+                    return false;
                 }
                 var oldValue = sofaEntry.isUsingProductId;
                 sofaEntry.isUsingProductId = true;
@@ -254,7 +271,7 @@ public class UIExportWindow : UIAbstractWindow
                 if (updatedResult.HasError)
                 {
                     MenuManager.Instance.ShowErrorReplyMessage(updatedResult);
-                    return;
+                    return false;
                 }
                 sofaEntry.superId = null;
 
@@ -269,6 +286,8 @@ public class UIExportWindow : UIAbstractWindow
                 await DataContainer.Sofas.SaveToJsonAsync();
             }
         }
+
+        return true;
     }
     async private UniTask<bool> IsProductExistInServer(int productId)
     {
@@ -310,11 +329,11 @@ public class UIExportWindow : UIAbstractWindow
         }
     }
 
-    async private Task UpdateSofaProductToServer(TextureStorage textureStorage, SofaEntry sofaEntry)
+    async private Task<bool> UpdateSofaProductToServer(TextureStorage textureStorage, SofaEntry sofaEntry)
     {
 
         if (await UploadNewImage(textureStorage, sofaEntry))
-            return;
+            return false;
 
         //Делаем обновление параметров продукта
         var oldValue = sofaEntry.isUsingProductId;
@@ -322,11 +341,12 @@ public class UIExportWindow : UIAbstractWindow
         var productDto = ToLegacyConverter.ConvertEntryToProduct(sofaEntry);
 
         var updateResult = await NetworkSenderV2.SendAsync<ProductDto, NoResponse>(ClientApiV2.Put.product_update, productDto);
-        if (updateResult.webResponseStatus == WebResponseStatus.ServerErrorResponse)
+        if (updateResult.HasError)
         {
             MenuManager.Instance.ShowErrorReplyMessage(updateResult);
         }
         sofaEntry.isUsingProductId = oldValue;
+        return !updateResult.HasError;
 
     }
 
@@ -390,7 +410,7 @@ public class UIExportWindow : UIAbstractWindow
     {
         _ = Session.SessionInfo.ProjectsCollection.GetProjectByProductId(sofa.productId);
     }
-    async private void ExportProjectAsync()
+    async private UniTask ExportProjectAsync()
     {
         if (Session.SessionInfo.CurrentSofa is { } sofa)
         {

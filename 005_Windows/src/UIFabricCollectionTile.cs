@@ -225,7 +225,7 @@ public partial class UIFabricCollectionTile : MonoBehaviour
                 newTile.OnClick = (tile) =>
                 {
                     OnClickTile?.Invoke(this, tile);
-                    ShowCompanionsIfNeed(fabrics[localIndex]);
+                    ShowCompanionsIfNeed(_fabrics[localIndex]);
                 };
                 newTile.transform.localScale = Vector3.one;
                 _fabricTiles.Add(newTile);
@@ -318,7 +318,7 @@ public partial class UIFabricCollectionTile : MonoBehaviour
                 newTile.OnClick = (tile) =>
                 {
                     OnClickTile?.Invoke(this, tile);
-                    ShowCompanionsIfNeed(fabrics[localIndex]);
+                    ShowCompanionsIfNeed(_fabrics[localIndex]);
                 };
                 newTile.transform.localScale = Vector3.one;
                 _fabricTiles.Add(newTile);

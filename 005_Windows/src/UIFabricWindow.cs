@@ -186,7 +186,7 @@ public class UIFabricWindow : UIAbstractWindow
 
 		expandVirtualTweener?.Kill();
 
-		if ((int)_scrollView.offsetMin.y == (int)containerHeight && (int)scrollBar.offsetMin.y == containerHeight) return;
+		if ((int)_scrollView.offsetMin.y == (int)containerHeight && (scrollBar == null || (int)scrollBar.offsetMin.y == containerHeight)) return;
 
 		expandVirtualTweener = DOVirtual.Float(0, 1, 0.5f, (progress) =>
 		{

@@ -111,12 +111,12 @@ public class UIFilterSideWindow : UIAbstractWindow, IWindowAnimation
     {
         if (Input.GetMouseButtonUp(0))
         {
-            if (_previousLeftSlideValue != _priceSlider.MinValue)
+            if (_previousLeftSlideValue != _priceSlider.LowValue)
             {
                 _clearFilterButton.interactable = CheckFilterStatus();
                 return;
             }
-            if (_previousRightSlideValue != _priceSlider.MaxValue)
+            if (_previousRightSlideValue != _priceSlider.HighValue)
             {
                 _clearFilterButton.interactable = CheckFilterStatus();
                 return;

@@ -61,6 +61,7 @@ public class UIFullItemWindow : UIAbstractWindow
     private readonly List<UIItemTile> _specsTiles = new List<UIItemTile>();
     private readonly List<UIItemTile> _companionTiles = new List<UIItemTile>();
     private FabricEntry _currentFabric;
+    private int _fabricValuesVersion;
     private CollectionEntry _abstractCollection;
 
     private float _maxPosition;
@@ -131,7 +132,7 @@ public class UIFullItemWindow : UIAbstractWindow
 
     public override void HideWindow()
     {
-        foreach (FabricEntry fabric in _abstractCollection.Fabrics)
+        foreach (FabricEntry fabric in _abstractCollection?.Fabrics ?? new List<FabricEntry>())
         {
             fabric.Unload(ImageQuality.LQ, ImageQuality.HQ);
         }
@@ -281,6 +282,7 @@ public class UIFullItemWindow : UIAbstractWindow
         _fullSizeImage.sprite = null;
         _fabricPlaceholderImage.sprite = DatabaseUI.Instance.fabricPlaceholder;
         _fabricPlaceholderImage.enabled = true;
+        _fabricValuesVersion++;
         StartCoroutine(SetFullImageToFabric(fabric));
         StartCoroutine(SpawnCompanions(fabric.companionFabricIds.ToArray()));
 
@@ -301,12 +303,18 @@ public class UIFullItemWindow : UIAbstractWindow
 
     private IEnumerator SetFullImageToFabric(FabricEntry fabricEntry)
     {
+        var version = _fabricValuesVersion;
         Sprite spriteFullSize = null;
         yield return fabricEntry.Load(sprite => { spriteFullSize = sprite; }, ImageQuality.LQ);
 
         if (spriteFullSize == null)
         {
             yield return fabricEntry.Load(sprite => { spriteFullSize = sprite; }, ImageQuality.MQ);
+        }
+
+        if (version != _fabricValuesVersion)
+        {
+            yield break;
         }
 
         _fullSizeImage.sprite = spriteFullSize;
@@ -372,6 +380,7 @@ public class UIFullItemWindow : UIAbstractWindow
 
     private IEnumerator SpawnCompanions(string[] companions)
     {
+        var version = _fabricValuesVersion;
         int showedTiles = 0;
 
         foreach (UIItemTile itemTile in _companionTiles)
@@ -383,6 +392,11 @@ public class UIFullItemWindow : UIAbstractWindow
 
         for (int i = 0; i < companions.GetLength(0) && i < 5; i++)
         {
+            if (version != _fabricValuesVersion)
+            {
+                yield break;
+            }
+
             string fName = companions[i].TrimStart(' ');
 
             FabricEntry fabricsEntry = DictExtensions.GetValueOrDefault(fabricEntriesInProject, fName);
@@ -410,6 +424,11 @@ public class UIFullItemWindow : UIAbstractWindow
             
                 yield return fabricsEntry.Load(sprite =>
                 {
+                    if (version != _fabricValuesVersion)
+                    {
+                        return;
+                    }
+
                     _companionTiles[localIndex].Init(fabricsEntry.name, "",
                         sprite, _ =>
                         {

@@ -24,10 +24,7 @@ public class UIItemDraggableTile : UIItemTile, IPointerEnterHandler, IPointerExi
     {
         base.Init(titleText, descriptionText, smallImage, buttonAction, favoriteAction, enableFavorite, deleteAction, displayDeleteButton);
 
-        if (DataContainer.Sofas.Values.ToList().Find(x => x.name == titleText) != null)
-        {
-            _isSofa = true;
-        }
+        _isSofa = DataContainer.Sofas.Values.ToList().Find(x => x.name == titleText) != null;
     }
 
     // Hovering

@@ -56,7 +56,7 @@ public class UIListItemsWindow : UIAbstractWindow
 
         expandVirtualTweener?.Kill();
 
-        if ((int)_scrollView.offsetMin.y == (int)height && (int)scrollRect.offsetMin.y == height)
+        if ((int)_scrollView.offsetMin.y == (int)height && (scrollRect == null || (int)scrollRect.offsetMin.y == height))
         {
             return;
         }

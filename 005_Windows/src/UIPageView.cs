@@ -75,11 +75,11 @@ public class UIPageView : MonoBehaviour
     /// </summary>
     public IEnumerator SetTiles(FabricEntry[] items, MenuManager manager, FabricEntry selectedFabric)
     {
-        _totalPages = Mathf.CeilToInt((float) (items.GetLength(0)) / pageCapacity);
         _manager = manager;
         
         //  filtering item by name to only one item in list
         _items = Session.SessionInfo.FilteringItems(items);
+        _totalPages = Mathf.CeilToInt((float) (_items.GetLength(0)) / pageCapacity);
         
         //  create pages
         for (int i = 0; i < _pages.Count; i++)

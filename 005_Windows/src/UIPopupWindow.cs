@@ -26,7 +26,7 @@ public class UIPopupWindow : UIAbstractWindow
         PopupPanel.GetComponent<RectTransform>().anchoredPosition =
             new Vector2(Input.mousePosition.x * div, Input.mousePosition.y * div);
 
-        if (Input.mousePosition.x * div > Screen.width / 2)
+        if (Input.mousePosition.x > Screen.width / 2)
         {
             TextPopupLeft.transform.parent.gameObject.SetActive(true);
             TextPopupRight.transform.parent.gameObject.SetActive(false);

@@ -205,7 +205,7 @@ public class UISofaPainting : MonoBehaviour
         if (_draggableItem != null)
             _draggableItem.gameObject.SetActive(false);
 
-        if ((_sofaRenderer != null) && (_sofaPart != null) && (!_sofaPart.steady))
+        if (!IsFabricLoading && (_sofaRenderer != null) && (_sofaPart != null) && (!_sofaPart.steady))
         {
             SofaModelUtil.SwitchMaterialForTexture(Session.SessionInfo.CurrentSofa, _sofaRenderer, _draggableFabric, true);
             if (DefaultSofaFabric == null || DefaultSofaFabric == DataContainer.Fabrics.GetDefaultFabric())

@@ -165,7 +165,11 @@ public class UiProjectsListWindow : UIListItemsWindow
                     }
 
                     if (!gameObject.activeSelf)
+                    {
+                        DeleteItemTiles();
+                        _tileSample.gameObject.SetActive(false);
                         return;
+                    }
                 }
             }
             _tileSample.gameObject.SetActive(false);

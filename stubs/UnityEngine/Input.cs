@@ -9,7 +9,7 @@ namespace UnityEngine
         Tab = 9,
         Escape = 27,
         Space = 32,
-        A = 97, C = 99, D = 100, E = 101, O = 111, Q = 113, R = 114, S = 115, U = 117, W = 119, Z = 122,
+        A = 97, C = 99, D = 100, E = 101, O = 111, P = 112, Q = 113, R = 114, S = 115, U = 117, W = 119, Z = 122,
         UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276,
         RightShift = 303, LeftShift = 304, LeftControl = 306,
     }

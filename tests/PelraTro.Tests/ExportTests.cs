@@ -51,13 +51,24 @@ namespace PelraTro.Tests
                 ScreenCapExporter.backCamera2 = new GameObject("BackCamera").AddComponent<Camera>();
             }
 
+            if (DatabaseUI.Instance == null)
+            {
+                new GameObject("DatabaseUI").AddComponent<DatabaseUI>();
+            }
+
             SofaController.UpdateSofaModelPartOne(sofa, sofa.BundleObject);
             sofa.BundleObject.GetComponentsInChildren<Renderer>(true).Single(r => r.name == "seat").material.mainTextureScale = new Vector2(3, 3);
             var window = Scene.Build<UIExportWindow>(("_buttonExit", typeof(Button)), ("_buttonUploadToServer", typeof(Button)),
                 ("_buttonSaveToVariant", typeof(Button)), ("_isContentLocalFabric", typeof(GameObject)));
+            var menu = new GameObject("MenuManager");
+            menu.SetActive(false);
+            var manager = menu.AddComponent<MenuManager>();
+            Scene.Wire(manager, "_messageWindow", Scene.Build<UIMessageWindow>(("_messageWindow", typeof(GameObject)), ("_messageText", typeof(Text)),
+                ("_yesButton", typeof(Button)), ("_noButton", typeof(Button)), ("_textYesButton", typeof(Text)), ("_textNoButton", typeof(Text))));
+            typeof(MenuManager).GetField("_instance", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, manager);
             await Scene.OnMainThread(() =>
             {
-                window.Init(null);
+                window.Init(manager);
                 return Task.CompletedTask;
             });
             return window;
@@ -93,6 +104,52 @@ namespace PelraTro.Tests
             Assert.Equal(new Vector2(3, 3), variant.parts.Single(p => p.partName == "seat").tiling);
             Assert.True(File.Exists(Path.Combine(SessionInfo.LocalCachePath, variant.texturesStorage[ImageQuality.FullSize].Path)));
             Assert.Contains(variant.id, File.ReadAllText(SessionInfo.PathToUserFolder("sofas_variants.json")));
+        }
+
+        [Fact]
+        public async Task ModelPieceThatTheSofaDoesNotListGetsAPartWhenDressed()
+        {
+            await Stage();
+            var sofa = SessionInfo.CurrentSofa;
+            sofa.parts.RemoveAll(p => p.partName == "seat");
+
+            await Scene.OnMainThread(async () => await SofaController.UpdateSofaPieces(sofa));
+
+            Assert.Single(sofa.parts, p => p.partName == "seat");
+        }
+
+        [Fact]
+        public async Task AdsViewSwitchesToASofaShownOnAdsAndReportsIt()
+        {
+            await Stage();
+            foreach (var sofa in DataContainer.Sofas.Values)
+            {
+                sofa.showOnAds = sofa.id == "101";
+            }
+
+            await DataContainer.Sofas.SaveToJsonAsync();
+
+            for (var i = 0; i < 4; i++)
+            {
+                SofaEntry shown = null;
+                await Scene.OnMainThread(async () => await SofaController.SwitchToRandomSofa(true, sofa => shown = sofa));
+                Assert.Equal("101", shown?.id);
+            }
+        }
+
+        [Fact]
+        public async Task VariantTheServerRejectsStaysLocalAndTheWindowComesBack()
+        {
+            var window = await Stage();
+            await Press(window, "_buttonSaveToVariant");
+            var variant = SessionInfo.CurrentSofa;
+            SessionInfo.CurrentProject = new ProjectData(new ProjectDto { Id = 999 });
+
+            await Press(window, "_buttonUploadToServer");
+
+            Assert.Equal("101", variant.superId);
+            Assert.True(((Button)Scene.Field(window, "_buttonExit")).interactable);
+            Assert.Contains("Ошибка", ((Text)Scene.Field(Scene.Field(MenuManager.Instance, "_messageWindow"), "_messageText")).text);
         }
 
         [Fact]

@@ -82,6 +82,39 @@ namespace PelraTro.Tests
         }
 
         [Fact]
+        public void DropdownOfASofaWithFewerOptionsShowsNoStaleChoice()
+        {
+            SofaEntry SofaWithSizes(params string[] sizes)
+            {
+                var dto = ProductConverterTests.ServerSofa();
+                dto.Attributes.Add(new ProductAttributeDto { Name = "size", Values = { sizes.Select(size => new ProductAttributeValueDto { Value = size }) } });
+                return (SofaEntry)Converter.ToLegacyConverter.ConvertProductToEntry(dto);
+            }
+
+            Scene.ModelStorage();
+            var dropdown = Option<ConfiguratorDropdown>(new GameObject("Configurator").transform, "size");
+            Scene.Wire(dropdown, "dropdown", dropdown.gameObject.AddComponent<TMP_Dropdown>());
+            dropdown.gameObject.SetActive(true);
+            dropdown.SetSofa(SofaWithSizes("160x90", "200x90", "240x90"));
+            ((TMP_Dropdown)Scene.Field(dropdown, "dropdown")).value = 2;
+            Assert.Equal("240x90", dropdown.GetValueTextString());
+
+            dropdown.SetSofa(SofaWithSizes("160x90", "200x90"));
+
+            Assert.Equal("", dropdown.GetValueTextString());
+        }
+
+        [Fact]
+        public void FabricWindowHidesBeforeAnyCollectionIsShown()
+        {
+            var window = Scene.Build<UIFullItemWindow>();
+
+            window.HideWindow();
+
+            Assert.False(window.gameObject.activeSelf);
+        }
+
+        [Fact]
         public void AttributeTemplateIsFilledAndHiddenWhenItsValueIsZero()
         {
             var root = new GameObject("Lines").transform;
@@ -94,12 +127,17 @@ namespace PelraTro.Tests
                 Scene.Wire(line, "nameString", "Размер");
             }
 
+            var connector = Option<TextLineDescriptionConnector>(root, "length");
+            Scene.Wire(connector, "valueText", connector.gameObject.AddComponent<TextMeshProUGUI>());
+
             var sofa = Sofa();
             size.SetSofa(sofa);
             empty.SetSofa(sofa);
+            connector.SetSofa(sofa);
 
             Assert.Equal(("200 см", true), (size.GetValueTextString(), size.gameObject.activeSelf));
             Assert.False(empty.gameObject.activeSelf);
+            Assert.Equal(("length", "200"), (((TextMeshProUGUI)Scene.Field(connector, "nameText")).text, connector.GetValueTextString()));
         }
 
         [Fact]

@@ -168,7 +168,18 @@ namespace PelraTro.UiWindows
 			windowAddLocalFabric.ShowCreateFabricInProcess();
 			await Awaiters.NextFrame;
 			windowAddLocalFabric.SetTextProgress("");
-			var fabricEntry = await CreateLocalFabricsTool.CreateLocalFabric(config.Rapport, config.PathToImage, windowAddLocalFabric.SetTextProgress);
+			FabricEntry fabricEntry;
+			try
+			{
+				fabricEntry = await CreateLocalFabricsTool.CreateLocalFabric(config.Rapport, config.PathToImage, windowAddLocalFabric.SetTextProgress);
+			}
+			catch (Exception e)
+			{
+				UnityEngine.Debug.LogException(e);
+				windowAddLocalFabric.HideCreateFabricInProcess();
+				_windowAddLocalFabricSceneLoader.HideScene();
+				return;
+			}
 			DataContainer.Fabrics[fabricEntry.id] = fabricEntry;
 			var uiDownPanelWindow = Manager.GetWindow<UIDownPanelWindow>(UIWindow.DownPanel);
 			if (uiDownPanelWindow != null)

@@ -262,7 +262,7 @@ namespace Windows.AdsWindow
             {
                 foreach (var fabric in listFabrics)
                 {
-                    if (Session.SessionInfo.CurrentProject.IsContentProduct(collectionEntry?.productId))
+                    if (Session.SessionInfo.CurrentProject.IsContentProduct(fabric.productId))
                     {
                         fabricEntryForModel = fabric;
                         break;

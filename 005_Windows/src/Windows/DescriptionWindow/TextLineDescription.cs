@@ -25,7 +25,7 @@ namespace Windows.DescriptionWindow
             if (attribute != null)
             {
                 if(nameText != null) nameText.text = attribute.Name;
-                if (!string.IsNullOrEmpty(nameReplace))
+                if (nameText != null && !string.IsNullOrEmpty(nameReplace))
                 {
                     nameText.text = nameReplace;
                 }

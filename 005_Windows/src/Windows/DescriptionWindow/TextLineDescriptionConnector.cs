@@ -43,7 +43,8 @@ namespace Windows.DescriptionWindow
 
         private void HostComponentUpdate(PriceComponentBase obj)
         {
-            nameText.text = nameReplace;
+            if (!string.IsNullOrEmpty(nameReplace))
+                nameText.text = nameReplace;
             if (obj != null)
                 valueText.text = obj.GetValueTextString();
         }
@@ -57,7 +58,7 @@ namespace Windows.DescriptionWindow
             {
                 if (nameText != null) nameText.text = attribute.Name;
                 
-                if (!string.IsNullOrEmpty(nameReplace))
+                if (nameText != null && !string.IsNullOrEmpty(nameReplace))
                 {
                     nameText.text = nameReplace;
                 }

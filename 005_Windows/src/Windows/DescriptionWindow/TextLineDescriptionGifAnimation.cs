@@ -31,7 +31,7 @@ namespace Windows.DescriptionWindow
             if (attribute != null)
             {
                 if (nameText != null) nameText.text = attribute.Name;
-                if (!string.IsNullOrEmpty(nameReplace))
+                if (nameText != null && !string.IsNullOrEmpty(nameReplace))
                 {
                     nameText.text = nameReplace;
                 }
@@ -70,11 +70,12 @@ namespace Windows.DescriptionWindow
             var transformations = nameTransformation
                 .Split('\\').Select(x => x.Trim()).Where(x => !disableIfTextLabel.Equals(x, StringComparison.OrdinalIgnoreCase)).ToArray();
             _cancellation?.Cancel();
-            _cancellation = new System.Threading.CancellationTokenSource();
+            var cancellation = new System.Threading.CancellationTokenSource();
+            _cancellation = cancellation;
             _gifImages.HideImages();
             await _loadTask;
-            if (_cancellation.IsCancellationRequested) return;
-            _loadTask = _gifImages.SetImages(transformations, _cancellation);
+            if (cancellation.IsCancellationRequested) return;
+            _loadTask = _gifImages.SetImages(transformations, cancellation);
         }
     }
 }

@@ -31,9 +31,17 @@ namespace PelraTro.UiWindows.AuthorizationWindow
 			}
 		}
 
-		private void OnPressLoginButton(LoginPasswordData data, LoginWindow loginWindow)
+		private async void OnPressLoginButton(LoginPasswordData data, LoginWindow loginWindow)
 		{
-			StartLoginAsync(loginWindow, data);
+			try
+			{
+				await StartLoginAsync(loginWindow, data);
+			}
+			catch (System.Exception e)
+			{
+				Debug.LogException(e);
+				loginWindow.SetInteractableControls(true);
+			}
 		}
 
 		private async Task StartLoginAsync(LoginWindow loginWindow, LoginPasswordData loginPassword)

@@ -161,8 +161,11 @@ namespace PelraTro.UiWindows.ConfigViewSofa
 		{
 			_serColorWarm = colorWarm;
 			_serValueWarm = sliderWarm;
-			_config.sliderWarmSofa = sliderWarm;
-			_config.colorWarmSofa = colorWarm;
+			if (updateConfig)
+			{
+				_config.sliderWarmSofa = sliderWarm;
+				_config.colorWarmSofa = colorWarm;
+			}
 			var sofaPieces = SofaController.GetSofaPieces();
 			if (sofaPieces != null)
 			{

@@ -64,6 +64,8 @@ namespace PelraTro.UiWindows.SendOrder
 			catch (Exception e)
 			{
 				Debug.LogException(e);
+				_canvasGroup.interactable = true;
+				await _messageWindowScene.ShowWindowWaitCloseAsync("Ошибка: " + e.Message, "Ok");
 			}
 		}
 

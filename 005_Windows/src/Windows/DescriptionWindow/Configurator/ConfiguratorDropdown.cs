@@ -104,6 +104,9 @@ namespace Windows.DescriptionWindow.Configurator
             if (_currentSofa == null || _optionData.Empty() || dropdown.options.Empty())
                 return "";
 
+            if (dropdown.value >= _optionData.Count)
+                return "";
+
             return _optionData[dropdown.value].textLabel;
         }
     }

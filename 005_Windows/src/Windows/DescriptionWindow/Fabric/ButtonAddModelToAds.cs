@@ -70,6 +70,8 @@ namespace Windows.DescriptionWindow.Fabric
                     
                     if (networkReply.HasError)
                     {
+                        for (var i = sofaEntriesSyncro.IndexOf(sofaEntry); i < sofaEntriesSyncro.Count; i++)
+                            sofaEntriesSyncro[i].showOnAds = !sofaEntriesSyncro[i].showOnAds;
                         var reason = MenuManager.Instance.CreateErrorReplyMessage(networkReply);
                         Debug.LogError(MenuManager.Instance.CreateErrorReplyMessage(networkReply));
                         await _messageWindowSceneLoader.ShowWindowErrorWaitCloseAsync(
