@@ -115,6 +115,18 @@ namespace PelraTro.Tests
         }
 
         [Fact]
+        public void CatalogueWithoutAScrollbarExpandsItsContainer()
+        {
+            var window = Scene.Build<UIFabricWindow>(("_scrollView", typeof(RectTransform)));
+            Scene.Wire(window, "_containerSizes", new Vector2(0, 300));
+
+            window.ExpandContainer(false);
+            window.ExpandContainer(true);
+
+            Assert.True(FrameLoop.Run(() => ((RectTransform)Scene.Field(window, "_scrollView")).offsetMin.y == 300, System.TimeSpan.FromSeconds(10)));
+        }
+
+        [Fact]
         public void AttributeTemplateIsFilledAndHiddenWhenItsValueIsZero()
         {
             var root = new GameObject("Lines").transform;
