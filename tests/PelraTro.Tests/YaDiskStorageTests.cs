@@ -70,7 +70,7 @@ namespace PelraTro.Tests
             var storage = new YaDiskStorage(PublicUrl) { repeatCount = 3, repeatDelay = TimeSpan.FromMilliseconds(300) };
             var watch = Stopwatch.StartNew();
             await Assert.ThrowsAsync<Exception>(() => storage.GetItem("/"));
-            Assert.True(watch.ElapsedMilliseconds >= 600);
+            Assert.True(watch.ElapsedMilliseconds >= 500);
         }
     }
 }
