@@ -403,7 +403,7 @@ public class FabricEntry : EntryBase {
             texturesStorage = new Dictionary<ImageQuality, TextureStorage>();
         }
 
-        if (texturesStorage == null || !texturesStorage.ContainsKey(ImageQuality.FullSize)) {
+        if (!texturesStorage.ContainsKey(ImageQuality.FullSize)) {
             yield return LoadTexture(ImageQuality.FullSize);
         }
 
@@ -433,7 +433,7 @@ public class FabricEntry : EntryBase {
             texturesStorage = new Dictionary<ImageQuality, TextureStorage>();
         }
 
-        if (texturesStorage == null || !texturesStorage.ContainsKey(ImageQuality.FullSize)) {
+        if (!texturesStorage.ContainsKey(ImageQuality.FullSize)) {
             switch (imageQuality) {
                 case ImageQuality.HQ:
                 case ImageQuality.MQ:

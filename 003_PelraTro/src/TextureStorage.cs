@@ -317,9 +317,6 @@ public class TextureStorage
                 break;
         }
 
-        if (original == null)
-            return;
-
         if (isDensed)
         {
             if (original.width < original.height)

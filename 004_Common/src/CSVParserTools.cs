@@ -6,10 +6,10 @@ public class CSVParserTools
 {
     public string[] ParsingCsvFileLines(string content)
     {
-        var lastLine = content.Split('\n')[0];
+        var allLines = content.Split('\n');
+        var lastLine = allLines[0];
         int countAllDelimiters = CountChars(lastLine, ';');
 
-        var allLines = content.Split('\n');
         var newLines = new List<string>();
         StringBuilder last = null;
         

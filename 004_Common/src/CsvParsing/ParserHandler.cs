@@ -85,10 +85,10 @@ public class ParserHandler
 
     public string[] ParsingCsvFileLines(string content)
     {
-        var lastLine = content.Split('\n')[0];
+        var allLines = content.Split('\n');
+        var lastLine = allLines[0];
         _countAllDelimiters = CountChars(lastLine, ';');
 
-        var allLines = content.Split('\n');
         var newLines = new List<string>();
         StringBuilder last = null;
         int delimiters = 0;
@@ -107,12 +107,8 @@ public class ParserHandler
                 {
                     var updatedString = UpdateString(last.ToString());
                     newLines.Add(updatedString);
-                    delimiters = countChars;
                 }
-                else
-                {
-                    delimiters = countChars;
-                }
+                delimiters = countChars;
                 last = new StringBuilder(line);
             }
         }

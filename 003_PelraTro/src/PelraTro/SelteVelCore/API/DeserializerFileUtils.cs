@@ -18,23 +18,9 @@ namespace PelraTro.SelteVelCore.API
 
         static async UniTask<string> ReadFileAsync(string fullPathToFile)
         {
-            var retValue = string.Empty;
-
             await UniTask.SwitchToThreadPool();
 
-            try
-            {
-                if (File.Exists(fullPathToFile))
-                {
-                    retValue = File.ReadAllText(fullPathToFile);
-                }
-            }
-            catch (Exception)
-            {
-                throw;
-            }
-
-            return retValue;
+            return ReadFile(fullPathToFile);
         }
         
         static void WriteTextToPath(string path, string content)
