@@ -14,7 +14,6 @@ namespace PelraTro.ApiMonitor
         public string ResponseData { get; private set; }
         public string ErrorMessage { get; private set; }
         public ulong DownloadSize { get; private set; }
-        private long _downloadSize;
 
         public ApiMonitorContext(string method, string subUrl)
         {
@@ -40,7 +39,7 @@ namespace PelraTro.ApiMonitor
             OnChangeValues?.Invoke(this);
         }
 
-        public void SetCompeteUrl(string urlComplete) 
+        public void SetCompleteUrl(string urlComplete) 
         {
             UrlComplete = urlComplete;
             OnChangeValues?.Invoke(this);

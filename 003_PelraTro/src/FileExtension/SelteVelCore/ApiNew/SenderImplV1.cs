@@ -145,7 +145,7 @@ namespace FileExtension.SelteVelCore.ApiNew
             var fullUrl = url + apiMethod.subUrl;
             UnityWebRequest unityWebRequest = new UnityWebRequest(fullUrl, apiMethod.Method);
             ApiMonitorContext apiMonitorContext = new ApiMonitorContext(apiMethod.Method, apiMethod.subUrl);
-            apiMonitorContext.SetCompeteUrl(fullUrl);
+            apiMonitorContext.SetCompleteUrl(fullUrl);
             ApiMonitorConnector.UpdateApiQueryContext(apiMonitorContext);
             apiMonitorContext.UpdateProgress(0f);
             if (param != null)
@@ -181,7 +181,7 @@ namespace FileExtension.SelteVelCore.ApiNew
             }
 
             ApiMonitorContext apiMonitorContext = new ApiMonitorContext(apiMethod.Method, apiMethod.subUrl);
-            apiMonitorContext.SetCompeteUrl(fullUrl);
+            apiMonitorContext.SetCompleteUrl(fullUrl);
             ApiMonitorConnector.UpdateApiQueryContext(apiMonitorContext);
             apiMonitorContext.UpdateProgress(0f);
 

@@ -120,7 +120,7 @@ namespace FileExtension.SelteVelCore.ApiNew
         {
             var fullUrl = url + senderParam.apiMethod.subUrl;
             ApiMonitorContext apiMonitorContext = new ApiMonitorContext(senderParam.apiMethod.Method, senderParam.apiMethod.subUrl);
-            apiMonitorContext.SetCompeteUrl(fullUrl);
+            apiMonitorContext.SetCompleteUrl(fullUrl);
             ApiMonitorConnector.UpdateApiQueryContext(apiMonitorContext);
             apiMonitorContext.UpdateProgress(0f);
 
@@ -149,7 +149,7 @@ namespace FileExtension.SelteVelCore.ApiNew
             }
 
             ApiMonitorContext apiMonitorContext = new ApiMonitorContext(senderParam.apiMethod.Method, senderParam.apiMethod.subUrl);
-            apiMonitorContext.SetCompeteUrl(fullUrl);
+            apiMonitorContext.SetCompleteUrl(fullUrl);
             ApiMonitorConnector.UpdateApiQueryContext(apiMonitorContext);
             apiMonitorContext.UpdateProgress(0f);
 
