@@ -103,9 +103,9 @@ public static class CSVParserNew
     {
         return LineGetEnum(strings, indexCsvCollection);
     }
-    static string LineGet(this string[] strings, IndexCsvPrice indexCsvCollection)
+    static string LineGet(this string[] strings, IndexCsvPrice indexCsvPrice)
     {
-        return LineGetEnum(strings, indexCsvCollection);
+        return LineGetEnum(strings, indexCsvPrice);
     }
 
     static string LineGetEnum<TEnum>(string[] strings, TEnum indexCsvCollection) where TEnum : Enum
@@ -118,11 +118,7 @@ public static class CSVParserNew
 
     static string[] ParseLines(string lineData)
     {
-        var strings = lineData.Split(',');
-        var list = new List<string>();
-        list.AddRange(strings);
-
-        return list.ToArray();
+        return lineData.Split(',');
     }
 
     static CollectionEntry ParsingCollectionEntry(string[] fabricStrings)
@@ -174,7 +170,7 @@ public static class CSVParserNew
         var typeStr = fabricStrings.LineGet(IndexCSVCollection.TextileType_ID).Replace(' ', '_');
         if (Enum.TryParse<FabricType>(typeStr, true, out FabricType value))
         {
-            fabricEntry.type = (FabricType)Enum.Parse(typeof(FabricType), typeStr, true);
+            fabricEntry.type = value;
         }
         else
         {
@@ -233,7 +229,7 @@ public static class CSVParserNew
                 var parts = file[i].Split(';');
                 newPrice.name = parts.LineGet(IndexCsvPrice.Name);
                 newPrice.offerId = parts.LineGet(IndexCsvPrice.OfferId);
-                newPrice.storeAvailable = parts.LineGet(IndexCsvPrice.StoreAvailable) == "есть" ? true : false;
+                newPrice.storeAvailable = parts.LineGet(IndexCsvPrice.StoreAvailable) == "есть";
                 newPrice.storePrice = parts.LineGet(IndexCsvPrice.StorePrice);
                 list.Add(newPrice);
             }

@@ -37,10 +37,10 @@ public class CSVParserTools
         return newLines.ToArray();
     }
     
-    public int CountChars(string lint, char ch)
+    public int CountChars(string line, char ch)
     {
         int cnt = 0;
-        foreach (var ch1 in lint)
+        foreach (var ch1 in line)
         {
             if (ch1 == ch)
             {

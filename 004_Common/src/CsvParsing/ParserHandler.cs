@@ -24,24 +24,24 @@ public class ParserHandler
         foreach (var line in newLines)
         {
             var values = new List<string>();
-            var starPosition = 0;
+            var startPosition = 0;
             for (int i = 0; i < line.Length; i++)
             {
                 if (line[i] == ';')
                 {
                     if (i + 1 >= line.Length-1 || line[i + 1] != '"')
                     {
-                        var columnCell = line.Substring(starPosition, i - starPosition);
+                        var columnCell = line.Substring(startPosition, i - startPosition);
                         columnCell = RemoveEscChars(columnCell);
                         values.Add(columnCell);
-                        starPosition = i+1;
+                        startPosition = i+1;
                     } 
                 }
             }
 
-            if (starPosition < line.Length)
+            if (startPosition < line.Length)
             {
-                values.Add(RemoveEscChars(line.Substring(starPosition)));
+                values.Add(RemoveEscChars(line.Substring(startPosition)));
             }
 
             var addingColumns = _countAllDelimiters - values.Count;
@@ -127,14 +127,14 @@ public class ParserHandler
         return Regex.Replace(inString.Trim(), @"\r\n|\n\r|\r|\n", "");
     }
 
-    private int CountChars(string lint, char ch)
+    private int CountChars(string line, char ch)
     {
         var cnt = 0;
-        for (var index = 0; index < lint.Length; index++)
+        for (var index = 0; index < line.Length; index++)
         {
-            if (lint[index] == ch)
+            if (line[index] == ch)
             {
-                if (index + 1 >= lint.Length-1 || lint[index + 1] != '"') 
+                if (index + 1 >= line.Length-1 || line[index + 1] != '"') 
                 {
                     cnt++;
                 }
