@@ -51,8 +51,7 @@ namespace Storage.Core.YaDisk
 
 
             var url = query.ToString();
-            var res = await Send(url);
-            return res;
+            return await Send(url);
         }
 
         protected internal async Task<YaDiskItem> Send(string url)
@@ -74,28 +73,25 @@ namespace Storage.Core.YaDisk
                     
                     var exception = new Exception(req.error);
 
-                    var recoverable = true;
-
-
-                    if (!recoverable || t >= repeatCount)
+                    if (t >= repeatCount)
                     {
                         throw exception;
                     }
                 }
                 else
                 {
-                    var responce = JsonConvert.DeserializeObject<YaDiskItem>(jsonString);
+                    var response = JsonConvert.DeserializeObject<YaDiskItem>(jsonString);
 
-                    if (responce.error != null)
+                    if (response.error != null)
                     {
-                        if (responce.error == DISK_NOT_FOUND_ERROR)
+                        if (response.error == DISK_NOT_FOUND_ERROR)
                         {
                             return null;
                         }
 
-                        var exception = new Exception(responce.message);
+                        var exception = new Exception(response.message);
 
-                        var recoverable = responce.error == TOO_MANY_REQUESTS_ERROR;
+                        var recoverable = response.error == TOO_MANY_REQUESTS_ERROR;
 
 
                         if (!recoverable || t >= repeatCount)
@@ -105,7 +101,7 @@ namespace Storage.Core.YaDisk
                     }
                     else
                     {
-                        return responce;
+                        return response;
                     }
                 }
 
