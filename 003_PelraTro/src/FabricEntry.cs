@@ -485,17 +485,17 @@ public class FabricEntry : EntryBase {
     }
 
     public CollectionEntry GetCollection() {
-        CollectionEntry val;
+        CollectionEntry collection;
         if (collectionIdProduct == null) {
-            val = DataContainer.Collections.FirstOrDefault(t => t.Value.fabricProductId.Contains(id) || t.Value.fabricIds.Contains(name)).Value;
-            if (val != null) {
-                collectionIdProduct = val.productId;
+            collection = DataContainer.Collections.FirstOrDefault(t => t.Value.fabricProductId.Contains(id) || t.Value.fabricIds.Contains(name)).Value;
+            if (collection != null) {
+                collectionIdProduct = collection.productId;
             }
         } else {
-            val = DataContainer.Collections.GetValueOrDefault<string, CollectionEntry>(collectionIdProduct.ToString());
+            collection = DataContainer.Collections.GetValueOrDefault<string, CollectionEntry>(collectionIdProduct.ToString());
         }
 
-        return val;
+        return collection;
     }
 
     private static FabricType GetFabricType(string text) {

@@ -195,7 +195,7 @@ namespace Loading
                         var loadedAllOffersFabrics = await RequestUtils.RequestProductsPageByPageException(
                             new ListGetParam()
                             {
-                                categoryId = 2,
+                                categoryId = (int)CategoryIdV2.Fabric,
                                 requireOfferId = true,
                                 headerOnly = true
                             }, UpdateStatus);
@@ -204,7 +204,7 @@ namespace Loading
                         var loadedAllOffersCollsections = await RequestUtils.RequestProductsPageByPageException(
                             new ListGetParam()
                             {
-                                categoryId = 1,
+                                categoryId = (int)CategoryIdV2.Collection,
                                 requireOfferId = true,
                                 headerOnly = true
                             }, UpdateStatus);
@@ -250,7 +250,7 @@ namespace Loading
                     var loadedAllOffersFabrics = await RequestUtils.RequestProductsPageByPageException(
                         new ListGetParam()
                         {
-                            categoryId = 2,
+                            categoryId = (int)CategoryIdV2.Fabric,
                             requireOfferId = true
                         }, UpdateStatus);
                     products.AddRange(loadedAllOffersFabrics, dto => dto.ProductId);
@@ -259,7 +259,7 @@ namespace Loading
                     var loadedAllOffersCollsections = await RequestUtils.RequestProductsPageByPageException(
                         new ListGetParam()
                         {
-                            categoryId = 1,
+                            categoryId = (int)CategoryIdV2.Collection,
                             requireOfferId = true
                         }, UpdateStatus);
                     products.AddRange(loadedAllOffersCollsections, dto => dto.ProductId);

@@ -59,7 +59,7 @@ namespace Session
         public static List<CollectionEntry> GetFavoriteCollectionsFull()
         {
             var projectFabrics = SessionInfo.FavoriteFabrics.GetProductsByProject(SessionInfo.CurrentProject.Id);
-            var suppportNotPotree = new Dictionary<string, int>();
+            var favoriteCountByCollection = new Dictionary<string, int>();
             foreach (var fabricId in projectFabrics)
             {
                 var fabricEntry = DataContainer.Fabrics.GetValueOrDefault(fabricId);
@@ -68,15 +68,15 @@ namespace Session
                     var collection = DataContainer.Collections.GetValueOrDefault(fabricEntry.collectionIdProduct.ToString());
                     if (collection != null)
                     {
-                        var itemCount = DictExtensions.GetValueOrDefault(suppportNotPotree, collection.id);
+                        var itemCount = DictExtensions.GetValueOrDefault(favoriteCountByCollection, collection.id);
                         itemCount++;
-                        suppportNotPotree[collection.id] = itemCount;
+                        favoriteCountByCollection[collection.id] = itemCount;
                     }
                 }
             }
 
             var resultCollection = new HashSet<CollectionEntry>();
-            foreach (var kvp in suppportNotPotree)
+            foreach (var kvp in favoriteCountByCollection)
             {
                 var collection = DataContainer.Collections.GetValueOrDefault(kvp.Key);
                 if (collection != null

@@ -27,7 +27,7 @@ namespace PelraTro.SelteVelCore
             var products = new Dictionary<string, CollectionEntry>();
             ICollection<CollectionEntry> collections = DataContainer.Collections.Values;
 
-            SessionInfo.CurrentProject.TryGetAttributeBool("show_all_fabrics", out bool showAllFabrics);
+            SessionInfo.CurrentProject.TryGetAttributeBool(Api2.ProjectAttributesKeys.ShowAllFabricsBool, out bool showAllFabrics);
             if (showAllFabrics)
             {
                 foreach (var collectionEntry in collections)

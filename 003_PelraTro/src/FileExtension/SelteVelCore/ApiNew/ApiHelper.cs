@@ -37,11 +37,11 @@ namespace FileExtension.SelteVelCore.ApiNew
                 onDeleteOk?.Invoke();
         }
 
-        public static async Task DeleteManufacturers(IEnumerable<ManufacturerEntry> collections, System.Action onDeleteOk = null)
+        public static async Task DeleteManufacturers(IEnumerable<ManufacturerEntry> manufacturers, System.Action onDeleteOk = null)
         {
-            foreach (var collection in collections)
+            foreach (var manufacturer in manufacturers)
             {
-                await DeleteManufacturer(collection.id, onDeleteOk);
+                await DeleteManufacturer(manufacturer.id, onDeleteOk);
             }
         }
 
@@ -54,11 +54,11 @@ namespace FileExtension.SelteVelCore.ApiNew
                 onDeleteOk?.Invoke();
         }
 
-        public static async Task DeleteSofas(IEnumerable<SofaEntry> collections, System.Action onDeleteOk = null)
+        public static async Task DeleteSofas(IEnumerable<SofaEntry> sofas, System.Action onDeleteOk = null)
         {
-            foreach (var collection in collections)
+            foreach (var sofa in sofas)
             {
-                await DeleteSofa(collection.id, onDeleteOk);
+                await DeleteSofa(sofa.id, onDeleteOk);
             }
         }
         public static async Task DeleteFabric(string id, System.Action onDeleteOk = null)
@@ -70,11 +70,11 @@ namespace FileExtension.SelteVelCore.ApiNew
                 onDeleteOk?.Invoke();
         }
 
-        public static async Task DeleteFabrics(IEnumerable<FabricEntry> collections, System.Action onDeleteOk = null)
+        public static async Task DeleteFabrics(IEnumerable<FabricEntry> fabrics, System.Action onDeleteOk = null)
         {
-            foreach (var collection in collections)
+            foreach (var fabric in fabrics)
             {
-                await DeleteFabric(collection.id, onDeleteOk);
+                await DeleteFabric(fabric.id, onDeleteOk);
             }
         }
 

@@ -127,7 +127,7 @@ namespace FileExtension.SelteVelCore.ApiNew
             UnityWebRequest webRequest = senderParam.apiMethod.CreateRequest(fullUrl);
             webRequest.timeout = timeout;
 
-            await ConfigUnityWebRequest(webRequest, apiMonitorContext, (IMessage)(object)senderParam.param, senderParam.multipartFormSections);
+            await ConfigUnityWebRequest(webRequest, apiMonitorContext, (IMessage)senderParam.param, senderParam.multipartFormSections);
 
             return await MakeReply<TResult>(webRequest, apiMonitorContext, senderParam.onProgressNoMainThread);
         }
@@ -155,7 +155,7 @@ namespace FileExtension.SelteVelCore.ApiNew
 
             UnityWebRequest webRequest = senderParam.apiMethod.CreateRequest(fullUrl);
             webRequest.timeout = timeout;
-            await ConfigUnityWebRequest(webRequest, apiMonitorContext, (IMessage)(object)senderParam.param, senderParam.multipartFormSections);
+            await ConfigUnityWebRequest(webRequest, apiMonitorContext, (IMessage)senderParam.param, senderParam.multipartFormSections);
 
             return await MakeReply<TResult>(webRequest, apiMonitorContext, senderParam.onProgressNoMainThread);
         }

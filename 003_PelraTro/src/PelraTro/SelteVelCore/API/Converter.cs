@@ -21,17 +21,17 @@ namespace PelraTro.SelteVelCore.API
 			serviceShareCategory.Put(new ProductCategoryDto()
 			{
 				Id = fabricCollectionId,
-				Name = "fabric_collection"
+				Name = ProductCategoryNames.FABRIC_COLLECTION
 			});
 			serviceShareCategory.Put(new ProductCategoryDto()
 			{
 				Id = fabricId,
-				Name = "fabric"
+				Name = ProductCategoryNames.FABRIC
 			});
 			serviceShareCategory.Put(new ProductCategoryDto()
 			{
 				Id = sofaId,
-				Name = "sofa"
+				Name = ProductCategoryNames.SOFA
 			});	
 			
 			ToLegacyConverter = ProductConverterByName.Create(serviceShareCategory);

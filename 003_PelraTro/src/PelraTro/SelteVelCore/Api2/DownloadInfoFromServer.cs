@@ -133,14 +133,14 @@ namespace PelraTro.SelteVelCore.Api2
                 {
                     var newParentIds = new HashSet<int>(parentProductsList.Select(x => x.ProductId));
                     
-                    foreach (SofaEntry keyValuePair in localVariantsList)
+                    foreach (SofaEntry sofaEntry in localVariantsList)
                     {
-                        if (keyValuePair.cloneVariantProductId.HasValue)
+                        if (sofaEntry.cloneVariantProductId.HasValue)
                         {
-                            int variantId = keyValuePair.cloneVariantProductId.Value;
+                            int variantId = sofaEntry.cloneVariantProductId.Value;
                             if (newParentIds.Contains(variantId) == false)
                             {
-                                DataContainer.Sofas.Remove(keyValuePair.id.ToString());
+                                DataContainer.Sofas.Remove(sofaEntry.id.ToString());
                             }
                         }
                     }
@@ -622,11 +622,11 @@ namespace PelraTro.SelteVelCore.Api2
         private static async UniTask<IReadOnlyCollection<ProjectDto>> GetAllProjectsListAsync()
         {
             UpdateStatus("Запрос всех проектов");
-            ProjectGetAllResponse allProjectsAsync = await RequestUtils.RequestAllProjectsFromServer();
+            ProjectGetAllResponse allProjects = await RequestUtils.RequestAllProjectsFromServer();
             
-            if (allProjectsAsync.Values is not null)
+            if (allProjects.Values is not null)
             {
-                return allProjectsAsync.Values;
+                return allProjects.Values;
             }
 
             return Array.Empty<ProjectDto>();
@@ -634,10 +634,10 @@ namespace PelraTro.SelteVelCore.Api2
 
         private static async UniTask<IReadOnlyCollection<ProjectDto>> GetUserProjectsListAsync()
         {
-            ProjectDtoList userProjectsStringAsync = await RequestUtils.RequestUserProjectsExceptionAsync();
-            if (userProjectsStringAsync is not null && userProjectsStringAsync.Values.Count > 0)
+            ProjectDtoList userProjects = await RequestUtils.RequestUserProjectsExceptionAsync();
+            if (userProjects is not null && userProjects.Values.Count > 0)
             {
-                return userProjectsStringAsync.Values;
+                return userProjects.Values;
             }
 
             return Array.Empty<ProjectDto>();

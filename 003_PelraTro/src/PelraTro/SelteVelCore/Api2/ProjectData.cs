@@ -105,17 +105,17 @@ namespace PelraTro.SelteVelCore.Api2
 
         public bool IsSofaProject()
         {
-            return TryGetAttribute("type", out var result) && result == "Диваны";
+            return TryGetAttribute(ProjectAttributesKeys.Type, out var result) && result == ProjectAttributesValues.Sofas;
         }
         
         public bool IsFabricProject()
         {
-            return TryGetAttribute("type", out var result) && result == "Ткани";
+            return TryGetAttribute(ProjectAttributesKeys.Type, out var result) && result == ProjectAttributesValues.Fabrics;
         }
 
         public bool IsShowAllFabrics()
         {
-            return TryGetAttribute("show_all_fabrics", out var value) && value.Equals("1");
+            return TryGetAttribute(ProjectAttributesKeys.ShowAllFabricsBool, out var value) && value.Equals("1");
         }
 
         /// <summary>

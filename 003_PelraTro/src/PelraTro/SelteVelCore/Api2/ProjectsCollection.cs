@@ -18,11 +18,11 @@ namespace PelraTro.SelteVelCore.Api2
             var result = new List<ProjectData>();
             if (projects != null)
             {
-                foreach (var pair in projects.Values)
+                foreach (var project in projects.Values)
                 {
-                    if (pair.ProjectDto.CityIds.Contains(cityId))
+                    if (project.ProjectDto.CityIds.Contains(cityId))
                     {
-                        result.Add(pair);
+                        result.Add(project);
                     }
                 }
             }

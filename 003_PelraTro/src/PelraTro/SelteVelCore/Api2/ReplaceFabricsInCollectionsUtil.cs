@@ -16,16 +16,16 @@ namespace PelraTro.SelteVelCore.Api2
         public static void ReplaceInCollectionsOfferIdToProductId(IReadOnlyCollection<ProjectDto> projects,
             IDictionary<string, CollectionEntry> collectionEntries, IDictionary<string, FabricEntry> fabricEntries)
         {
-            var fabricEntriesPrc = new Dictionary<string, List<FabricEntry>>();
+            var fabricEntriesByOfferId = new Dictionary<string, List<FabricEntry>>();
             foreach (var fabricEntry in fabricEntries.Values)
             {
                 try
                 {
                     if (string.IsNullOrEmpty(fabricEntry.BaseOfferOrOfferId))
                         throw new Exception($"fabricEntry.BaseOfferOrOfferId empty {fabricEntry.productId}");
-                    if (!fabricEntriesPrc.ContainsKey(fabricEntry.BaseOfferOrOfferId))
-                        fabricEntriesPrc[fabricEntry.BaseOfferOrOfferId] = new List<FabricEntry>();
-                    fabricEntriesPrc[fabricEntry.BaseOfferOrOfferId].Add(fabricEntry);
+                    if (!fabricEntriesByOfferId.ContainsKey(fabricEntry.BaseOfferOrOfferId))
+                        fabricEntriesByOfferId[fabricEntry.BaseOfferOrOfferId] = new List<FabricEntry>();
+                    fabricEntriesByOfferId[fabricEntry.BaseOfferOrOfferId].Add(fabricEntry);
                 }
                 catch (Exception e)
                 {
@@ -34,10 +34,10 @@ namespace PelraTro.SelteVelCore.Api2
             }
 
 
-            var projectProductses = new List<ProjectProducts>();
+            var projectsProducts = new List<ProjectProducts>();
             foreach (var projectDto in projects)
             {
-                projectProductses.Add(new ProjectProducts
+                projectsProducts.Add(new ProjectProducts
                 {
                     products = projectDto.Products.ToHashSet(x => x.ProductId)
                 });
@@ -47,11 +47,11 @@ namespace PelraTro.SelteVelCore.Api2
             foreach (var collectionEntry in collectionEntries.Values)
             {
                 ProjectProducts? pp = null;
-                foreach (var projectProductse in projectProductses)
+                foreach (var projectProducts in projectsProducts)
                 {
-                    if (projectProductse.products.Contains(collectionEntry.productId))
+                    if (projectProducts.products.Contains(collectionEntry.productId))
                     {
-                        pp = projectProductse;
+                        pp = projectProducts;
                         break;
                     }
                 }
@@ -62,7 +62,7 @@ namespace PelraTro.SelteVelCore.Api2
                     var targetIds = new List<string>();
                     foreach (var fabricId in collectionEntry.fabricIds)
                     {
-                        var entries = DictExtensions.GetValueOrDefault(fabricEntriesPrc, fabricId);
+                        var entries = DictExtensions.GetValueOrDefault(fabricEntriesByOfferId, fabricId);
                         bool isFind = false;
                         bool finded = false;
                         if (pp != null && entries != null)
@@ -82,19 +82,19 @@ namespace PelraTro.SelteVelCore.Api2
 
                         if (entries != null && isFind == false)
                         {
-                            var entryEntry = entries.FirstOrDefault();
+                            var offerEntry = entries.FirstOrDefault();
                             foreach (var fabricEntry in entries)
                             {
                                 if (string.IsNullOrEmpty(fabricEntry.OfferId) == false)
                                 {
-                                    entryEntry = fabricEntry;
+                                    offerEntry = fabricEntry;
                                     break;
                                 }
                             }
 
-                            if (entryEntry != null)
+                            if (offerEntry != null)
                             {
-                                targetIds.Add(entryEntry.productId.ToString());
+                                targetIds.Add(offerEntry.productId.ToString());
                                 finded = true;
                             }
                         }

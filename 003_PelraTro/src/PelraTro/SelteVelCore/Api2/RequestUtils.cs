@@ -26,10 +26,9 @@ namespace PelraTro.SelteVelCore.Api2
 
                 foreach (var pDto in data.ProductsDto)
                 {
-                    int categoryId = pDto.CategoryId;
-                    switch (categoryId)
+                    switch (pDto.CategoryId)
                     {
-                        case 2:
+                        case (int)CategoryIdV2.Fabric:
                             {
                                 if (API.Converter.ToLegacyConverter.ConvertProductToEntry(pDto) is FabricEntry fabricEntry)
                                 {
@@ -37,7 +36,7 @@ namespace PelraTro.SelteVelCore.Api2
                                 }
                                 break;
                             }
-                        case 3:
+                        case (int)CategoryIdV2.Sofa:
                             {
                                 if (API.Converter.ToLegacyConverter.ConvertProductToEntry(pDto) is Data.Entry.SofaEntry sofaEntry)
                                 {
@@ -52,7 +51,7 @@ namespace PelraTro.SelteVelCore.Api2
                                 }
                                 break;
                             }
-                        case 1:
+                        case (int)CategoryIdV2.Collection:
                             {
                                 if (API.Converter.ToLegacyConverter.ConvertProductToEntry(pDto) is CollectionEntry collectionEntry)
                                 {
@@ -404,10 +403,10 @@ namespace PelraTro.SelteVelCore.Api2
         public static bool IsNeedLoadAllCollections(IReadOnlyCollection<ProjectDto> projects)
         {
             bool isShowAllFabrics = false;
-            foreach (var offer in projects)
+            foreach (var project in projects)
             {
 
-                if (offer.Attributes != null && offer.Attributes.TryGetValue(ProjectAttributesKeys.ShowAllFabricsBool, out string result))
+                if (project.Attributes != null && project.Attributes.TryGetValue(ProjectAttributesKeys.ShowAllFabricsBool, out string result))
                 {
                     isShowAllFabrics = result.Equals("1");
                     if (isShowAllFabrics)

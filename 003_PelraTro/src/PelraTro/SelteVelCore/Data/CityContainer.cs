@@ -22,10 +22,10 @@ namespace PelraTro.SelteVelCore.Data
         }
 
         public async UniTask ReadFromDiskAsync() {
-            var pathToFileColorEntries = GetPathToFile();
-            if (System.IO.File.Exists(pathToFileColorEntries))
+            var pathToFile = GetPathToFile();
+            if (System.IO.File.Exists(pathToFile))
             {
-                var text = await FileUtility.ReadFileStringAsync(pathToFileColorEntries);
+                var text = await FileUtility.ReadFileStringAsync(pathToFile);
                 try {
                     var cityDto = await MultiThreadJsonListParserTool.ParsingTest<CityDto>(text);
                     SetEntries(cityDto);

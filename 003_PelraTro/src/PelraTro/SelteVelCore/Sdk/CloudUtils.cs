@@ -10,8 +10,7 @@ namespace PelraTro.SelteVelCore.Sdk {
 
             try
             {
-                TextAsset asset = null;
-                asset = (TextAsset)Resources.Load("UnityCloudBuildManifest.json");
+                TextAsset asset = (TextAsset)Resources.Load("UnityCloudBuildManifest.json");
 
                 if (asset != null)
                 {

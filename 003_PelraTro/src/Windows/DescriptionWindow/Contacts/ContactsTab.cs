@@ -57,9 +57,9 @@ namespace Windows.DescriptionWindow.Contacts
         {
             try
             {
-                var obj = JsonConvert.DeserializeObject<ContactInfoJsonData[]>(json);
-                var go = _contactsFramePrefab.CreateGameobject(rootContent);
-                go.SetInfo(obj, header, OnPressContactFieldItem);
+                var contacts = JsonConvert.DeserializeObject<ContactInfoJsonData[]>(json);
+                var frame = _contactsFramePrefab.CreateGameobject(rootContent);
+                frame.SetInfo(contacts, header, OnPressContactFieldItem);
             }
             catch (Exception e)
             {

@@ -40,11 +40,11 @@ namespace PelraTro.SelteVelCore.Common.GifAnimation
         private List<Texture2D> _framesTexture2Ds;
         private CancellationTokenSource _cancellationTask;
 
-        public async UniTask ReadGifData(byte[] bites, string subName = null)
+        public async UniTask ReadGifData(byte[] bytes, string subName = null)
         {
-            if (bites == null)
+            if (bytes == null)
             {
-                UnityEngine.Debug.LogError("GifAnimationRawImage.ReadGifData bites == null");
+                UnityEngine.Debug.LogError("GifAnimationRawImage.ReadGifData bytes == null");
                 return;
             }
 
@@ -55,7 +55,7 @@ namespace PelraTro.SelteVelCore.Common.GifAnimation
             _cancellationTask?.Cancel();
             _cancellationTask = new CancellationTokenSource();
             var cancellation = _cancellationTask;
-            using (var ms = new MemoryStream(bites))
+            using (var ms = new MemoryStream(bytes))
             {
                 IsLoadedFrames = false;
                 _gifImage = Image.FromStream(ms);
@@ -90,7 +90,7 @@ namespace PelraTro.SelteVelCore.Common.GifAnimation
 
                 if (aspecRectToHeight)
                 {
-                    float coof = (float)Height / (float)Width;
+                    float coof = (float)Height / Width;
                     rawImage.rectTransform.sizeDelta = new Vector2(rawImage.rectTransform.sizeDelta.x, rawImage.rectTransform.sizeDelta.x * coof);
                 }
 

@@ -405,26 +405,26 @@ namespace PelraTro.SelteVelCore.Data.Entry
 
                 var relativeLoadPath = bundleDownloadUrl;
 
-                var ff = GetRelativePathToBundle();
+                var relativePathToBundle = GetRelativePathToBundle();
 
-                var ccc = false;
-                ModelUrl existedContainer = DataContainer.ModelUrlContainer.GetValueOrDefault(ff);
+                var forceDownload = false;
+                ModelUrl existedContainer = DataContainer.ModelUrlContainer.GetValueOrDefault(relativePathToBundle);
                 if (existedContainer != null)
                 {
                     if (!existedContainer.urlFromRootServer.Equals(bundleDownloadUrl))
                     {
-                        ccc = true;
+                        forceDownload = true;
                     }
                 }
                 else
                 {
-                    ccc = true;
+                    forceDownload = true;
                 }
 
                 NetworkValues.ClearUrl(ref relativeLoadPath);
                 await AssetBundleLoader.instance.LoadFileAsync(
                     new Uri(Session.SessionInfo.ContentUrl).Append(relativeLoadPath  ).AbsoluteUri,
-                    GetRelativePathToBundle(), true, ccc, (bytes, pathLoadedFile) =>
+                    GetRelativePathToBundle(), true, forceDownload, (bytes, pathLoadedFile) =>
                     {
                         isDownloaded = true;
                         filenameLoadedFile = pathLoadedFile;
@@ -435,13 +435,13 @@ namespace PelraTro.SelteVelCore.Data.Entry
                     return;
                 }
 
-                if (ccc)
+                if (forceDownload)
                 {
 
 
-                    DataContainer.ModelUrlContainer[ff] = new ModelUrl()
+                    DataContainer.ModelUrlContainer[relativePathToBundle] = new ModelUrl()
                     {
-                        modelName = ff, 
+                        modelName = relativePathToBundle, 
                         urlFromRootServer = bundleDownloadUrl,
                     };
 
@@ -619,7 +619,7 @@ namespace PelraTro.SelteVelCore.Data.Entry
 
         public List<CollectionEntry> GetAppliedCollections()
         {
-            var output_tissue_collection = new List<CollectionEntry>();
+            var appliedCollections = new List<CollectionEntry>();
 
             for (var i = 0; i < parts.Count; i++)
             {
@@ -631,14 +631,14 @@ namespace PelraTro.SelteVelCore.Data.Entry
 
                 if (f != null)
                 {
-                    if (!output_tissue_collection.Contains(f.GetCollection()))
+                    if (!appliedCollections.Contains(f.GetCollection()))
                     {
-                        output_tissue_collection.Add(f.GetCollection());
+                        appliedCollections.Add(f.GetCollection());
                     }
                 }
             }
 
-            return output_tissue_collection;
+            return appliedCollections;
         }
 
         public string GetRelativePathToBundle()
@@ -759,12 +759,12 @@ namespace PelraTro.SelteVelCore.Data.Entry
             {
                 return null;
             }
-            var newEspandableSofaList = new List<SofaEntry>();
+            var sortedSofas = new List<SofaEntry>();
             foreach (var sofaEntry in sofasList)
             {
                 if (sofaEntry.IsContainParentId())
                 {
-                    newEspandableSofaList.Add(sofaEntry);
+                    sortedSofas.Add(sofaEntry);
                 }
             }
 
@@ -772,11 +772,11 @@ namespace PelraTro.SelteVelCore.Data.Entry
             {
                 if (!sofaEntry.IsContainParentId())
                 {
-                    newEspandableSofaList.Add(sofaEntry);
+                    sortedSofas.Add(sofaEntry);
                 }
             }
 
-            return newEspandableSofaList;
+            return sortedSofas;
         }
 
         public static bool CheckPermissionsShowDisableModel()

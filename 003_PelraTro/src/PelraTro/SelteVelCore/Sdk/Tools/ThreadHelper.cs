@@ -12,7 +12,6 @@ namespace PelraTro.SelteVelCore.Sdk.Tools {
         static ThreadHelper()
         {
             CancellationToken = new CancellationTokenSource();
-            CancellationToken = new CancellationTokenSource();
             Application.quitting += ApplicationQuitting;
         }
 

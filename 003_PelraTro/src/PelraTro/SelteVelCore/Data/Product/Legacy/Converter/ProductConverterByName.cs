@@ -8,9 +8,9 @@ namespace PelraTro.SelteVelCore.Data.Product.Legacy.Converter
     {
         public static readonly IDictionary<string, IProductEntryConverter> Values = new Dictionary<string, IProductEntryConverter>
         {
-            {"fabric_collection", new CollectionEntryConverter()},
-            {"fabric", new FabricEntryConverter()},
-            {"sofa", new SofaEntryConverter()},
+            {ProductCategoryNames.FABRIC_COLLECTION, new CollectionEntryConverter()},
+            {ProductCategoryNames.FABRIC, new FabricEntryConverter()},
+            {ProductCategoryNames.SOFA, new SofaEntryConverter()},
         };
 
         public static ProductToLegacyConverter Create(ICategoryService categoryService)

@@ -14,14 +14,14 @@ namespace PelraTro.SelteVelCore.Data.Product.Legacy.Converter.Impl
             var attributesMap = new ProductAttributeMap<SofaPartDescription>(attributeValue.Attributes);
             sofaPart.partName = attributeValue.Value;
             sofaPart.fabricId = attributesMap.GetValue(description.fabric_id, (string) null);
-            var texturConfig = attributesMap.GetValue(description.texture_config, (string) null);
-            if (texturConfig != null)
+            var textureConfig = attributesMap.GetValue(description.texture_config, (string) null);
+            if (textureConfig != null)
             {
-                var productFile = SofaPartTextureConfigDto.Parser.ParseJson(texturConfig);
+                var textureConfigDto = SofaPartTextureConfigDto.Parser.ParseJson(textureConfig);
 
-                sofaPart.angle = productFile.Angle;
-                sofaPart.offset = ProductConverterUtils.ToVector2(productFile.Offset);
-                sofaPart.tiling = ProductConverterUtils.ToVector2(productFile.Tiling);
+                sofaPart.angle = textureConfigDto.Angle;
+                sofaPart.offset = ProductConverterUtils.ToVector2(textureConfigDto.Offset);
+                sofaPart.tiling = ProductConverterUtils.ToVector2(textureConfigDto.Tiling);
             }
 
             return sofaPart;
