@@ -161,13 +161,13 @@ namespace PelraTro.SelteVelCore.Data
 
             foreach (var se in sofasDictionary)
             {
-                sofasVariants.TryGetValue(se.Value.name, out List<SofaEntry> variantsVolume);
-                if (variantsVolume == null)
+                sofasVariants.TryGetValue(se.Value.name, out List<SofaEntry> variants);
+                if (variants == null)
                 {
-                    variantsVolume = new List<SofaEntry>();
-                    sofasVariants.Add(se.Value.name, variantsVolume);
+                    variants = new List<SofaEntry>();
+                    sofasVariants.Add(se.Value.name, variants);
                 }
-                variantsVolume.Add(se.Value);
+                variants.Add(se.Value);
             }
 
             return sofasVariants.ToDictionary(pair => pair.Key, pair => pair.Value.OrderBy(x => x.createdAt).ToArray());
