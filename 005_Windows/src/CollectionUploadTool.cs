@@ -150,10 +150,10 @@ public class CollectionUploadTool
         return parsedRows.ToArray();
     }
     
-    private int CountChars(string lint, char ch)
+    private int CountChars(string line, char ch)
     {
         var count = 0;
-        foreach (var c in lint)
+        foreach (var c in line)
         {
             if (c == ch)
             {

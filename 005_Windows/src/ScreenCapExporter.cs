@@ -189,9 +189,9 @@ public static class ScreenCapExporter
             {
                 name = fileName;
             }
-            var here = Application.streamingAssetsPath;
-            here = GetDefaultScreenShotDirectory(here);
-            path = FileBrowser.SaveFile("Сохранить как изображение", here, name, extension);
+            var defaultDirectory = Application.streamingAssetsPath;
+            defaultDirectory = GetDefaultScreenShotDirectory(defaultDirectory);
+            path = FileBrowser.SaveFile("Сохранить как изображение", defaultDirectory, name, extension);
         }
 
         if (!string.IsNullOrEmpty(path))

@@ -356,12 +356,12 @@ public class UIBackendDataLoader : MonoBehaviour {
 
         fabricPercentage = 40f / (listFabrics.Count); // подсчёт процента от 80% бара, который дозалился из тканей
 
-        FabricEntry[] collo =
+        FabricEntry[] fabricsWithTextures =
             listFabrics.Where(t => !string.IsNullOrEmpty(t.id) && t.texturesStorage.Count > 0).ToArray();
-        for (int i = 0; i < collo.Length; i++)
+        for (int i = 0; i < fabricsWithTextures.Length; i++)
         {
             if (_loadingSkipped) return;
-            var fabricEntry = collo[i];
+            var fabricEntry = fabricsWithTextures[i];
             var index = i;
             // перезаписываем ткани в общей базе, если такие определённые объекты уже есть, но избегаем дубликатов
             if (DataContainer.Fabrics.ContainsKey(fabricEntry.id))

@@ -34,10 +34,6 @@ public class UIFabricWindow : UIAbstractWindow
 	[SerializeField]
 	private PelraTro.UiWindows.MessageWindow.MessageWindowSceneLoader _messageWindow;
 
-	public UIFabricWindow()
-	{
-	}
-
 	private static bool _isEnableSetFavorites = true;
 
 	private bool isInitComplete;
@@ -271,19 +267,19 @@ public class UIFabricWindow : UIAbstractWindow
 				if (collectionEntry.Fabrics != null && collectionEntry.Fabrics.Count != 0)
 				{
 					index++;
-					var obj = GetOrCreateItem();
-					obj.transform.localScale = Vector3.one;
-					obj.gameObject.SetActive(true);
-					obj.PreInit(collectionEntry.name);
-					_collectionTiles.Add(collectionEntry, obj);
-					obj.SetIsShowButtonFavorites(false);
+					var tile = GetOrCreateItem();
+					tile.transform.localScale = Vector3.one;
+					tile.gameObject.SetActive(true);
+					tile.PreInit(collectionEntry.name);
+					_collectionTiles.Add(collectionEntry, tile);
+					tile.SetIsShowButtonFavorites(false);
 					FabricEntry fabricEntry = null;
 					var idFabric = collectionEntry.fabricProductId.FirstOrDefault();
 					if (idFabric != null)
 					{
 						DataContainer.Fabrics.TryGetValue(idFabric, out fabricEntry);
 					}
-					obj.Init(collectionEntry, fabricEntry, null, (a) =>
+					tile.Init(collectionEntry, fabricEntry, null, (a) =>
 					{
 						if (IsCanOpenCollection(collectionEntry))
 						{
@@ -299,9 +295,9 @@ public class UIFabricWindow : UIAbstractWindow
 					{
 						DeleteFabric(collectionEntry);
 					});
-					obj.SetIsShowButtonFavorites(true);
-					obj.Context = collectionEntry;
-					SetInfoItem(obj, collectionEntry);
+					tile.SetIsShowButtonFavorites(true);
+					tile.Context = collectionEntry;
+					SetInfoItem(tile, collectionEntry);
 					if (index % 10 == 0)
 					{
 						await UniRx.Async.UniTask.Yield();
@@ -418,13 +414,13 @@ public class UIFabricWindow : UIAbstractWindow
 		Vector2 screenAspect = new Vector2((float)Screen.height / Screen.width, 1f);
 		itemTilesForLoading.Sort((a, b) =>
 		{
-			Vector2 obj = (Vector2)RectTransformUtility.WorldToScreenPoint(null, a.transform.position) - screenCenter;
-			Vector2 obj2 = (Vector2)RectTransformUtility.WorldToScreenPoint(null, b.transform.position) - screenCenter;
-			obj.Scale(screenAspect);
-			obj2.Scale(screenAspect);
-			float num = Vector2.Distance(obj, Vector2.zero);
-			float num2 = Vector2.Distance(obj2, Vector2.zero);
-			return num.CompareTo(num2);
+			Vector2 posA = RectTransformUtility.WorldToScreenPoint(null, a.transform.position) - screenCenter;
+			Vector2 posB = RectTransformUtility.WorldToScreenPoint(null, b.transform.position) - screenCenter;
+			posA.Scale(screenAspect);
+			posB.Scale(screenAspect);
+			float distanceA = Vector2.Distance(posA, Vector2.zero);
+			float distanceB = Vector2.Distance(posB, Vector2.zero);
+			return distanceA.CompareTo(distanceB);
 		});
 	}
 

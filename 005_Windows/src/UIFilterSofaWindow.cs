@@ -141,9 +141,9 @@ public class UIFilterSofaWindow : UIAbstractWindow
 
         try
         {
-            var array = text.Split('\\');
+            var parts = text.Split('\\');
 
-            foreach (var stringText in array)
+            foreach (var stringText in parts)
             {
                 var resultText = stringText;
                 resultText = resultText.Replace(",", "");
@@ -161,11 +161,11 @@ public class UIFilterSofaWindow : UIAbstractWindow
         return result;
     }
 
-    private void CreateTypeOfFurnitureDropDown(IEnumerable<SofaEntry> array)
+    private void CreateTypeOfFurnitureDropDown(IEnumerable<SofaEntry> sofas)
     {
         var options = new List<string>();
 
-        foreach (var t in array)
+        foreach (var t in sofas)
         {
             if (!string.IsNullOrEmpty(t.typeOfFurniture))
             {
@@ -181,13 +181,13 @@ public class UIFilterSofaWindow : UIAbstractWindow
         _typeDropdown.Dropdown.AddOptions(options);
     }
 
-    private void CreateManufacturersDropDown(IEnumerable<SofaEntry> array)
+    private void CreateManufacturersDropDown(IEnumerable<SofaEntry> sofas)
     {
         var options = new List<string>();
 
         try
         {
-            foreach (var t in array)
+            foreach (var t in sofas)
             {
                 var addedValue = t.manufacturerId;
 

@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using PelraTro.SelteVelCore;
+using PelraTro.SelteVelCore.Api2;
 using PelraTro.SelteVelCore.Common.Lib.Extensions;
 using PelraTro.SelteVelCore.Data;
 using DefaultNamespace.Controllers;
@@ -148,7 +149,7 @@ public class UIFullItemWindow : UIAbstractWindow
         SessionInfo.SelectCollection(_abstractCollection);
         Manager.UpdateFabricSofaVariants();
 
-        SessionInfo.CurrentProject.TryGetAttributeBool("show_all_fabrics", out _isShowAllFabrics);
+        SessionInfo.CurrentProject.TryGetAttributeBool(ProjectAttributesKeys.ShowAllFabricsBool, out _isShowAllFabrics);
 
         var fabrics = GetFabrics(abstractCollection, abstractFabric);
 
@@ -171,7 +172,7 @@ public class UIFullItemWindow : UIAbstractWindow
         }
 
         bool isShowAll;
-        SessionInfo.CurrentProject.TryGetAttributeBool("show_all_fabrics", out isShowAll);
+        SessionInfo.CurrentProject.TryGetAttributeBool(ProjectAttributesKeys.ShowAllFabricsBool, out isShowAll);
         List<FabricEntry> entries = new List<FabricEntry>();
         if (isShowAll)
         {

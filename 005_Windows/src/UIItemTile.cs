@@ -298,11 +298,11 @@ public class UIItemTile : MonoBehaviour
             }
         }
     }
-    public void SetIsShowButtonFavorites(bool isSow)
+    public void SetIsShowButtonFavorites(bool isShow)
     {
         if (_favButton != null)
         {
-            _favButton.gameObject.SetActive(isSow);
+            _favButton.gameObject.SetActive(isShow);
         }
     }
 }

@@ -71,7 +71,7 @@ public class UISofaPainting : MonoBehaviour
 
         Ray ray = Camera.main.ScreenPointToRay(Input.mousePosition);
         Transform choosedSofaPartTransform = null;
-        var isHittedPteice = false;
+        var isPieceHit = false;
 
         var hits = Physics.RaycastAll(ray);
         if (hits != null)
@@ -86,7 +86,7 @@ public class UISofaPainting : MonoBehaviour
                     if (transform.name.StartsWith(DekorPrefixName) && isDekorFabric
                         || (!transform.name.StartsWith(DekorPrefixName) && !isDekorFabric))
                     {
-                        isHittedPteice = true;
+                        isPieceHit = true;
                         choosedSofaPartTransform = hit.collider.transform;
                         break;
                     }
@@ -94,7 +94,7 @@ public class UISofaPainting : MonoBehaviour
             }
         }
 
-        if (!isHittedPteice || Session.SessionInfo.CurrentSofa == null || !IsInteractable)
+        if (!isPieceHit || Session.SessionInfo.CurrentSofa == null || !IsInteractable)
         {
             if (_previousSofaMaterial != null)
             {

@@ -31,10 +31,10 @@ public class UITab : MonoBehaviour
     {
         if (tabButton != null)
         {
-            var ballorColors = tabButton.colors;
-            ballorColors.pressedColor = pressedColor;
-            ballorColors.disabledColor = disableColor;
-            tabButton.colors = ballorColors;
+            var buttonColors = tabButton.colors;
+            buttonColors.pressedColor = pressedColor;
+            buttonColors.disabledColor = disableColor;
+            tabButton.colors = buttonColors;
         }
     }
 

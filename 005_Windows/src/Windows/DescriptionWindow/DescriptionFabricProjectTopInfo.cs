@@ -59,7 +59,7 @@ namespace Windows.DescriptionWindow
             _iosAnimation.Show();
             _androidAnimation.Show();
             
-            var infoText = DictExtensions.GetValueOrDefault(projectDto.Attributes, "info");
+            var infoText = DictExtensions.GetValueOrDefault(projectDto.Attributes, ProjectAttributesKeys.Info);
             if (!String.IsNullOrEmpty(infoText))
             {
                 _descriptionLabel.text = infoText;

@@ -117,7 +117,7 @@ namespace Windows.DescriptionWindow
             if (projectData != null)
             {
                 List<ContactMailJsonData> contactMailsJson = null;
-                if (projectData.TryGetAttribute("contacts", out var contactsJsonString) && !String.IsNullOrEmpty(contactsJsonString))
+                if (projectData.TryGetAttribute(ProjectAttributesKeys.Contacts, out var contactsJsonString) && !String.IsNullOrEmpty(contactsJsonString))
                 {
                     contactMailsJson = new Deserializer().Deserialize<List<ContactMailJsonData>>(contactsJsonString);
                 }

@@ -98,9 +98,9 @@ namespace Windows.DownPanel
                 CollectionEntry appliedCollectionEntry = appliedCollectionEntries[i];
                 if (list.Count <= i)
                 {
-                    var obj = UIFabricCollectionTile.Instantiate(prefab, container);
-                    obj.transform.localScale = Vector3.one;
-                    list.Add(obj);
+                    var tile = UIFabricCollectionTile.Instantiate(prefab, container);
+                    tile.transform.localScale = Vector3.one;
+                    list.Add(tile);
                 }
 
                 if (appliedCollectionEntry != null)

@@ -56,24 +56,24 @@ namespace Windows.DownPanel
             }
 
             var entry = new CollectionEntry { productId = -1 };
-            var obj = UIFabricCollectionTile.Instantiate(sample, container);
-            obj.transform.localScale = Vector3.one;
-            obj.gameObject.SetActive(true);
-            dict.Add(entry, obj);
-            obj.Init(new FabricCollectionTileInit()
+            var tile = UIFabricCollectionTile.Instantiate(sample, container);
+            tile.transform.localScale = Vector3.one;
+            tile.gameObject.SetActive(true);
+            dict.Add(entry, tile);
+            tile.Init(new FabricCollectionTileInit()
             {
                 downPanel = _downPanelWindow,
                 collection = null,
                 buttonAction = () =>
                 {
-                    SelectedCollectionTile = obj;
+                    SelectedCollectionTile = tile;
                     onSameContanerShow?.Invoke(false);
                 },
                 cellNumber = 0,
                 fabrics = source.ToArray(),
                 IsShowCompanions = true,
             });
-            obj.ShowOnlyFabricTile();
+            tile.ShowOnlyFabricTile();
             UpdateFiller();
             onShowLoadingBar?.Invoke(false);
         }
@@ -102,23 +102,23 @@ namespace Windows.DownPanel
             {
                 if (dict.Count <= i)
                 {
-                    var obj = UIFabricCollectionTile.Instantiate(sample, container);
-                    obj.transform.localScale = Vector3.one;
-                    obj.gameObject.SetActive(true);
-                    dict.Add(sorted[i], obj);
+                    var tile = UIFabricCollectionTile.Instantiate(sample, container);
+                    tile.transform.localScale = Vector3.one;
+                    tile.gameObject.SetActive(true);
+                    dict.Add(sorted[i], tile);
                     int cellNumber = i;
-                    if (obj.gameObject.activeSelf)
+                    if (tile.gameObject.activeSelf)
                     {
                         var fabrics = source.Where(x => FilterFabric(sorted, i, x)).ToArray();
-                        obj.Init(new FabricCollectionTileInit
+                        tile.Init(new FabricCollectionTileInit
                         {
                             downPanel = _downPanelWindow,
                             collection = sorted[cellNumber],
                             buttonAction = () =>
                             {
-                                SelectedCollectionTile = obj;
+                                SelectedCollectionTile = tile;
                                 onSameContanerShow?.Invoke(false);
-                                obj.SetTilesAsApplied(GetAppliedFabrics(Session.SessionInfo.CurrentSofa).ToArray());
+                                tile.SetTilesAsApplied(GetAppliedFabrics(Session.SessionInfo.CurrentSofa).ToArray());
                             },
                             cellNumber = cellNumber,
                             fabrics = fabrics,

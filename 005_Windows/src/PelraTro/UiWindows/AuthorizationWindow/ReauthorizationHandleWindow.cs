@@ -61,7 +61,7 @@ namespace PelraTro.UiWindows.AuthorizationWindow
 
 				ClearDataTools.ClearAllData();
 
-				await global::Awaiters.FixedUpdate;
+				await Awaiters.FixedUpdate;
 
 				SceneManager.LoadScene(mainScene.SceneName);
 			}

@@ -218,12 +218,12 @@ namespace PelraTro.UiWindows.ConfigViewSofa
 			{
 				try
 				{
-					var array = Assets.Scripts.Utility.FileUtility.ReadFileBytes(path);
-					if (array != null && array.Length != 0)
+					var bytes = Assets.Scripts.Utility.FileUtility.ReadFileBytes(path);
+					if (bytes != null && bytes.Length != 0)
 					{
 						var texture2D = new Texture2D(1, 1);
-						texture2D.LoadImage(array);
-						var sprite = Sprite.Create(texture2D, new Rect(0.0f, 0.0f, (float)texture2D.width, (float)texture2D.height), new Vector2(0.0f, 0.0f), 100);
+						texture2D.LoadImage(bytes);
+						var sprite = Sprite.Create(texture2D, new Rect(0, 0, texture2D.width, texture2D.height), new Vector2(0, 0), 100);
 						_backgroundImageTo3d.SetSprite(sprite);
 						_backgroundImageTo3d.ShowImage();
 						_config.pathToBackgroundImage = path;
