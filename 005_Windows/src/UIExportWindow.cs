@@ -205,7 +205,7 @@ public class UIExportWindow : UIAbstractWindow
         var idInUrl = new ProductIdInUrl(productId);
         var variantDto = new ProductVariantDto();
         variantDto.Attributes.Clear();
-        variantDto.Attributes.Add(new ProductAttributeDto { Name = "parentId", Values = { new ProductAttributeValueDto { Value = parentId.ToString() } } });
+        variantDto.Attributes.Add(new ProductAttributeDto { Name = SofaEntry.parentIdString, Values = { new ProductAttributeValueDto { Value = parentId.ToString() } } });
         var sendResult = await NetworkSenderV2.SendAsync<ProductVariantDto, ProductVariantIdDto, ProductIdInUrl>(ClientApiV2.Post.create_variants,
             idInUrl, variantDto);
         if (sendResult.HasError)
@@ -533,7 +533,7 @@ public class UIExportWindow : UIAbstractWindow
 
     private void UpdateSofaPieces()
     {
-        var sofaSofaParts = new List<SofaEntry.SofaPart>();
+        var sofaParts = new List<SofaEntry.SofaPart>();
         foreach (var sofaPiece in SofaController.GetSofaPieces())
         {
             var currentSofaPart = Session.SessionInfo.CurrentSofa.parts
@@ -556,16 +556,16 @@ public class UIExportWindow : UIAbstractWindow
                 currentSofaPart.angle = angle;
                 if (currentSofaPart.Fabric != null)
                 {
-                    var glossine = 0f;
+                    var glossiness = 0f;
                     if (sofaPiece.material.HasProperty("_Glossiness"))
                     {
-                        glossine = sofaPiece.material.GetFloat("_Glossiness");
+                        glossiness = sofaPiece.material.GetFloat("_Glossiness");
                     }
-                    currentSofaPart.Fabric.textureApplyingGlossiness = glossine;
+                    currentSofaPart.Fabric.textureApplyingGlossiness = glossiness;
                 }
-                sofaSofaParts.Add(currentSofaPart);
+                sofaParts.Add(currentSofaPart);
             }
         }
-        Session.SessionInfo.CurrentSofa.parts = sofaSofaParts.ToList();
+        Session.SessionInfo.CurrentSofa.parts = sofaParts.ToList();
     }
 }

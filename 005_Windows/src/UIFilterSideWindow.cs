@@ -297,9 +297,9 @@ public class UIFilterSideWindow : UIAbstractWindow, IWindowAnimation
             foreach (var fabricProductId in collection.fabricProductId)
             {
                 if (!DataContainer.Fabrics.ContainsKey(fabricProductId)) continue;
-                var val = DataContainer.Fabrics[fabricProductId].type.ToString().Replace('_', ' ');
-                if (manufacturerName.Contains(val) || string.IsNullOrWhiteSpace(val)) continue;
-                manufacturerName.Add(val);
+                var fabricType = DataContainer.Fabrics[fabricProductId].type.ToString().Replace('_', ' ');
+                if (manufacturerName.Contains(fabricType) || string.IsNullOrWhiteSpace(fabricType)) continue;
+                manufacturerName.Add(fabricType);
             }
         }
 

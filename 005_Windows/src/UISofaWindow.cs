@@ -186,41 +186,41 @@ public class UISofaWindow : UIListItemsWindow
 
             _tileSample.gameObject.SetActive(true);
 
-            Dictionary<string, List<SofaEntry>> effectsGroup = new Dictionary<string, List<SofaEntry>>();
-            foreach (var effect in sofaVariants)
+            Dictionary<string, List<SofaEntry>> sofaGroups = new Dictionary<string, List<SofaEntry>>();
+            foreach (var sofa in sofaVariants)
             {
-                var manufacturer = effect.Manufacturer;
+                var manufacturer = sofa.Manufacturer;
                 string nameGroup = "Другие";
                 if (manufacturer != null)
                 {
                     nameGroup = manufacturer.name;
                 }
 
-                var list = DictExtensions.GetValueOrDefault(effectsGroup, nameGroup);
+                var list = DictExtensions.GetValueOrDefault(sofaGroups, nameGroup);
                 if (list == null)
                 {
                     list = new List<SofaEntry>();
-                    effectsGroup[nameGroup] = list;
+                    sofaGroups[nameGroup] = list;
                 }
 
-                list.Add(effect);
+                list.Add(sofa);
             }
 
-            var listEffectsGroup = effectsGroup.ToList();
-            listEffectsGroup.Sort(((x, y) => string.CompareOrdinal(x.Key, y.Key)));
-            foreach (var iter in listEffectsGroup)
+            var sofaGroupsList = sofaGroups.ToList();
+            sofaGroupsList.Sort(((x, y) => string.CompareOrdinal(x.Key, y.Key)));
+            foreach (var group in sofaGroupsList)
             {
-                var nameGroup = iter.Key;
-                var effectEntries = iter.Value;
+                var nameGroup = group.Key;
+                var groupSofas = group.Value;
 
                 //---window line manufacture---//
                 SofaLineManufacture manufacture = Instantiate(_sofaLineManufacturePrefab, _tilesContainer);
                 manufacture.Show();
-                manufacture.SetNameManufacture(listEffectsGroup.Count > 1 ? nameGroup : string.Empty);
+                manufacture.SetNameManufacture(sofaGroupsList.Count > 1 ? nameGroup : string.Empty);
                 _listManufacture.Add(manufacture);
                 //---window line manufacture---//
 
-                foreach (var sofaEntry in effectEntries)
+                foreach (var sofaEntry in groupSofas)
                 {
                     UIItemTile tile = null;
                     if (_oldItems.Count > 0)
