@@ -220,14 +220,14 @@ namespace Windows.DescriptionWindow
                     var collection = AppliedTilesItemsContainer.GetCollectionByFabricCurrentProject(fabric.productId);
                     if (collection != null)
                     {
-                        if (!collections.TryGetValue(collection.id, out var image))
+                        if (!collections.TryGetValue(collection.id, out var data))
                         {
-                            image = new Fabric.CollectionData();
-                            collections.Add(collection.id, image);
+                            data = new Fabric.CollectionData();
+                            collections.Add(collection.id, data);
                         }
 
-                        image.collection = collection;
-                        image.fabrics.Add(fabric);
+                        data.collection = collection;
+                        data.fabrics.Add(fabric);
                     }
                 }
             }
@@ -235,9 +235,9 @@ namespace Windows.DescriptionWindow
             var collectionData = Fabric.SortCollectionsFabricsInDescriptionWindowTools.SortSetLastDecor(collections.Values);
 
             List<HtmlTableData> htmlTableDatas = new List<HtmlTableData>();
-            foreach (var collections1 in collectionData)
+            foreach (var collection in collectionData)
             {
-                foreach (var fabricEntry in collections1.fabrics)
+                foreach (var fabricEntry in collection.fabrics)
                 {
                     htmlTableDatas.Add(new HtmlTableData()
                     {

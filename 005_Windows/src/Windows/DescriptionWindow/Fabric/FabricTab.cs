@@ -67,9 +67,9 @@ namespace Windows.DescriptionWindow.Fabric
             Dictionary<string, CollectionData> dictionary = new Dictionary<string, CollectionData>();
             foreach (SofaEntry.SofaPart part in sofa.parts)
             {
-                if ((DataContainer.Fabrics).ContainsKey(part.fabricId))
+                if (DataContainer.Fabrics.ContainsKey(part.fabricId))
                 {
-                    FabricEntry fabricEntry = (DataContainer.Fabrics)[part.fabricId];
+                    FabricEntry fabricEntry = DataContainer.Fabrics[part.fabricId];
                     CollectionEntry collectionByFabric = AppliedTilesItemsContainer.GetCollectionByFabricCurrentProject(fabricEntry.productId);
                     if (collectionByFabric != null)
                     {
@@ -86,7 +86,7 @@ namespace Windows.DescriptionWindow.Fabric
                 }
             }
 
-            IEnumerable<CollectionData> enumerable = dictionary.Values.SortSetLastDecor();
+            IEnumerable<CollectionData> sortedCollections = dictionary.Values.SortSetLastDecor();
             var isShow = Session.SessionInfo.UserData.PermissionsList.CheckPermission(Session.PermissionsNames
                                  .add_model_in_ads)
                          && Session.SessionInfo.UserData.PermissionsList.CheckPermission(Session.PermissionsNames
@@ -95,7 +95,7 @@ namespace Windows.DescriptionWindow.Fabric
             buttonAddModelToAds.SetIsAds(sofa.productId);
             _cancelMakeItems?.Cancel();
             _cancelMakeItems = new CancellationTokenSource();
-            MakeItems(enumerable, _cancelMakeItems);
+            MakeItems(sortedCollections, _cancelMakeItems);
         }
         
         private void RemoveOldItems()
@@ -112,7 +112,7 @@ namespace Windows.DescriptionWindow.Fabric
             _listCollectionItems.Clear();
 
 
-            foreach (CollectionData dat in data)
+            foreach (CollectionData collectionData in data)
             {
                 if (stopMakeItems.IsCancellationRequested)
                     return;
@@ -120,24 +120,24 @@ namespace Windows.DescriptionWindow.Fabric
                 CollectionItem collectionItem = collectionSample.CreateGameobject(rootItems);
                 collectionItem.OnSwitchToggleAds = OnSwitchToggleAds;
                 _listCollectionItems.Add(collectionItem);
-                await collectionItem.SetInfo(dat, stopMakeItems);
+                await collectionItem.SetInfo(collectionData, stopMakeItems);
                 await UniTask.Yield(PlayerLoopTiming.LastUpdate);
             }
 
             foreach (var collectionItem in _listCollectionItems)
             {
-               var dat = collectionItem.CollectionData;
-               var isOn = dat.collection.productId == dat.SofaEntry.adsCollectionProductIdShow;
+               var collectionData = collectionItem.CollectionData;
+               var isOn = collectionData.collection.productId == collectionData.SofaEntry.adsCollectionProductIdShow;
                collectionItem.SwitchAdsCollectionToggle(isOn);
             }
             
             if (stopMakeItems.IsCancellationRequested)
                 return;
             
-            var primitives = _listCollectionItems.ToArray();
-            foreach (CollectionItem primitive in primitives)
+            var collectionItems = _listCollectionItems.ToArray();
+            foreach (CollectionItem item in collectionItems)
             {
-                await primitive.LoadSpritesAsync(stopMakeItems);
+                await item.LoadSpritesAsync(stopMakeItems);
                 if (stopMakeItems.IsCancellationRequested)
                     return;
             }
