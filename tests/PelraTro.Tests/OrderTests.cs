@@ -45,7 +45,7 @@ namespace PelraTro.Tests
             var maker = Scene.Build<SofaHtmlOrderMaker>(("_configuratorTab", typeof(ConfiguratorTab)), ("_htmlExportComponent", typeof(HtmlExportComponent)));
             Scene.Wire(Scene.Field(maker, "_configuratorTab"), "rootContent", new GameObject("Options").transform);
             var html = (HtmlExportComponent)Scene.Field(maker, "_htmlExportComponent");
-            Scene.Wire(html, "_templateText", new TextAsset(File.ReadAllText(Path.Combine(TestEnvironment.RepoRoot, "003_PelraTro", "Resources", "order_template.html"))));
+            Scene.Wire(html, "_templateText", new TextAsset(File.ReadAllText(Path.Combine(TestEnvironment.RepoRoot, "Resources", "order_template.html"))));
             Scene.Wire(html, "modelTableInsert", "<tr><td>/*table_model_name*/</td><td>/*table_model_value*/</td></tr>");
             Scene.Wire(maker, "_attributeModel", new[] { new SofaAttributeExport { exportDataFrom = ExportDataFrom.SofaAttribute, attributeName = "furniture_style", printAttributeName = "Стиль" } });
             maker._logoImage = new Texture2D(4, 4);
