@@ -15,7 +15,7 @@ namespace FileExtension
 
         public static string UpdateContentRoot => Get().UpdateContentRoot;
 
-        /// <summary>Optional: null keeps the Yandex Disk address that 006 names.</summary>
+        /// <summary>Optional: null keeps the Yandex Disk address that Storage.Core.YaDisk names.</summary>
         public static string YaDiskApiUrl => Get().YaDiskApiUrl;
 
         public static void ClearUrl(ref string url)
